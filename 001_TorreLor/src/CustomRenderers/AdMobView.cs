@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace TorreLor.CustomRenderers
+{
+    /// <summary>
+    /// Carries no properties or content; anything on screen comes from a platform renderer
+    /// registered for this type.
+    /// </summary>
+    public class AdMobView : View
+    {
+        public AdMobView()
+        {
+        }
+    }
+}

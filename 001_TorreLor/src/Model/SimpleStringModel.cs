@@ -1,0 +1,6 @@
+namespace TorreLor.Model
+{
+    public class SimpleStringModel {
+        public string Data { get; set; }
+    }
+}

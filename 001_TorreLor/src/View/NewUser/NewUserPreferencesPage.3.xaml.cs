@@ -1,0 +1,11 @@
+using TorreLor.Services;
+using TorreLor.ViewModel.NewUser;
+using Xamarin.Forms.Xaml;
+
+namespace TorreLor.View.NewUser
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewUserPreferencesPage
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace TorreLor.Views
+{
+    public partial class ActivityPage : ContentPage
+    {
+        /// <summary>
+        /// Builds the controls declared in this page's XAML; must run first.
+        /// </summary>
+        public ActivityPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
