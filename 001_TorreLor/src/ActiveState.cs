@@ -1,12 +1,13 @@
 namespace TorreLor
 {
     /// <summary>
-    /// Values 0 to 2 are explicit, so reordering members keeps their numbers.
+    /// Values 0 to 3 are explicit, so reordering members keeps their numbers.
     /// </summary>
     public enum ActiveState
     {
         Active = 0,
         Inactive = 1,
-        Unsubscribed = 2
+        Unsubscribed = 2,
+        Draft = 3
     }
 }

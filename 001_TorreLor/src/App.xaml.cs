@@ -177,7 +177,7 @@ namespace TorreLor
                             mmiRequest = await MoveInPlanService.GetMMIRequestReady(moveInData.SecretToken, moveInData.ProspectID);
                             if (mmiRequest != null && !string.IsNullOrWhiteSpace(mmiRequest.AppLink))
                             {
-                                await MoveInPlanService.NavigateToMMIFlow(moveInData, string.Empty, mmiRequest, deeplinkMMIRequest: true);
+                                await MoveInPlanService.NavigateToMMIFlow(moveInData, string.Empty, mmiRequest, connectionLogAdded: true);
                                 return;
                             }
                         }
@@ -210,7 +210,7 @@ namespace TorreLor
                                 mmiRequest = await MoveInPlanService.GetMMIRequestReady(moveInData.SecretToken, moveInData.ProspectID);
                                 if (mmiRequest != null && !string.IsNullOrWhiteSpace(mmiRequest.AppLink))
                                 {
-                                    await MoveInPlanService.NavigateToMMIFlow(moveInData, string.Empty, mmiRequest, deeplinkMMIRequest: false);
+                                    await MoveInPlanService.NavigateToMMIFlow(moveInData, string.Empty, mmiRequest, connectionLogAdded: false);
                                 }
                                 else
                                 {

@@ -24,6 +24,7 @@ namespace TorreLor
         PropertyNoAvailDate = 130,
         PropertyNoROL = 140,
         TipAlertOnly = 150,
+        TenantNoResults = 160,
 
         /// <summary>
         /// The 200s mean no bookable times, and each value names the reason.
@@ -43,10 +44,11 @@ namespace TorreLor
         TimesReadvised = 320,
         CancelledInterested = 330,
         /// <summary>
-        /// Interested codes continue into the 400s, up to QuickRegistered at 470.
+        /// Interested codes continue into the 400s, up to ConfirmationRequired at 480.
         /// </summary>
         ViewedTimes = 420,
         TimesNotSuitable = 425,
+        ConfirmedWeb = 428,
         Registered = 430,
         RemindedSMSReply = 434,
         ConfirmedSMSReply = 436,
@@ -54,6 +56,7 @@ namespace TorreLor
         ChangedProspect = 440,
         ChangedAgent = 450,
         QuickRegistered = 470,
+        ConfirmationRequired = 480,
 
         // Inspected
         InspectionOwnerQR = 500,
@@ -66,6 +69,7 @@ namespace TorreLor
         InspectedApplyingInterested = 550,
         InspectedAlreadyAppliedMaybeInterested = 560,
         OwnerUpdate = 610,
+        Open = 620,
 
         // Alert 800
         AlertRunningLate = 800,
@@ -83,12 +87,26 @@ namespace TorreLor
         OnList = 930,
         NotifyProspectsOnList = 960,
 
+        // Bounds the callers compare with: a status at or above any of these counts as cancelled.
+        Request = 970,
+        Confirmed = 980,
+        Cancelled = 990,
+
         /// <summary>
         /// 1000 and up are cancelled, expired, inactive and unsubscribed states.
         /// </summary>
         CancelInspection = 1000,
+        CancelledInterestedAgentInit = 1001,
+        CancelledInterestedCounterInit = 1002,
+        CancelledInterestedAgentSelfInit = 1003,
+        CancelledInterestedCounterSelfInit = 1004,
+        CancelledInterestedTimedOut = 1005,
         CancelledProspect = 1010,
         CancelledSMSReply = 1012,
+        CancelledProspectAgentInit = 1014,
+        CancelledProspectCounterInit = 1015,
+        CancelledProspectAgentSelfInit = 1016,
+        CancelledProspectCounterSelfInit = 1017,
         CancelledAgent = 1020,
         CancelledAgentLeasedSold = 1022,
         CancelledAgentWithdrawn = 1024,

@@ -14,6 +14,9 @@ namespace TorreLor
         MoveIn,
         EnquiryInactivated,
         EnquiryUnsubscribed,
-        AgentContacted
+        AgentContacted,
+        ApplicationAck,
+        ApplicationReceived,
+        ApplicationStatusUpdate
     }
 }

@@ -9,7 +9,7 @@ namespace TorreLor.Behaviors
     /// </summary>
     public class MedicareValidatorBehavior : Behavior<Entry>
     {
-        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(AgeValidatorBehavior), false);
+        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(MedicareValidatorBehavior), false);
 
         public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
 

@@ -6,7 +6,7 @@ namespace TorreLor.CustomRenderers
     /// Carries no properties or content; anything on screen comes from a platform renderer
     /// registered for this type.
     /// </summary>
-    public class AdMobView : View
+    public class AdMobView : Xamarin.Forms.View
     {
         public AdMobView()
         {

@@ -93,7 +93,7 @@ namespace TorreLor.CustomRenderers
         {
         }
 
-        public View GetContent()
+        public Xamarin.Forms.View GetContent()
         {
             return this.Content;
         }
@@ -154,7 +154,7 @@ namespace TorreLor.CustomRenderers
                     object newContent = this.ItemsSource[this.SelectedIndex];
                     // ItemTemplate must be set and must create a View; otherwise the failure is
                     // only logged.
-                    View view = (View)this.ItemTemplate.CreateContent();
+                    Xamarin.Forms.View view = (Xamarin.Forms.View)this.ItemTemplate.CreateContent();
 
                     BindableObject bindable = view;
                     if (bindable != null)
@@ -202,7 +202,7 @@ namespace TorreLor.CustomRenderers
                 if (this.ItemsSource.Count > 0)
                 {
                     object newContent = ItemsSource[0];
-                    View view = (View)ItemTemplate.CreateContent();
+                    Xamarin.Forms.View view = (Xamarin.Forms.View)ItemTemplate.CreateContent();
 
                     BindableObject bindable = view;
                     if (bindable != null)

@@ -8,7 +8,7 @@ namespace TorreLor.CustomRenderers
 	/// Cross platform hybrid web view
 	/// </summary>
 	/// <seealso cref="Xamarin.Forms.View" />
-	public class HybridWebView : View
+	public class HybridWebView : Xamarin.Forms.View
 	{
 		/// <summary>
 		/// Source is a System.Uri rather than a WebViewSource, and is null by default.

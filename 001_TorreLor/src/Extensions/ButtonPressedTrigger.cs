@@ -4,6 +4,9 @@ namespace TorreLor.Extensions
 {
     public partial class ButtonPressedTrigger : TriggerAction<Button>
     {
+        public Color BackgroundColor { get; set; }
+        public Color TextColor { get; set; }
+
         /// <summary>
         /// Applies this action's colors to the button each time the trigger fires.
         /// </summary>

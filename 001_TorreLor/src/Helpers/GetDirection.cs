@@ -4,6 +4,7 @@ using TorreLor.Services;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Location = Xamarin.Essentials.Location;
 
 namespace TorreLor.Helpers
 {

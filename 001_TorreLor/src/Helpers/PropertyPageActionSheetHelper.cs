@@ -33,7 +33,7 @@ namespace TorreLor.Helpers
 
 
             // Appended last, and only for South African users.
-            if (property.ApplyWith2Apply && PreferencesService.Country == Enums.Country.SouthAfrica)
+            if (property.ApplyWith2Apply && PreferencesService.Country == Country.SouthAfrica)
             {
                 list.Add("Apply with 2Apply");
             }

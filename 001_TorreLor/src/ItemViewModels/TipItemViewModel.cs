@@ -1,5 +1,4 @@
 using TorreLor.Model;
-using MvvmHelpers.Commands;
 using System;
 using Xamarin.Forms;
 

@@ -9,6 +9,7 @@ namespace TorreLor.Model
         Production = 1,
         Preprod = 2,
         Local = 3,
-        Beta = 4
+        Beta = 4,
+        Premier = 5
     }
 }

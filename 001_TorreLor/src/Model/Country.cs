@@ -8,6 +8,9 @@ namespace TorreLor.Model
         None = -1,
         Australia = 0,
         Scotland = 1,
-        NewZealand = 2
+        NewZealand = 2,
+        SouthAfrica = 3,
+        Default = Australia,
+        Undefined = Australia
     }
 }

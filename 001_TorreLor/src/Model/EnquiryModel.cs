@@ -1,5 +1,4 @@
 using System;
-using TorreLor.Library;
 
 namespace TorreLor.Model
 {

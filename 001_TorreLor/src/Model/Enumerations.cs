@@ -1,5 +1,4 @@
 using System;
-using TorreLor.Library;
 using static Xamarin.Essentials.Permissions;
 
 namespace TorreLor.Model
@@ -8,7 +7,7 @@ namespace TorreLor.Model
     /// Maps enum values to the labels shown in the app. Unknown values fall to a default that is
     /// either a fallback phrase or an empty string, so callers should allow for an empty label.
     /// </summary>
-    public class Enumerations
+    public static class Enumerations
     {
         public static string GetDisplayString(TenantStatus tenantStatus)
         {
@@ -36,7 +35,7 @@ namespace TorreLor.Model
             }
         }
 
-        public static string GetDisplayString(MoveInWith moveInWith)
+        public static string GetDisplayString(this MoveInWith moveInWith)
         {
             switch (moveInWith)
             {
@@ -52,7 +51,7 @@ namespace TorreLor.Model
         /// The Townhouse and Unit labels follow Globals.APILocation, so the same value reads
         /// "Terrace House" or "Flat" when it is set to UK.
         /// </summary>
-        public static string GetDisplayString(PropertyCategory propertyCategory)
+        public static string GetDisplayString(this PropertyCategory propertyCategory)
         {
             switch (propertyCategory)
             {
@@ -82,7 +81,7 @@ namespace TorreLor.Model
             }
         }
 
-        public static string GetDisplayString(PropertyFeature feature)
+        public static string GetDisplayString(this PropertyFeature feature)
         {
             switch (feature)
             {

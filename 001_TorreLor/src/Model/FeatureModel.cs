@@ -1,4 +1,3 @@
-using TorreLor.Library;
 using Xamarin.Forms;
 
 namespace TorreLor.Model

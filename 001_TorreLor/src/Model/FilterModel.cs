@@ -1,4 +1,3 @@
-using TorreLor.Library;
 
 namespace TorreLor.Model
 {

@@ -1,4 +1,3 @@
-using TorreLor.Common;
 using Newtonsoft.Json;
 using System;
 

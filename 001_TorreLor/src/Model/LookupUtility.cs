@@ -63,7 +63,7 @@ namespace TorreLor.Model
 
     /// <summary>
     /// Grouped codes: 1x changes to an inspection registration, 2x responses given without
-    /// registering.
+    /// registering, 3x changes to an enquiry.
     /// </summary>
     public enum RequestType
     {
@@ -73,6 +73,8 @@ namespace TorreLor.Model
         Cancel = 12,
         NotSuitable = 21,
         AdviseWhenTimes = 22,
+        ChangeEnquiry = 31,
+        CancelEnquiry = 32,
     }
 
     public enum PropertyCategory
@@ -116,7 +118,8 @@ namespace TorreLor.Model
         Closed = 1,
         SentFeedback = 2,
         Rated = 3,
-        DontShowAgain = 4
+        DontShowAgain = 4,
+        ThreeStar = Rated
     }
 
     public enum RatingActivated

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using TorreLor.Resources;
 
 using System.ComponentModel.DataAnnotations;
 

@@ -35,13 +35,13 @@ namespace TorreLor.Model
         public DateTime LastUpdatedUTC { get; set; }
 
         /// <summary>
-        /// Skips an Unknown title and any null name. The result always ends with a trailing space
+        /// Skips an Empty title and any null name. The result always ends with a trailing space
         /// when any part is present.
         /// </summary>
         public override string ToString()
         {
             return
-                $"{(Title != MMITitle.Unknown ? Title.ToString() + " " : "")}{(FirstName != null ? FirstName + " " : "")}{(LastName != null ? LastName + " " : "")}";
+                $"{(Title != MMITitle.Empty ? Title.ToString() + " " : "")}{(FirstName != null ? FirstName + " " : "")}{(LastName != null ? LastName + " " : "")}";
         }
     }
 

@@ -20,7 +20,8 @@ namespace TorreLor.Model
         Single,
         Couple,
         Friends,
-        Family
+        Family,
+        None = -1
     }
 
     /// <summary>

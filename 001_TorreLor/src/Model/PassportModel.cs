@@ -82,13 +82,13 @@ namespace TorreLor.Model
                 switch (RawGender)
                 {
                     case "F":
-                        return TenantApp.Gender.Female;
+                        return TorreLor.Gender.Female;
                     case "M":
-                        return TenantApp.Gender.Male;
+                        return TorreLor.Gender.Male;
                     case "X":
-                        return TenantApp.Gender.Unspecified;
+                        return TorreLor.Gender.Unspecified;
                     default:
-                        return TenantApp.Gender.Unspecified;
+                        return TorreLor.Gender.Unspecified;
                 }
             }
         }

@@ -1,5 +1,4 @@
 using DurianCode.PlacesSearchBar;
-using TorreLor.Model.Places;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

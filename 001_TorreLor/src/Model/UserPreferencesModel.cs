@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FENLATIA.Data.Box;
 
 namespace TorreLor.Model
 {

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace TorreLor.Selectors
 {
     /// <summary>
-    /// Active enquiries use EnquiryTemplate, and Draft and InActive share InactiveEnquiryTemplate.
+    /// Active enquiries use EnquiryTemplate, and Draft and Inactive share InactiveEnquiryTemplate.
     /// Any other state gets EmptyTemplate, a blank BoxView cell built in the constructor.
     /// </summary>
     public class EnquiryTemplateSelector : DataTemplateSelector
@@ -40,7 +40,7 @@ namespace TorreLor.Selectors
                     return EnquiryTemplate;
 
                 case ActiveState.Draft:
-                case ActiveState.InActive:
+                case ActiveState.Inactive:
 					return InactiveEnquiryTemplate;
 
 				default:

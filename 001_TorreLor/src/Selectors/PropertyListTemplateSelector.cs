@@ -3,6 +3,8 @@ namespace TorreLor.Selectors
 	#region using
 
 	using ContentViews;
+	using CustomRenderers;
+	using View.ContentViews;
 	using ItemViewModels;
 	using Xamarin.Forms;
 

@@ -8,8 +8,6 @@ using TorreLor.View;
 using TorreLor.View.Property;
 using TorreLor.View.Inspections;
 using System.Collections.Generic;
-using TorreLor.View.MyApplications;
-using TorreLor.View.MyPreferences;
 using System.Web;
 using TorreLor.View.MyActivity;
 

@@ -14,11 +14,11 @@ namespace TorreLor.Services
         /// <summary>
         /// duration is in milliseconds, so 5000 is five seconds.
         /// </summary>
-        public static void ShowToast(string message, int duration = 5000, ToastAction toastAction = null, ToastPosition toastPosition = ToastPosition.Bottom)
+        public static void ShowToast(string message, int duration = 5000, ToastAction toastAction = null, ToastPosition position = ToastPosition.Bottom)
         {
             var toastConfig = new ToastConfig(message);
             toastConfig.SetDuration(duration);
-            toastConfig.Position = toastPosition;
+            toastConfig.Position = position;
 
             if (toastAction != null)
             {

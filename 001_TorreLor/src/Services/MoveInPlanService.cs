@@ -554,7 +554,7 @@ namespace TorreLor.Services
                 var sbIDs = new System.Text.StringBuilder();
                 foreach (var id in planIDs)
                 {
-                    sbIDs.Append($"planIDs={id}_");
+                    sbIDs.Append($"{id}_");
                 }
                 // Parameters are not URL-encoded, so the values must already be safe in a query
                 // string.

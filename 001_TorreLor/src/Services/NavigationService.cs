@@ -24,13 +24,19 @@ namespace TorreLor.Services
         #region Generic
         /// <summary>
         /// Failures are logged and swallowed, so the returned task always completes normally and
-        /// callers cannot tell whether the push happened.
+        /// callers cannot tell whether the push happened. shouldClearStack leaves only the root
+        /// below the new page; shouldCloseCurrent removes the page it was opened from.
         /// </summary>
-        public static async Task NavigateTo(Page page, bool animated = true)
+        public static async Task NavigateTo(Page page, bool animated = true, bool shouldCloseCurrent = false, bool shouldClearStack = false)
         {
             try
             {
+                var stack = Navigation.NavigationStack.ToList();
                 await Navigation.PushAsync(page, animated);
+                if (shouldClearStack)
+                    stack.Skip(1).ToList().ForEach(Navigation.RemovePage);
+                else if (shouldCloseCurrent && stack.Count > 1)
+                    Navigation.RemovePage(stack.Last());
             }
             catch (Exception ex)
             {
@@ -292,8 +298,9 @@ namespace TorreLor.Services
             }
             else
             {
-                // All three constructor arguments are passed as null for this entry point.
-                await NavigateToRoot(new View.MoveInPage(null, null, null));
+                // No property is chosen at this entry point, so the move-in data names none and
+                // every other activity is listed.
+                await NavigateToRoot(new View.MoveIn.MoveInActivityPage(new Model.MoveInData()));
             }
         }
         #endregion

@@ -2,6 +2,7 @@ using TorreLor.Extensions;
 using TorreLor.Model;
 using TorreLor.View.Profile;
 using Newtonsoft.Json;
+using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -220,7 +221,7 @@ namespace TorreLor.Services
                 {
                     return;
                 }
-                await NavigationService.NavigateTo(new AcceptInvitePage(invites), true);
+                await PopupNavigation.Instance.PushAsync(new AcceptInvitePage(invites), true);
             }
             catch (Exception ex)
             {

@@ -288,7 +288,7 @@ namespace TorreLor.Services
                 }
                 else
                 {
-                    Logger.LogError(nameof(SuburbService), "Geocode position null - property lat long 0", null);
+                    Logger.LogError(nameof(SuburbService), "Geocode position null - property lat long 0");
                 }
             }
             catch (Exception ex)
@@ -370,7 +370,7 @@ namespace TorreLor.Services
                 var timeoutTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(10));
                 var httpClientTokenCancellation = timeoutTokenSource.Token;
                 using (var client = new HttpClient())
-                using (var request = new HttpRequestMessage(HttpMethod.Get, $"https://maps.googleapis.com/maps/api/place/autocomplete/json?key={apiKey}&input={WebUtility.UrlEncode(text)}&components=country:{Culture.CountryCode}"))
+                using (var request = new HttpRequestMessage(HttpMethod.Get, $"{Globals.MapsAPIBaseURL}maps/api/place/autocomplete/json?key={apiKey}&input={WebUtility.UrlEncode(text)}&components=country:{Culture.CountryCode}"))
                 using (var message = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead, httpClientTokenCancellation).ConfigureAwait(false))
                 {
                     if (message.IsSuccessStatusCode)
@@ -432,7 +432,7 @@ namespace TorreLor.Services
 
                 string json = null;
                 using (var client = new HttpClient())
-                using (var request = new HttpRequestMessage(HttpMethod.Get, string.Format("https://maps.googleapis.com/maps/api/geocode/json?key={0}&place_id={1}", apiKey, address.PlaceID)))
+                using (var request = new HttpRequestMessage(HttpMethod.Get, string.Format("{0}maps/api/geocode/json?key={1}&place_id={2}", Globals.MapsAPIBaseURL, apiKey, address.PlaceID)))
                 using (var message = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead).ConfigureAwait(false))
                 {
                     if (message.IsSuccessStatusCode)

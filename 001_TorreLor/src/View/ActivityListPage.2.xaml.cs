@@ -4,14 +4,11 @@ using System.Linq;
 
 using Xamarin.Forms;
 
-using TorreLor.ViewModel.BaseVM;
 using Xamarin.Essentials;
 using TorreLor.ViewModel.MyActivity;
 using TorreLor.Model;
 using TorreLor.View;
-using TorreLor.Repository;
 using TorreLor.Converters;
-using TorreLor.Messages;
 using TorreLor.Extensions;
 using Xamarin.Forms.Xaml;
 using TorreLor.Services;
@@ -387,11 +384,11 @@ namespace TorreLor.View
 	            	{
 	                	if (model.PropDetail != null)
 						{
-							// The editor's property is set before its events are attached with the
-							// current note and before it becomes visible, so the popup opens
-							// already showing this property's note.
+							// The editor's property is set before its events are attached and
+							// before it becomes visible, so the popup opens already showing this
+							// property's note.
 							cvNoteOnPropertyView.Property = model.PropDetail;
-							AddNoteOnPropertyEvents(model.PropDetail.Note);
+							AddNoteOnPropertyEvents();
 							cvNoteOnPropertyView.IsVisible = true;
 							cvNoteOnPropertyView.ShowNoteOnPropertyPopUp(true);
 

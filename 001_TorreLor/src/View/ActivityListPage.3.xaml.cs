@@ -554,44 +554,6 @@ namespace TorreLor.View
             }
         }
 
-        void AddNoteOnPropertyEvents(string note)
-        {
-            // An empty or null result is treated as an empty string, so only an explicit "done"
-            // (case-insensitive) saves the note.
-            cvNoteOnPropertyView.DialogClosed += (sender, value) =>
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    value = string.Empty;
-                }
-
-                //save only if the user actually clicked the [Done] option
-                if (value.ToLower() == "done")
-                {
-                    //save the notes
-
-                    var action = NoteOnProperty(cvNoteOnPropertyView.PropertyID, cvNoteOnPropertyView.IsFavourite, cvNoteOnPropertyView.Note);
-                }
-                else
-                {
-                    //off the close pop up animation
-                    cvNoteOnPropertyView.PopupDialog.IsVisible = false;
-
-                    //dim control is visible?
-                    if (vm.DimmingMenu)
-                    {
-                        //hide it
-                        vm.DimmingMenu = false;
-                    }
-
-                    //clear the text box
-                    cvNoteOnPropertyView.txtNoteOnProperty.Text = string.Empty;
-                }
-            };
-
-            cvNoteOnPropertyView.OnDimmingMenu += NoteOnProperty_DimmingMenu;
-        }
-        
         void NoteOnProperty_DimmingMenu(object sender, EventArgs e)
         {
             try
@@ -649,7 +611,7 @@ namespace TorreLor.View
                     // returns to the history first.
                     if (showPropertyDetails)
                     {
-                        await NavigationService.NavigateTo(new PropertyPage(property));
+                        await NavigationService.NavigateTo(new PropertyPage(property, null, null));
                     }
                 }
             }
@@ -703,7 +665,7 @@ namespace TorreLor.View
 
                         if (property != null)
                         {
-                            PropertyPage propertyPage = new PropertyPage(property);
+                            PropertyPage propertyPage = new PropertyPage(property, null, null);
                             // Booking and property updates on the property page are forwarded to
                             // the activity page underneath it, so that page is current when the
                             // user returns to it.

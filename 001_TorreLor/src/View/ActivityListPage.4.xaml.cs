@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using TorreLor.DataModel;
 using TorreLor.Services;
 using TorreLor.ViewModel;
 using Xamarin.Forms;
 using Logger = TorreLor.Extensions.Logger;
 using TorreLor.Model;
-using TorreLor.Controls;
-using TorreLor.Common;
 
 namespace TorreLor.View
 {
@@ -56,6 +53,7 @@ namespace TorreLor.View
                         Logger.LogError("ActivityListPage", "AddNoteOnPropertyEvents", ex);
                     }
                 }
+                cvNoteOnPropertyView.OnDimmingMenu += NoteOnProperty_DimmingMenu;
             }
             catch (Exception ex)
             {

@@ -42,7 +42,7 @@ namespace TorreLor.View
                     // This refreshes only the page's own load path; RefreshAllActivities goes
                     // through the view model's load instead. Both stop the pull-to-refresh spinner
                     // only after the await finishes.
-                    await PopulatePropertyActivityAsync(quickLoad: false);
+                    await PopulatePropertyActivityAsync(forceRefresh: false);
                     ActivityListView.EndRefresh();
                 }),
                 RefreshAllActivities = new Command(async () =>
@@ -174,7 +174,7 @@ namespace TorreLor.View
 
                                 // The list is reloaded after a confirmed withdrawal so the row
                                 // shows its new status.
-                                await PopulatePropertyActivityAsync(quickLoad: false);
+                                await PopulatePropertyActivityAsync(forceRefresh: false);
                             }
                         }
                         catch (System.Exception ex)
@@ -186,7 +186,7 @@ namespace TorreLor.View
                     });
                     cell.ContextActions.Add(miWithdraw);
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.ApplicationUpdate);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.ApplicationUpdate);
                     return cell;
                 });
 
@@ -245,7 +245,7 @@ namespace TorreLor.View
                                     Services.DialogService.ShowToast("Sorry we couldn't withdraw your application. Please try again");
                                 }
 
-                                await PopulatePropertyActivityAsync(quickLoad: false);
+                                await PopulatePropertyActivityAsync(forceRefresh: false);
                             }
                         }
                         catch (System.Exception ex)
@@ -255,7 +255,7 @@ namespace TorreLor.View
                     });
                     cell.ContextActions.Add(miWithdraw);
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.Shortlisted);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.Shortlisted);
                     return cell;
                 });
 
@@ -263,7 +263,7 @@ namespace TorreLor.View
                 templateSelector.EnquiryInactivatedTemplate = new DataTemplate(() =>
                 {
                     var cell = new ViewCell();
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.EnquiryInactivated);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.EnquiryInactivated);
                     return cell;
                 });
 
@@ -271,7 +271,7 @@ namespace TorreLor.View
                 {
                     var cell = new ViewCell();
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.MoveIn);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.MoveIn);
                     return cell;
                 });
 
@@ -297,7 +297,7 @@ namespace TorreLor.View
                     miHide.Command = new Command<PropertyActivityItemModel>(HideCommand);
                     cell.ContextActions.Add(miHide);
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.PendingRating);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.PendingRating);
                     return cell;
                 });
 
@@ -314,7 +314,7 @@ namespace TorreLor.View
                     miHide.Command = new Command<PropertyActivityItemModel>(HideCommand);
                     cell.ContextActions.Add(miHide);
 
-                    var viewGrid = BuildPropertyActivityGrid(Model.PropertyActivityItemType.PropertyRemoved);
+                    var viewGrid = BuildPropertyActivityGrid(PropertyActivityItemType.PropertyRemoved);
                     // The tap handler gets the cell itself rather than the item, so
                     // ExecutePropertyRemovedCommand receives a ViewCell.
                     viewGrid.GestureRecognizers.Add(new TapGestureRecognizer
@@ -330,7 +330,7 @@ namespace TorreLor.View
                 templateSelector.ROLEventTemplate = new DataTemplate(() =>
                 {
                     var cell = new ViewCell();
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.ROLEvent);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.ROLEvent);
                     return cell;
                 });
 
@@ -349,7 +349,7 @@ namespace TorreLor.View
                     miUndoShortlist.Command = new Command<PropertyActivityItemModel>(UndoShortListCommand);
                     cell.ContextActions.Add(miUndoShortlist);
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.Shortlisted);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.Shortlisted);
 
                     return cell;
                 });
@@ -358,7 +358,7 @@ namespace TorreLor.View
                 {
                     var cell = new ViewCell();
 
-                    cell.View = BuildPropertyActivityGrid(Model.PropertyActivityItemType.AgentContacted);
+                    cell.View = BuildPropertyActivityGrid(PropertyActivityItemType.AgentContacted);
                     return cell;
                 });
 

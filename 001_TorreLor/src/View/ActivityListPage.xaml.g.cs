@@ -6,6 +6,13 @@ namespace TorreLor.View
 {
     public partial class ActivityListPage : ContentPage
     {
+        private ScrollView svMenuBar;
+        private AbsoluteLayout alGroup, alAll, alShortList, alRequested, alBooked, alInspected, alApplied, alCancelled;
+        private Label lblInspected;
+        private ListView ActivityListView;
+        private ContentViews.BookingView cvBookingView;
+        private ContentViews.NoteOnPropertyView cvNoteOnPropertyView;
+
         private void InitializeComponent()
         {
             object FindResource(string key)
@@ -208,7 +215,7 @@ namespace TorreLor.View
             ActivityListView.ItemTapped += ActivityListView_ItemTapped;
             ActivityListView.ItemTemplate = (DataTemplate)FindResource("PropertyActivityTemplateSelector");
             ActivityListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "FilteredActivityList");
-            ActivityListView.SetBinding(ListView.RefreshCommandProperty, "RefreshAllActivities");
+            ActivityListView.SetBinding(ListView.RefreshCommandProperty, "RefreshActivity");
             ActivityListView.SeparatorVisibility = SeparatorVisibility.None;
             ActivityListView.VerticalOptions = LayoutOptions.FillAndExpand;
 

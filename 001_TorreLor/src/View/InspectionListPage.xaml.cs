@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorreLor.View.RideShareTaxi;
 using TorreLor.ViewModel.Inspections;
-using TorreLor.View.Dialogs;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 
@@ -29,6 +28,10 @@ namespace TorreLor.View
         }
 
         public InspectionListPage(DateTime selectedDate) : this(PropertiesTab.Inspections, selectedDate)
+        {
+        }
+
+        public InspectionListPage(PropertiesTab active) : this(active, DateTime.Now.Date)
         {
         }
 

@@ -1,5 +1,3 @@
-using TorreLor.Controls;
-using TorreLor.Controls.Interfaces;
 using TorreLor.CustomRenderers;
 using TorreLor.DependencyServices;
 using TorreLor.Extensions;

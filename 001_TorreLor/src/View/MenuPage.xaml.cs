@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using TorreLor.ViewModel;
 using TorreLor.Services;
 using TorreLor.Model;
-using TorreLor.Utils;
 
 namespace TorreLor.View
 {

@@ -474,5 +474,47 @@ namespace TorreLor.View
                 Children = {listView, dimming, loadingLayout, frAddressDialog}
             };
         }
+
+        /// <summary>
+        /// Builds one row of the service list: the service's icon and its description.
+        /// </summary>
+        private class ConnectionServiceTemplate
+        {
+            internal MoveMeInPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var icon = new CachedImage
+                {
+                    WidthRequest = 40,
+                    HeightRequest = 40,
+                    Aspect = Aspect.AspectFit,
+                    DownsampleToViewSize = true
+                };
+                icon.SetBinding(CachedImage.SourceProperty, nameof(MMIConnectionService.IconURL));
+
+                var description = new Label
+                {
+                    TextColor = Colors.DarkGrey,
+                    FontSize = 16,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                description.SetBinding(Label.TextProperty, nameof(MMIConnectionService.Description));
+
+                return new ViewCell
+                {
+                    View = new StackLayout
+                    {
+                        Orientation = StackOrientation.Horizontal,
+                        Spacing = 20,
+                        Padding = new Thickness(30, 10),
+                        Margin = new Thickness(0, 1, 0, 0),
+                        BackgroundColor = Color.White,
+                        Children = {icon, description}
+                    }
+                };
+            }
+        }
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using FFImageLoading.Forms;
 using TorreLor.CustomRenderers;
-using TorreLor.Interfaces;
 using TorreLor.Model;
-using TorreLor.Utils;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

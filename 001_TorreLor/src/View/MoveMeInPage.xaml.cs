@@ -50,7 +50,7 @@ namespace TorreLor.View
             }
             catch (Exception ex)
             {
-                Logger.LogError(nameof(MoveInMainListPage), nameof(MoveInMainListPage), ex);
+                Logger.LogError(nameof(MoveMeInPage), nameof(MoveMeInPage), ex);
             }
         }
 
@@ -145,7 +145,7 @@ namespace TorreLor.View
             }
             catch (Exception ex)
             {
-                Logger.LogError(nameof(MoveInMainListPage), nameof(InitData), ex);
+                Logger.LogError(nameof(MoveMeInPage), nameof(InitData), ex);
             }
         }
 
@@ -255,7 +255,7 @@ namespace TorreLor.View
             }
             catch (Exception ex)
             {
-                Logger.LogError(nameof(MoveInMainListPage), nameof(ListView_ItemSelected), ex);
+                Logger.LogError(nameof(MoveMeInPage), nameof(ListView_ItemSelected), ex);
             }
 
             // Reset after the try/catch so a thrown navigation never leaves the page locked
@@ -273,7 +273,7 @@ namespace TorreLor.View
             }
             catch (Exception ex)
             {
-                Logger.LogError(nameof(MoveInMainListPage), "HideDialog", ex);
+                Logger.LogError(nameof(MoveMeInPage), "HideDialog", ex);
             }
         }
 
@@ -497,7 +497,7 @@ namespace TorreLor.View
                         }
                         catch (Exception ex)
                         {
-                            Logger.LogError(nameof(MoveInMainListPage), nameof(btnContinue_Clicked) + "_Application_data", ex);
+                            Logger.LogError(nameof(MoveMeInPage), nameof(btnContinue_Clicked) + "_Application_data", ex);
                         }
                     }
 
@@ -521,7 +521,7 @@ namespace TorreLor.View
             }
             catch (Exception ex)
             {
-                Logger.LogError(nameof(MoveInMainListPage), nameof(btnContinue_Clicked), ex);
+                Logger.LogError(nameof(MoveMeInPage), nameof(btnContinue_Clicked), ex);
             }
 
             vm.IsDialogProcessing = false;

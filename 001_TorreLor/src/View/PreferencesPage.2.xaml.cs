@@ -1,7 +1,6 @@
 using System;
 using Xamarin.CommunityToolkit.Extensions;
 using TorreLor.CustomRenderers;
-using TorreLor.Interfaces;
 using TorreLor.Model;
 using TorreLor.View.ContentViews;
 using TorreLor.ViewModel;
@@ -11,36 +10,14 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PreferencesPage : ContentPage
 	{
+		StackLayout slMinPrice, slMaxPrice, SuburbsBindableLayout;
+		CustomPicker MinPricePicker, MaxPricePicker;
+
 		/// <summary>
 		/// The layout is built in code and has no markup.
 		/// </summary>
-		public PreferencesPage()
-		{
-			InitializeComponent();
-		}
-
-		private void MinPricePicker_SelectedIndexChanged(object sender, EventArgs e)
-		{
-			var current = ((CustomPicker)sender).SelectedItem;
-			// The max picker is set to the entry whose text matches the chosen min price. If there
-			// is no match, IndexOf returns -1, which clears the selection and hides the max
-			// column.
-			MaxPricePicker.SelectedIndex = MaxPricePicker.Items.IndexOf($"{current}");
-			slMaxPrice.IsVisible = MaxPricePicker.SelectedIndex >= 0;
-		}
-
-		private void MaxPricePicker_SelectedIndexChanged(object sender, EventArgs e)
-		{
-			var current = ((CustomPicker)sender).SelectedItem;
-			// This mirrors the min handler. Setting the min index here raises the min handler in
-			// turn, and both handlers keep going until an index stops changing.
-			MinPricePicker.SelectedIndex = MinPricePicker.Items.IndexOf($"{current}");
-			slMinPrice.IsVisible = MinPricePicker.SelectedIndex >= 0;
-		}
-
 		private void InitializeComponent()
 		{
 			Title = "Preferences";

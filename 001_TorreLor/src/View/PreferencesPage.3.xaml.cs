@@ -129,5 +129,20 @@ namespace TorreLor.View
             });
         }
         #endregion
+
+        /// <summary>
+        /// Item template loader for the code-built suburb list: each call builds one suburb card
+        /// from the page's LoadDataTemplate.
+        /// </summary>
+        class SuburbTemplateLoader
+        {
+            public object[] parentValues;
+            public PreferencesPage root;
+
+            public object LoadDataTemplate()
+            {
+                return root.LoadDataTemplate().CreateContent();
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -7,6 +8,11 @@ namespace TorreLor.ViewCells
 {
     public partial class PropertyViewCell : ViewCell
     {
+        // Built in InitializeComponent below; there is no PropertyViewCell.xaml to declare them.
+        Xamarin.Forms.CarouselView carouselView;
+        Image imgParking;
+        Label lblParking;
+
         /// <summary>
         /// Throws KeyNotFoundException if the key is missing from app resources; cast fails on
         /// wrong type.
@@ -90,7 +96,7 @@ namespace TorreLor.ViewCells
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Source = "no_property_image.png"
                 },
-                ItemTemplate = new DataTemplate(() => new ImageTemplateLoader { root = this }.LoadDataTemplate())
+                ItemTemplate = new DataTemplate(CreateCarouselItem)
             };
             carouselView.SetBinding(ItemsView.ItemsSourceProperty, "Images");
             imagesGrid.Children.Add(carouselView);
@@ -434,6 +440,48 @@ namespace TorreLor.ViewCells
             rootGrid.Children.Add(separator);
 
             View = rootGrid;
+        }
+
+        private object CreateCarouselItem()
+        {
+            var grid = new Grid
+            {
+                BackgroundColor = Color.White,
+                RowDefinitions = { new RowDefinition { Height = new GridLength(200) } }
+            };
+
+            var tapGesture = new TapGestureRecognizer();
+            // The command is read from the carousel's BindingContext, not the item's, because each
+            // item's BindingContext is the photo source itself.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.TapCommand", source: this.carouselView));
+            grid.GestureRecognizers.Add(tapGesture);
+
+            var cachedImage = new CachedImage
+            {
+                StyleId = "cachedImage",
+                Aspect = Aspect.AspectFill,
+                HeightRequest = 200,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            // The item's BindingContext is used directly as the image source.
+            cachedImage.SetBinding(CachedImage.SourceProperty, new Binding("."));
+            grid.Children.Add(cachedImage);
+
+            // The spinner binds to the image instead of the item, so it runs only while
+            // CachedImage.IsLoading is true.
+            var loadingIndicator = new ActivityIndicator
+            {
+                BindingContext = cachedImage,
+                HeightRequest = 24,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                WidthRequest = 24,
+                Color = (Color)Application.Current.Resources["Orange"]
+            };
+            loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, new Binding("IsLoading"));
+            grid.Children.Add(loadingIndicator);
+
+            return grid;
         }
     }
 }

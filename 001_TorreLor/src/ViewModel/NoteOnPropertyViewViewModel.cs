@@ -1,7 +1,6 @@
 using TorreLor.Services;
 using Xamarin.Forms;
 using TorreLor.ViewModel;
-using TorreLor.Interface;
 using System.Windows.Input;
 using TorreLor.Model;
 using System.Timers;

@@ -373,9 +373,9 @@ namespace TorreLor.ViewModel
     {
       try
       {
-        // Defaults are applied only once per profile; any state past NotStarted keeps the user's
+        // Defaults are applied only once per profile; any state past None keeps the user's
         // values.
-        if (preferences.Initialized != InitializedState.NotStarted)
+        if (preferences.Initialized != InitializedState.None)
         {
           return;
         }

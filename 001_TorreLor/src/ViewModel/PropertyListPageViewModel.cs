@@ -8,6 +8,7 @@ using TorreLor.View.Property;
 using TorreLor.View.Search;
 using TorreLor.View.Tips;
 using Microsoft.AppCenter.Analytics;
+using MvvmHelpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -84,13 +85,13 @@ namespace TorreLor.ViewModel
                 var preferencesChanged = PreferencesChanged();
                 var sortChanged = SortChanged();
                 
-                // A preferences change fetches fresh matches. A sort-only change rebuilds from
-                // cached matches.
+                // A preferences change fetches fresh matches. A sort-only change, or matches held
+                // from a map-area search, rebuild from cached matches.
                 if (preferencesChanged)
                 {
                     await this.PopulateSearchItemListAsync(true);
                 }
-                else if (sortChanged)
+                else if (sortChanged || MatchesFromMapSpan)
                 {
                     await this.PopulateSearchItemListAsync(false);
                 }
@@ -228,13 +229,13 @@ namespace TorreLor.ViewModel
                         .ToPropertyItemViewModel()
                         .Filter(FilterText)
                         .Sort(PreferencesService.OrderBy, PreferencesService.SortBy)
-                        .ToList();
+                        .ToList<SearchItemViewModel>();
 
                 List<SearchItemViewModel> surroundingList = SearchItemList.Filter(SearchItemType.SurroundingProperty)
                         .ToPropertyItemViewModel()
                         .Filter(FilterText)
                         .Sort(PreferencesService.OrderBy, PreferencesService.SortBy)
-                        .ToList();
+                        .ToList<SearchItemViewModel>();
 
                 // Tips and ads are inserted after sorting so the sort never moves them.
                 InsertTipsAndAdMob(tempList);
@@ -400,7 +401,7 @@ namespace TorreLor.ViewModel
         {
             try
             {
-                var tipList = await App.TipService.GetTips(forceRefresh: false);
+                var tipList = await App.TipService.GetTips(forceReload: false);
                 var randomTipList = new List<TipModel>();
 
                 LoadFENLATIARewardsAdTip(randomTipList, tipList);
@@ -848,7 +849,7 @@ namespace TorreLor.ViewModel
             {
                 if (App.User.IsGuestUser())
                 {
-                    await UserService.Instance.CreateAccount(isMoveInDateSkipped: true);
+                    await UserService.Instance.CreateAccount(confirm: true);
                     return;
                 }
                 await NavigationService.NavigateTo(new MoveMeInPage(), shouldClearStack: true);
@@ -992,7 +993,7 @@ namespace TorreLor.ViewModel
             {
                 if (App.User.IsGuestUser())
                 {
-                    await UserService.Instance.CreateAccount(isMoveInDateSkipped: true);
+                    await UserService.Instance.CreateAccount(confirm: true);
                     return;
                 }
                 await NavigationService.NavigateTo(new PropertySuggestionsListPage(), true);
@@ -1113,7 +1114,7 @@ namespace TorreLor.ViewModel
             {
                 if (App.User.IsGuestUser())
                 {
-                    await UserService.Instance.CreateAccount(isMoveInDateSkipped: true);
+                    await UserService.Instance.CreateAccount(confirm: true);
                     return;
                 }
 

@@ -111,7 +111,7 @@ namespace TorreLor.View.Applications {
             if (isNavigating) return;
             isNavigating = true;
 
-            await Services.NavigationService.NavigateTo(new View.Property.ContactAgentPage(vm.ApplicationData.PropDetail), true);
+            await Services.NavigationService.NavigateTo(new View.Property.ContactAgentPage(vm.ApplicationData.PropDetail, false), true);
         }
     }
 }

@@ -297,7 +297,7 @@ namespace TorreLor.View.ContentViews
                         // After a successful booking the property is dropped from saved, which
                         // also happens on the active-enquiry path.
                         await App.PropertyService.RemoveProperty(this.Property);
-                        BuildConfirmation(response, requestType, this.Property);
+                        BuildConfirmation(response, this.Property, requestType);
 
                         break;
                     default:

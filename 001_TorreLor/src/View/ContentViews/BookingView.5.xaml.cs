@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.View.Pages;
 using TorreLor.ViewModel.ContentViews;
 using TorreLor.Extensions;
 using TorreLor.CustomRenderers;

@@ -1,10 +1,6 @@
 using System;
 using TorreLor.Extensions;
 using TorreLor.Model;
-using TorreLor.Service;
-using TorreLor.Service.Requests;
-using TorreLor.Service.SQLite;
-using TorreLor.View.Contract;
 using TorreLor.View.ContentViews.Inspections;
 using TorreLor.ViewModel;
 using Xamarin.Forms;

@@ -84,6 +84,9 @@ namespace TorreLor.View.ContentViews
             slContent.IsVisible = false;
             // While questions load, the confirmation, processing and main content are hidden.
             vm.LoadingQuestions = true;
+            // As with NotSuitable, the caller submits once the questions are answered (through
+            // OnPrequalCompleted), so no single-property booking is made here.
+            vm.PrequalRequestType = RequestType.NotSuitable;
             await vm.GetMultiplePrequalQuestions(propsWithAgentIDs);
 
             // A null list means the questions could not be fetched. The user is alerted and false
@@ -227,46 +230,6 @@ namespace TorreLor.View.ContentViews
         #endregion
 
         #region Build times
-        /// <summary>
-        /// Three outcomes. If the time check fails, the times-not-suitable view is shown. With no
-        /// available days, the request-times flow or the no-times view is shown. With days, either
-        /// the existing-booking view or the picker for a new booking is shown.
-        /// </summary>
-        async void PopulatePropertyTimes()
-        {
-            if (!await vm.CheckBookingTimesAsync())
-            {
-                BuildTimesNotSuitable();
-            }
-            else if (vm.AvailableDays.Count == 0)
-            {
-
-                // With no days offered and agent-submitted times, the request-times flow is used
-                // and listeners are told to dim the menu.
-                if (vm.BookingResponse.InspectionStatus == InspectionStatus.AgentSubmittedTimes)
-                {
-                    BuildRequestTimes();
-                    OnDimmingMenu?.Invoke(null, null);
-                }
-                else
-                    BuildNoTimes();
-            }
-            else
-            {
-                // Statuses whose numeric value is below 1000, except CancelledInterested, count as
-                // an existing booking and get the change/cancel view. Every other status offers a
-                // new booking. ExecuteBookingCommand repeats this test, so keep the two in step.
-                if ((int)vm.BookingResponse.InspectionStatus < 1000 && vm.BookingResponse.InspectionStatus != InspectionStatus.CancelledInterested)
-                {
-                    BuildExistingInspection();
-                }
-                else
-                {
-                    BuildTimes(RequestType.New);
-                }
-            }
-        }
-
         void BuildExistingInspection()
         {
             try

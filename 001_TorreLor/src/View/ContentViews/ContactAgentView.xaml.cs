@@ -4,9 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Runtime.CompilerServices;
 using TorreLor.Extensions;
-using static TorreLor.Settings.AppPageConstantsSettings;
 using TorreLor.Model;
-using TorreLor.Settings;
 using Xamarin.Essentials;
 using TorreLor.Services;
 
@@ -177,8 +175,8 @@ namespace TorreLor.View.ContentViews
                 control.gridContactAgent.BackgroundColor = Colors.Teal;
                 control.slEmailContainer.BackgroundColor = Colors.Teal;
                 control.slPhoneContainer.BackgroundColor = Colors.Teal;
-                control.imgEmail.Source = ImageSettings.IconEmailWhite;
-                control.imgPhone.Source = ImageSettings.IconPhoneWhite;
+                control.imgEmail.Source = "email_icon_white.png";
+                control.imgPhone.Source = "phone_icon_white.png";
             }
 
         }

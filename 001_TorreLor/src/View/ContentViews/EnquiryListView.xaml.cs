@@ -4,7 +4,6 @@ using TorreLor.CustomRenderers;
 using TorreLor.Model;
 using TorreLor.Selectors;
 using TorreLor.Services;
-using TorreLor.View.ContentViews.Booking;
 using TorreLor.View.ContentViews.PropertyActivity;
 using TorreLor.View.Inspections;
 using TorreLor.View.Property;
@@ -14,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.ContentViews
 {
-    [XamlFilePath("View\\ContentViews\\EnquiryListView.xaml")]
     public partial class EnquiryListView : ContentView
     {
         private EnquiryListViewViewModel vm;

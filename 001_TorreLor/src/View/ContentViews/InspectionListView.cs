@@ -43,7 +43,7 @@ namespace TorreLor.View.ContentViews
                 {
                     // forceRefresh makes a pull-to-refresh bypass any cached viewings. A null
                     // result keeps the current list.
-                    var listInspections = await App.InspectionService.GetInspections(forceRefresh: true);
+                    var listInspections = await App.InspectionService.GetInspections(forceReload: true);
                     if (listInspections != null)
                     {
                         vm.InspectionList = listInspections;
@@ -59,7 +59,7 @@ namespace TorreLor.View.ContentViews
                 }
             });
 
-            vm.Populate();
+            vm.Populate(false);
 
             // Only messages named "UpdateOrganiseDay" sent with a ContentPage sender and an
             // OrganiseDataModel argument reach MergeDayAndFullData.

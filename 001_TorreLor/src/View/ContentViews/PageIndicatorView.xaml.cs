@@ -1,7 +1,6 @@
 using TorreLor.CustomRenderers;
 using TorreLor.Model;
 using TorreLor.ViewModel;
-using TorreLor.Utils;
 
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using TorreLor.Model;
 using TorreLor.ViewModel;
-using TorreLor.Utils;
 using System.Runtime.CompilerServices;
 
 namespace TorreLor.View.ContentViews

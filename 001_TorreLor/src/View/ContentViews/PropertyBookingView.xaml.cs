@@ -1,9 +1,7 @@
 using System.Reactive.Linq;
-using TorreLor.Controller;
 using TorreLor.Extensions;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.View.EnquiryViews;
 using TorreLor.ViewModel.ContentViews;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

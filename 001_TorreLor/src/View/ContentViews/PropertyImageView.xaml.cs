@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using PropertyChangingEventArgs = Xamarin.Forms.PropertyChangingEventArgs;
+using PropertyChangingEventHandler = Xamarin.Forms.PropertyChangingEventHandler;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -64,10 +66,10 @@ namespace TorreLor.View.ContentViews
         /// Each change is forwarded to the view model. The CLR wrappers below read and write the
         /// view model directly, so setting them in code skips the bindable value.
         /// </summary>
-        public static readonly BindableProperty IsStatusVisibleProperty = BindableProperty.Create(nameof(IsStatusVisible), typeof(bool), typeof(ImageButtonView), true, BindingMode.OneWay, propertyChanged: StatusVisibilityChanged);
-        public static readonly BindableProperty IsLikeVisibleProperty = BindableProperty.Create(nameof(IsLikeVisible), typeof(bool), typeof(ImageButtonView), true, BindingMode.OneWay, propertyChanged: LikeVisibilityChanged);
-        public static readonly BindableProperty IsHideVisibleProperty = BindableProperty.Create(nameof(IsHideVisible), typeof(bool), typeof(ImageButtonView), true, BindingMode.OneWay, propertyChanged: HideVisibilityChanged);
-        public static readonly BindableProperty AnimationEnabledProperty = BindableProperty.Create(nameof(AnimationEnabled), typeof(bool), typeof(ImageButtonView), true, BindingMode.OneWay, propertyChanged: AnimationEnabledPropertyChanged);
+        public static readonly BindableProperty IsStatusVisibleProperty = BindableProperty.Create(nameof(IsStatusVisible), typeof(bool), typeof(PropertyImageView), true, BindingMode.OneWay, propertyChanged: StatusVisibilityChanged);
+        public static readonly BindableProperty IsLikeVisibleProperty = BindableProperty.Create(nameof(IsLikeVisible), typeof(bool), typeof(PropertyImageView), true, BindingMode.OneWay, propertyChanged: LikeVisibilityChanged);
+        public static readonly BindableProperty IsHideVisibleProperty = BindableProperty.Create(nameof(IsHideVisible), typeof(bool), typeof(PropertyImageView), true, BindingMode.OneWay, propertyChanged: HideVisibilityChanged);
+        public static readonly BindableProperty AnimationEnabledProperty = BindableProperty.Create(nameof(AnimationEnabled), typeof(bool), typeof(PropertyImageView), true, BindingMode.OneWay, propertyChanged: AnimationEnabledPropertyChanged);
 
         static void StatusVisibilityChanged(BindableObject bindable, object oldValue, object newValue)
         {

@@ -1,5 +1,4 @@
 using TorreLor.Converters;
-using TorreLor.Enumerations;
 using TorreLor.Extensions;
 using TorreLor.Helpers;
 using TorreLor.Model;

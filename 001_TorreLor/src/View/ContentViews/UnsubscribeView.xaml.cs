@@ -17,9 +17,7 @@ using AnimationExtensions = Xamanimation.AnimationExtensions;
 
 using TorreLor.ViewModel.ContentViews;
 using TorreLor.Model;
-using TorreLor.Controls;
 using TorreLor.Extensions;
-using TorreLor.Components;
 using TorreLor.Services;
 using TorreLor.CustomRenderers;
 

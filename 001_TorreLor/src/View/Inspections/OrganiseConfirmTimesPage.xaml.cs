@@ -3,7 +3,6 @@ using TorreLor.Extensions;
 using TorreLor.Model;
 using TorreLor.Selectors;
 using TorreLor.Services;
-using TorreLor.Services.Api;
 using TorreLor.View.Inspections;
 using TorreLor.ViewModel.Inspections;
 using System;

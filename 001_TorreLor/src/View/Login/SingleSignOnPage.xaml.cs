@@ -2,7 +2,6 @@ using System;
 using TorreLor.ViewModel.Login;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TorreLor.View.Base;
 using Xamarin.Essentials;
 using TorreLor.Services;
 
@@ -33,9 +32,9 @@ namespace TorreLor.View.Login
             {
                 // Web history is unwound first; the page is left only once no earlier web page
                 // remains.
-                if (WebView.CanGoBack)
+                if (webView.CanGoBack)
                 {
-                    WebView.GoBack();
+                    webView.GoBack();
                 }
                 else
                 {

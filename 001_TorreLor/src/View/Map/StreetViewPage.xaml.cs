@@ -22,7 +22,7 @@ namespace TorreLor.View.Map
         void btnClicked_Back(object sender, EventArgs e)
         {
             // Navigation runs without being awaited; failures are only logged, not rethrown.
-            SafeFireAndForget(NavigationService.NavigateBack(), (ex) =>
+            NavigationService.NavigateBack().SafeFireAndForget((ex) =>
             {
                 LoggerService.TrackError(ex);
             }, false);

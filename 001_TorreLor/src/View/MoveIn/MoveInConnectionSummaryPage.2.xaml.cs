@@ -5,9 +5,25 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.MoveIn
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MoveInConnectionSummaryPage : ContentPage
     {
+        private CachedImage imgConnected;
+        private Label lblName;
+        private Label lblDob;
+        private Label lblID;
+        private Label lblAddress;
+        private Label lblEmail;
+        private Label lblMobile;
+        private Label lblElectricityProvider;
+        private Label lblElectricityConnectionDate;
+        private StackLayout slElectricity;
+        private Label lblGasProvider;
+        private Label lblGasConnectionDate;
+        private StackLayout slGas;
+        private Label lblBottledGasProvider;
+        private Label lblBottledGasConnectionDate;
+        private StackLayout slBottledGas;
+
         /// <summary>
         /// Only builds the view tree; the fields it assigns stay empty until other code fills them,
         /// and bindings such as ImageHeight and IsLoading resolve against whatever BindingContext

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.View.ChildViews;
 using TorreLor.ViewModel.MoveIn;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -8,7 +8,6 @@ using TorreLor.Model;
 using System.Linq;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using TorreLor.Cells.Move_In;
 using Device = Xamarin.Forms.Device;
 
 namespace TorreLor.View.MoveIn

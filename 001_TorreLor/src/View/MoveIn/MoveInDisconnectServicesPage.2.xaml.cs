@@ -1,6 +1,5 @@
 using TorreLor.CustomRenderers;
 using TorreLor.Model;
-using TorreLor.Services.Connectivity;
 using TorreLor.ViewModel.MoveIn;
 using TorreLor.ViewModel;
 using Xamarin.Forms;
@@ -8,11 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.MoveIn
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MoveInDisconnectServicesPage : ContentPage
 	{
-		MoveInDisconnectServicesViewModel vm;
-
 		CustomFrame frDisconnectElectricity;
 		CustomFrame frDisconnectElectricityDate;
 		CustomDatePicker dpDisconnectElectricityDate;
@@ -38,7 +34,7 @@ namespace TorreLor.View.MoveIn
 			InitializeComponent();
 			// The "as" cast gives null instead of throwing when BindingContext is not this view
 			// model type, so vm may be null here.
-			vm = BindingContext as MoveInDisconnectServicesViewModel;
+			vm = BindingContext as MoveInDisconnectServicesPageViewModel;
 
 			this.Title = "Disconnections";
 		}

@@ -2,9 +2,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorreLor.Model;
-using TorreLor.Service;
-using TorreLor.View.Base;
-using TorreLor.JsonModel;
 using TorreLor.View.ContentViews;
 
 namespace TorreLor.View.MoveIn

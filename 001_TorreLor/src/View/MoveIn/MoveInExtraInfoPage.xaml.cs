@@ -105,7 +105,7 @@ namespace TorreLor.View.MoveIn
             }
 
             //Check to see if electricity is already on; if yes then no need to show the options
-            if (vm.selectedPlans.Exists(plan => plan.PlanSettings.ShowEnergisation) && requestRetrieval.ConnectionDetails.ElectricityDetails.EnergisationStatus != MMIEnergisationStatus.NA)
+            if (vm.selectedPlans.Exists(plan => plan.PlanSettings.ShowEnergisation) && requestRetrieval.ConnectionDetails.ElectricityDetails.EnergisationStatus != MMIEnergisationStatus.Empty)
                 slEnergisation.IsVisible = true;
             else
                 vm.IsElectricityOn = "Yes";

@@ -7,10 +7,8 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorreLor.Services;
-using TorreLor.Constants;
 using TorreLor.View.ContentViews;
 using Newtonsoft.Json;
-using TorreLor.View.Link;
 
 namespace TorreLor.View.MoveIn
 {

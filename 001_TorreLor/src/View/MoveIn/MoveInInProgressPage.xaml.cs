@@ -1,11 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using TorreLor.Common;
 using TorreLor.Model;
 using TorreLor.Services;
 using TorreLor.ViewModel.MoveIn;
-using TorreLor.Services.Connectivity;
 using Acr.UserDialogs;
 
 namespace TorreLor.View.MoveIn

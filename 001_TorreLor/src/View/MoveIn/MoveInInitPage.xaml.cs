@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using TorreLor.Model;
 using TorreLor.Services;
 using TorreLor.ViewModel.MoveIn;
-using TorreLor.ViewModel.WebService;
 using Octane.Xamarin.Forms.VideoPlayer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -129,7 +128,7 @@ namespace TorreLor.View.MoveIn
         {
             lblNo.GestureRecognizers.Add(new TapGestureRecognizer
             {
-                Command = new Command(async delegate
+                Command = new Command(async () =>
                 {
                     // Guards against repeated taps while the dialog or navigation is still
                     // pending.

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using TorreLor.CustomRenderers;
-using TorreLor.Localized_Resources;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.Utilities;
 using PlacesSearchBar;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -11,9 +9,34 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.MoveIn
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MoveInPlanListPage : ContentPage
     {
+        private MoveInPlanListPage Page;
+        private Label lblHeadline;
+        private Label lblNoPlans;
+        private StackLayout slPlans;
+        private ListView PlanItemListView;
+        private StackLayout slBillingOpitons;
+        private CustomFrame frPeopleAtProp;
+        private Label lblPeopleAtProp;
+        private CustomFrame frDuration;
+        private Label lblDuration;
+        private StackLayout slGasEstimatedConsumption;
+        private Label lblGasEstimatedDuration;
+        private CustomSlider GasEstimatedDurationSlider;
+        private CustomSlider GasEstimatedConsumptionSlider;
+        private StackLayout slBottledGasHeader;
+        private Label lblConfirmedBottledGas;
+        private StackLayout slCompliancePlate;
+        private Label lblCompliancePlate;
+        private CustomSlider NoOfBottledGasSlider;
+        private StackLayout slFooter;
+        private Label lblDisclaimer;
+        private Label lblFooter;
+        private Label lblVicLink;
+        private Button btnSkip;
+        private Button btnCancel;
+
         /// <summary>
         /// Buttons and loading indicator share grid row 1, toggled oppositely by IsLoading; "Page"
         /// and "InverseBoolConverter" must exist in application resources.

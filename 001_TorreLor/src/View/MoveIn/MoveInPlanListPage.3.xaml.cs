@@ -1,13 +1,7 @@
 using TorreLor.CustomRenderers;
 using TorreLor.Model;
-using TorreLor.Resources.Common;
 using TorreLor.Services;
-using TorreLor.Util.Common;
-using TorreLor.Util.Logging;
-using TorreLor.Util.Statics;
-using TorreLor.View.CommonPages;
 using TorreLor.ViewModel;
-using TorreLor.ViewModel.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

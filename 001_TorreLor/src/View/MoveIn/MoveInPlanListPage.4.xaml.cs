@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.MoveIn
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MoveInPlanListPage : ContentPage
     {
         private DataTemplate CreatePlanItemTemplate()
@@ -210,6 +209,20 @@ namespace TorreLor.View.MoveIn
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
             return Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Builds one plan card for the plan list, through CreatePlanItemTemplate.
+        /// </summary>
+        private class PlanItemTemplateLoader
+        {
+            internal object[] parentValues;
+            internal MoveInPlanListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreatePlanItemTemplate().CreateContent();
+            }
         }
     }
 }

@@ -63,11 +63,11 @@ namespace TorreLor.View.MoveIn
 
         public async Task RequestRetrieval()
         {
-            // A Failed status leaves requestRetrieved unchanged but still replaces requestReady,
+            // A Fatal status leaves requestRetrieved unchanged but still replaces requestReady,
             // so the Processing check in btnDone_Clicked sees the newest status.
             requestReady = await App.MoveInPlanService.GetMMIRequestReady(moveInData.SecretToken, moveInData.ProspectID);
 
-            if (requestReady.RequestReadyStatus == MMIRequestReadyStatus.Failed)
+            if (requestReady.RequestReadyStatus == MMIRequestReadyStatus.Fatal)
             {
                 return;
             }
@@ -136,7 +136,7 @@ namespace TorreLor.View.MoveIn
             if (success)
             {
                 // requestRetrieved is true only when a non-null requestReady was passed in or
-                // RequestRetrieval got a non-failed result, so requestReady is non-null here.
+                // RequestRetrieval got a non-fatal result, so requestReady is non-null here.
                 if (requestRetrieved && !string.IsNullOrEmpty(requestReady.AppLink))
                 {
                     // Set before navigating so that a second tap after returning from the web form
@@ -149,11 +149,11 @@ namespace TorreLor.View.MoveIn
                     {
                         // The appended parameters start with '&', so AppLink must already carry a
                         // query string.
-                        await NavigationService.NavigateTo(new MoveInWebViewPage("Move Me In", new Uri(requestReady.AppLink + "&source=tenantapp"), containsTopBar: false), true);
+                        await NavigationService.NavigateTo(new MoveInWebViewPage("Move Me In", new Uri(requestReady.AppLink + "&source=tenantapp")), true);
                     }
                     else
                     {
-                        await NavigationService.NavigateTo(new MoveInWebViewPage("Move Me In", new Uri(requestReady.AppLink + "&source=tenantapp&test=true"), containsTopBar: false), true);
+                        await NavigationService.NavigateTo(new MoveInWebViewPage("Move Me In", new Uri(requestReady.AppLink + "&source=tenantapp&test=true")), true);
                     }
                 }
                 else

@@ -38,9 +38,7 @@ namespace TorreLor.View.MyActivity {
             get { return isNavigating; }
             set {
                 isNavigating = value;
-                // The notification is raised under "OpeningPage", not "IsNavigating", so bindings
-                // to IsNavigating get no change notice.
-                OnPropertyChanged("OpeningPage");
+                OnPropertyChanged(nameof(IsNavigating));
             }
         }
 
@@ -59,7 +57,7 @@ namespace TorreLor.View.MyActivity {
             vm.Property = property;
             // The list is copied into an ObservableCollection, so later changes to the caller's
             // list do not reach the page.
-            vm.ActivityItems = new System.Collections.ObjectModel.ObservableCollection<TenantApp.Model.PropertyActivityItemModel>(activityItems);
+            vm.ActivityItems = new System.Collections.ObjectModel.ObservableCollection<TorreLor.Model.PropertyActivityItemModel>(activityItems);
             // The view model and back command are set up before BindingContext and
             // InitializeComponent, so the first binding pass finds them; ShowNote runs after
             // InitializeComponent because it uses the named controls.
@@ -117,7 +115,7 @@ namespace TorreLor.View.MyActivity {
                         // Only the newest activity (highest ID) decides the target: an application
                         // update that is not "Pre-Approved" opens the application page instead of
                         // the listing, and stops here even when no application data comes back.
-                        if (latestPropertyActivityItem?.ActivityType == Model.PropertyActivityItemType.ApplicationUpdate && latestPropertyActivityItem?.StatusName != "Pre-Approved") {
+                        if (latestPropertyActivityItem?.ActivityType == PropertyActivityItemType.ApplicationUpdate && latestPropertyActivityItem?.StatusName != "Pre-Approved") {
                             var applicationData = await App.ApplicationService.GetApplicationData(latestPropertyActivityItem.ActivityID);
                             if (applicationData != null)
                                 await Services.NavigationService.NavigateTo(new Applications.ApplicationPage(applicationData, null), true);
@@ -247,21 +245,21 @@ namespace TorreLor.View.MyActivity {
 
                     isNavigating = true;
 
-                    switch ((Model.PropertyActivityItemType)updatedPAItem.ActivityType) {
-                        case Model.PropertyActivityItemType.ApplicationUpdate:
+                    switch ((PropertyActivityItemType)updatedPAItem.ActivityType) {
+                        case PropertyActivityItemType.ApplicationUpdate:
                             await Services.NavigationService.NavigateTo(new EmailPage(updatedPAItem), true);
                             break;
-                        case Model.PropertyActivityItemType.PendingRating:
+                        case PropertyActivityItemType.PendingRating:
                             var createdCallBack = new Xamarin.Forms.Command(async () => {
                                 await vm.GetDevicePropertyActivityAsync();
                                 OnPropertyUpdated?.Invoke(null, null);
                             });
                             await Services.NavigationService.NavigateTo(new Property.PropertyReviewPage(updatedPAItem.PropDetail, createdCallBack), true);
                             break;
-                        case Model.PropertyActivityItemType.AgentContacted:
+                        case PropertyActivityItemType.AgentContacted:
                             await Services.NavigationService.NavigateTo(new EmailPage(updatedPAItem), true);
                             break;
-                        case Model.PropertyActivityItemType.ROLEvent:
+                        case PropertyActivityItemType.ROLEvent:
                             await Services.NavigationService.NavigateTo(new EmailPage(updatedPAItem), true);
                             break;
                         default:
@@ -287,7 +285,7 @@ namespace TorreLor.View.MyActivity {
         #region PropertyImageView
         private void PropertyImageView_OnPropertySelected(object sender, int index) {
             if (sender != null) {
-                var property = (TenantApp.Model.PropertyModel)sender;
+                var property = (TorreLor.Model.PropertyModel)sender;
                 // The result of NavigateTo is not awaited, so errors in it do not reach this
                 // handler.
                 Services.NavigationService.NavigateTo(new Property.PropertyPhotoPage(property.ID.ToString(), index, property.Images, property.Address), false);
@@ -485,7 +483,7 @@ namespace TorreLor.View.MyActivity {
             }
         }
 
-        private void SetActivityViewToRead(System.Collections.ObjectModel.ObservableCollection<TenantApp.Model.PropertyActivityItemModel> activityItems) {
+        private void SetActivityViewToRead(System.Collections.ObjectModel.ObservableCollection<TorreLor.Model.PropertyActivityItemModel> activityItems) {
             try {
                 foreach (var item in activityItems) {
                     if (!item.Viewed) {

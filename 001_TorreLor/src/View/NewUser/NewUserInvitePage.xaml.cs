@@ -1,6 +1,5 @@
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.View.AppSetting;
 using TorreLor.View.Profile;
 using TorreLor.ViewModel.NewUser;
 using System;

@@ -29,6 +29,9 @@ namespace TorreLor.View.NewUser
             InitializeComponent();
 
             AddGestures();
+            // The list is drawn by hand, so a change of CurrentSuburbs raised by the view model
+            // (UpdateCurrentSuburbs, the add page's callback) redraws it.
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.CurrentSuburbs)) BuildSuburbList(); };
 
             // The list is only drawn here for Australia; for other countries slLocations stays
             // empty until OnSuburbAdded or the add page callback rebuilds it.

@@ -1,4 +1,3 @@
-using TorreLor.Resources;
 using TorreLor.Services;
 using TorreLor.ViewModel.NewUser;
 using System;

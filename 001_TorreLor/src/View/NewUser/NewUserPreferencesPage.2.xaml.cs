@@ -9,6 +9,10 @@ namespace TorreLor.View.NewUser
     {
         #region Layout
 
+        CustomPicker MinBedsPicker, MaxBedsPicker, MinBathsPicker, MaxBathsPicker, MinCarsPicker, MaxCarsPicker;
+        StackLayout slParking;
+        CustomFrame frPropertyType;
+
         /// <summary>
         /// The Confirm button and the loading bar are both bound to IsLoading in opposite senses,
         /// so exactly one of them fills the 60-unit footer at a time.

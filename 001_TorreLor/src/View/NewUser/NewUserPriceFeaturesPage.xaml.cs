@@ -235,7 +235,7 @@ namespace TorreLor.View.NewUser
 
                 await App.UserService.SaveUser();
 
-                await NavigationService.NavigateTo(new NewUserSummaryPage(), animate: true);
+                await NavigationService.NavigateTo(new NewUserSummaryPage(), animated: true);
             }
             catch (Exception ex)
             {

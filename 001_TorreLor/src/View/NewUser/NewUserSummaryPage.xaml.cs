@@ -155,7 +155,7 @@ namespace TorreLor.View.NewUser
                 // still reads correctly.
                 default:
                     retString = "into a ";
-                    Logger.LogError(App.User.UserID.ToString(), "NewUserSummary.BuildMoveInText - InvalidType: " + App.User.Preferences.MoveInWith.ToString(), null);
+                    Logger.LogError(App.User.UserID.ToString(), "NewUserSummary.BuildMoveInText - InvalidType: " + App.User.Preferences.MoveInWith.ToString());
                     break;
             }
 

@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using TorreLor.Controller.Profile;
 using TorreLor.Model;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TorreLor.Services.HttpData.Abstraction;
 using TorreLor.ViewModel.Profile;
 using FFImageLoading.Cache;
 using System.Reactive.Linq;
-using TorreLor.View._Components.Layouts;
 using TorreLor.ViewModel;
-using TorreLor.Utils;
 
 namespace TorreLor.View.Profile
 {

@@ -1,7 +1,5 @@
 using System;
-using TorreLor.Service;
 using TorreLor.Services;
-using TorreLor.View.BaseContentPages;
 using TorreLor.ViewModel.Profile;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

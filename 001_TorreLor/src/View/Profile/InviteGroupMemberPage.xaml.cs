@@ -2,7 +2,6 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using TorreLor.View.ContentViews.MaterialUI;
 using TorreLor.Model;
 using TorreLor.CustomRenderers;
 using TorreLor.View.ContentViews;

@@ -1,4 +1,3 @@
-using TorreLor.CustomRenderers.Controls;
 using TorreLor.DependencyServices;
 using TorreLor.Extensions;
 using TorreLor.Helpers;

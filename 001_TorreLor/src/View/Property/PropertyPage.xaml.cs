@@ -6,7 +6,6 @@ using Xamarin.Forms.Maps;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Xamarin.Essentials;
-using TorreLor.Controls;
 using TorreLor.Services;
 using PCLStorage;
 using TorreLor.CustomRenderers;
@@ -16,7 +15,6 @@ using TorreLor.Helpers;
 using TorreLor.Extensions;
 using TorreLor.CustomRenderers.Maps;
 using TorreLor.ViewModel.Property;
-using NonSearchPageV2;
 
 namespace TorreLor.View.Property
 {
@@ -889,8 +887,10 @@ namespace TorreLor.View.Property
         }
         void InvokePropertyUpdated()
         {
-            // This reaches a listener only for pages built with the callback constructor.
+            // The callback reaches a listener only for pages built with the callback constructor;
+            // the event reaches any page that subscribed, with the listing as sender.
             callbackOnPropertyUpdated?.Invoke(vm.Property);
+            OnPropertyUpdated?.Invoke(vm.Property, null);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using TorreLor.Extensions;
+using TorreLor.Model;
 using TorreLor.Services;
 using TorreLor.UtilityClasses;
 using TorreLor.ViewModel.Property;
@@ -182,7 +183,7 @@ namespace TorreLor.View.Property
                             ErrorPlaceholder = "no_property_image.png",
                             DownsampleToViewSize = false
                         };
-                        image.SetBinding(CachedImage.SourceProperty, nameof(PropertyImage.Path));
+                        image.SetBinding(CachedImage.SourceProperty, nameof(GalleryItemModel.Path));
 
                         zoomableContainer.Content = image;
                     }
@@ -196,7 +197,7 @@ namespace TorreLor.View.Property
                             BackgroundColor = Color.Black,
                             HorizontalOptions = LayoutOptions.FillAndExpand
                         };
-                        image.SetBinding(Image.SourceProperty, nameof(PropertyImage.Path));
+                        image.SetBinding(Image.SourceProperty, nameof(GalleryItemModel.Path));
 
                         zoomableContainer.Content = image;
                     }

@@ -433,7 +433,7 @@ namespace TorreLor.View.Property
                     DrawApplyButton(Answer);
                     // DrawApplyButton only adds the frame for "Yes" or "Unsure" answers in
                     // Australia, so in every other case no frame is found and no scroll happens.
-                    View applyButton = slQuestions.Children.Where(c => c.ClassId == "frApplyButton").FirstOrDefault();
+                    Xamarin.Forms.View applyButton = slQuestions.Children.Where(c => c.ClassId == "frApplyButton").FirstOrDefault();
                     if (applyButton == null)
                     {
                         return;
@@ -714,7 +714,7 @@ namespace TorreLor.View.Property
             //Action to take when ok to inspect
             if (pqr.Answer == "Yes" || pqr.Answer == "Unsure")
             {
-                if (PreferencesService.Country == PreferencesService.Countries.Australia)
+                if (PreferencesService.Country == Country.Australia)
                 {
                     var frApply = new CustomFrame();
                     frApply.ClassId = "frApplyButton";

@@ -50,7 +50,7 @@ namespace TorreLor.View.Property
         {
             try
             {
-                if (vm.Property.VideoTourLinkType == VideoLinkTypeEnum.Youtube)
+                if (vm.Property.VideoTourLinkType == VideoTourLinkType.YouTubeVideo)
                 {
                     // The player options are appended with "?", so the stored YouTube link is
                     // expected to carry no query string of its own.

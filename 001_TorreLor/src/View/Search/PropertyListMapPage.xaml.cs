@@ -188,7 +188,7 @@ namespace TorreLor.View.Search
             {
                 if (property == null) { return; }
 
-                var page = new Property.PropertyPage(property);
+                var page = new Property.PropertyPage(property, null, null);
                 if (page == null) { return; }
                 page.Title = property.Address;
 

@@ -1,7 +1,4 @@
 using System.Resources;
-using TorreLor.Api;
-using TorreLor.Constants;
-using TorreLor.CoreClasses;
 using TorreLor.Helpers;
 using TorreLor.Model;
 using TorreLor.ViewModel.Search;

@@ -25,6 +25,7 @@ namespace TorreLor.ViewModel.Applications
         private string userAppLastUpdated;
         private bool showLastUpdated;
         private bool noteVisible;
+        private Color statusColor;
 
         public bool IsLoading
         {

@@ -5,6 +5,7 @@ using System.Net.Http;
 using Xamarin.Forms;
 
 using TorreLor.Model;
+using TorreLor.Extensions;
 
 namespace TorreLor.ViewModel.Inspections
 {

@@ -97,9 +97,10 @@ namespace TorreLor.ViewModel.Inspections
                     return;
                 }
 
-                // The sort runs on the backing field and raises no InspectionsList notification,
-                // so the view only sees the order if it reads the list after this.
+                // The list is filled and sorted on the backing field, and the view is told once it
+                // is complete.
                 this.inspectionsList.Sort((x, y) => x.InspDetail.StartDayTimeUTC.CompareTo(y.InspDetail.StartDayTimeUTC));
+                this.NotifyPropertyChanged(nameof(InspectionsList));
             }
             catch (Exception ex)
             {

@@ -9,7 +9,6 @@ namespace TorreLor.ViewModel.Inspections
     using Extensions;
     using Model;
     using Services;
-    using Services.Interfaces;
     using View;
 
     /// <summary>

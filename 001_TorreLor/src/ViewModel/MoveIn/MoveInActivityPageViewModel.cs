@@ -1,5 +1,4 @@
 using TorreLor.Model;
-using TorreLor.Resources;
 using TorreLor.Services;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using TorreLor.Model;
 using TorreLor.Services;
 using TorreLor.View.MoveIn;
-using TorreLor.Common;
 
 namespace TorreLor.ViewModel.MoveIn
 {
@@ -620,7 +619,7 @@ namespace TorreLor.ViewModel.MoveIn
             MMIRequestSubmission requestSubmission = SetSubmitData();
             if (selectedPlans.Exists(plan => plan.PlanSettings.ShowEnergisation))
 			{
-				if (requestRetrieval.ConnectionDetails.ElectricityDetails.EnergisationStatus != MMIConsumerEnergisationStatus.Empty && IsElectricityOn.Equals("Yes"))
+				if (requestRetrieval.ConnectionDetails.ElectricityDetails.EnergisationStatus != MMIEnergisationStatus.Empty && IsElectricityOn.Equals("Yes"))
 				{
 					if (Disconnections)
 						await NavigationService.NavigateTo(new MoveInDisconnectAddrPage(moveInData, requestRetrieval, selectedPlans, requestSubmission));

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using TorreLor.Helpers;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.Services.APIServices;
-using TorreLor.Services.Constants;
-using TorreLor.Services.DAO;
 using TorreLor.View.MoveIn;
 using Xamarin.Forms;
 

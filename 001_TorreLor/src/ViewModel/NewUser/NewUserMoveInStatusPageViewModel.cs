@@ -1,11 +1,8 @@
 using System;
 using TorreLor.Model;
 using Xamarin.Forms;
-using TorreLor.View.Authentication;
-using TorreLor.Validator;
 using TorreLor.Extensions;
 using TorreLor.Services;
-using TorreLor.Anon.Model;
 using TorreLor.View;
 
 namespace TorreLor.ViewModel.NewUser

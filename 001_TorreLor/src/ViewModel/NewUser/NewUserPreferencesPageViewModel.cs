@@ -336,10 +336,10 @@ namespace TorreLor.ViewModel.NewUser
         {
             MoveInWithList = new List<ViewWrapper<MoveInWith>>
             {
-                new ViewWrapper<MoveInWith>(select: MoveInWith.Single, title: MoveInWith.Single.GetDisplayString()),
-                new ViewWrapper<MoveInWith>(select: MoveInWith.Couple, title: MoveInWith.Couple.GetDisplayString()),
-                new ViewWrapper<MoveInWith>(select: MoveInWith.Friends, title: MoveInWith.Friends.GetDisplayString()),
-                new ViewWrapper<MoveInWith>(select: MoveInWith.Family, title: MoveInWith.Family.GetDisplayString()),
+                new ViewWrapper<MoveInWith>(obj: MoveInWith.Single, display: MoveInWith.Single.GetDisplayString()),
+                new ViewWrapper<MoveInWith>(obj: MoveInWith.Couple, display: MoveInWith.Couple.GetDisplayString()),
+                new ViewWrapper<MoveInWith>(obj: MoveInWith.Friends, display: MoveInWith.Friends.GetDisplayString()),
+                new ViewWrapper<MoveInWith>(obj: MoveInWith.Family, display: MoveInWith.Family.GetDisplayString()),
             };
         }
     }

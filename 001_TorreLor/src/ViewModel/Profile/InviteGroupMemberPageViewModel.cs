@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using TorreLor.Extensions;
 using TorreLor.Model;
 using TorreLor.Services;
-using TorreLor.Styles;
 using TorreLor.View.Profile;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Pages;

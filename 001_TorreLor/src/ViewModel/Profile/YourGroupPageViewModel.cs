@@ -9,10 +9,8 @@ using TorreLor.Model;
 using TorreLor.Services;
 using TorreLor.View;
 using TorreLor.View.NewUser;
-using TorreLor.View.Picker;
 using TorreLor.View.Profile;
 using TorreLor.ViewModel.NewUser;
-using TorreLor.ViewModel.Picker;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 

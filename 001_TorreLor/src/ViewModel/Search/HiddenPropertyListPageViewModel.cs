@@ -1,3 +1,4 @@
+using MvvmHelpers;
 using System;
 using System.Linq;
 using TorreLor.Extensions;

@@ -68,7 +68,7 @@ namespace TorreLor.View.ContentViews.PropertyActivity
             propertyChanged: OnPropertyChanged);
 
         public static readonly BindableProperty GroupCountProperty = BindableProperty.Create(
-            nameof(GroupCount), typeof(int), typeof(PropertyModel), 0,
+            nameof(GroupCount), typeof(int), typeof(ApplicationActivityView), 0,
             BindingMode.OneWay,
             propertyChanged: OnPropertyChanged);
         

@@ -12,18 +12,18 @@ namespace TorreLor.View.ContentViews.PropertyActivity
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InactiveEnquiryActivityView : ContentView
     {
-        public static readonly BindableProperty StatusNameProperty = BindableProperty.Create(propertyName: nameof(StatusName), returnType: typeof(string), bindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null);
+        public static readonly BindableProperty StatusNameProperty = BindableProperty.Create(propertyName: nameof(StatusName), returnType: typeof(string), defaultBindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null);
         
-        public static readonly BindableProperty TimeSinceProperty = BindableProperty.Create(propertyName: nameof(TimeSince), returnType: typeof(string), bindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null);
+        public static readonly BindableProperty TimeSinceProperty = BindableProperty.Create(propertyName: nameof(TimeSince), returnType: typeof(string), defaultBindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null);
 
         /// <summary>
         /// Property, Initials, UserID and GroupCount all rebuild the view on change; StatusName and
         /// TimeSince do not, so set them before these or they stay stale.
         /// </summary>
-        public static readonly BindableProperty PropertyProperty = BindableProperty.Create(propertyName: nameof(Property), returnType: typeof(PropertyModel), bindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
-        public static readonly BindableProperty InitialsProperty = BindableProperty.Create(propertyName: nameof(Initials), returnType: typeof(string), bindingMode: BindingMode.OneWay, defaultValue: "", declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
-        public static readonly BindableProperty UserIDProperty = BindableProperty.Create(propertyName: nameof(UserID), returnType: typeof(Guid), bindingMode: BindingMode.OneWay, defaultValue: Guid.Empty, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
-        public static readonly BindableProperty GroupCountProperty = BindableProperty.Create(propertyName: nameof(GroupCount), returnType: typeof(int), bindingMode: BindingMode.OneWay, defaultValue: 0, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
+        public static readonly BindableProperty PropertyProperty = BindableProperty.Create(propertyName: nameof(Property), returnType: typeof(PropertyModel), defaultBindingMode: BindingMode.OneWay, defaultValue: null, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
+        public static readonly BindableProperty InitialsProperty = BindableProperty.Create(propertyName: nameof(Initials), returnType: typeof(string), defaultBindingMode: BindingMode.OneWay, defaultValue: "", declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
+        public static readonly BindableProperty UserIDProperty = BindableProperty.Create(propertyName: nameof(UserID), returnType: typeof(Guid), defaultBindingMode: BindingMode.OneWay, defaultValue: Guid.Empty, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
+        public static readonly BindableProperty GroupCountProperty = BindableProperty.Create(propertyName: nameof(GroupCount), returnType: typeof(int), defaultBindingMode: BindingMode.OneWay, defaultValue: 0, declaringType: typeof(InactiveEnquiryActivityView), validateValue: null, propertyChanged: OnPropertyChanged);
 
         public int GroupCount
         {

@@ -11,7 +11,7 @@ namespace TorreLor.View.ContentViews.PropertyActivity
     public partial class PendingRatingActivityView : ContentView
     {
         public static readonly BindableProperty InitialsProperty =
-            BindableProperty.Create(nameof(Initials), typeof(string), typeof(ROLEventActivityView), string.Empty,
+            BindableProperty.Create(nameof(Initials), typeof(string), typeof(PendingRatingActivityView), string.Empty,
                 defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnPropertyActivityChanged);
 
         public int GroupCount
@@ -124,7 +124,7 @@ namespace TorreLor.View.ContentViews.PropertyActivity
                 defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnPropertyActivityChanged);
 
         public static readonly BindableProperty GroupCountProperty =
-            BindableProperty.Create(nameof(GroupCount), typeof(int), typeof(PropertyActivityItemModel), 0,
+            BindableProperty.Create(nameof(GroupCount), typeof(int), typeof(PendingRatingActivityView), 0,
                 defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnPropertyActivityChanged);
     }
 }

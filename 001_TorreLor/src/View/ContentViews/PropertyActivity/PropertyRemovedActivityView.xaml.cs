@@ -11,9 +11,9 @@ namespace TorreLor.View.ContentViews.PropertyActivity
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PropertyRemovedActivityView : ContentView
     {
-        public static readonly BindableProperty InitialsProperty = BindableProperty.Create(nameof(Initials), typeof(string), typeof(ROLEventActivityView), "",propertyChanged: OnPropertyActivityChanged);
-        public static readonly BindableProperty GroupCountProperty = BindableProperty.Create(nameof(GroupCount), typeof(int), typeof(ROLEventActivityView), 0, propertyChanged: OnPropertyActivityChanged);
-        public static readonly BindableProperty UserIDProperty = BindableProperty.Create(nameof(UserID), typeof(Guid), typeof(ROLEventActivityView), Guid.Empty, propertyChanged: OnPropertyActivityChanged);
+        public static readonly BindableProperty InitialsProperty = BindableProperty.Create(nameof(Initials), typeof(string), typeof(PropertyRemovedActivityView), "",propertyChanged: OnPropertyActivityChanged);
+        public static readonly BindableProperty GroupCountProperty = BindableProperty.Create(nameof(GroupCount), typeof(int), typeof(PropertyRemovedActivityView), 0, propertyChanged: OnPropertyActivityChanged);
+        public static readonly BindableProperty UserIDProperty = BindableProperty.Create(nameof(UserID), typeof(Guid), typeof(PropertyRemovedActivityView), Guid.Empty, propertyChanged: OnPropertyActivityChanged);
         public static readonly BindableProperty PropertyActivityProperty = BindableProperty.Create(nameof(PropertyActivity), typeof(PropertyActivityItemModel),typeof(PropertyRemovedActivityView), null, propertyChanged: OnPropertyActivityChanged);
 
         public PropertyActivityItemModel PropertyActivity

@@ -2,15 +2,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using TorreLor.View.Controls;
 using TorreLor.Services;
-using TorreLor.Api;
 using TorreLor.Model;
 using TorreLor.ViewModel;
-using TorreLor.View.ContentPages;
-using TorreLor.View.ContentPages.Property;
 using Xamarin.CommunityToolkit.Extensions;
-using TorreLor.View.Controls.Popups;
 using TorreLor.Extensions;
 using TorreLor.CustomRenderers;
 using Plugin.FacebookClient;

@@ -1,0 +1,23 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace TorreLor.Converters
+{
+    /// <summary>
+    /// True when the bound list does not contain the parameter; the inverse of ListToBoolConverter.
+    /// </summary>
+    public class InverseListToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is IList list && list.Contains(parameter));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
