@@ -11,6 +11,8 @@ using Xamarin.Forms;
 
 namespace TorreLor.Host
 {
+    using View = Xamarin.Forms.View;   // TorreLor.View is a namespace of the app
+
     /// <summary>One numbered thing a person can touch. Kind tells which commands apply.</summary>
     public sealed class Target
     {

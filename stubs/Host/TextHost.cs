@@ -17,6 +17,8 @@ using Xamarin.Forms.Internals;
 
 namespace TorreLor.Host
 {
+    using View = Xamarin.Forms.View;   // TorreLor.View is a namespace of the app
+
     public sealed class TextHost : IDisposable
     {
         public const string Help = "commands: tap N | type N text | pick N index|yyyy-MM-dd|HH:mm|value | toggle N | back | answer text | go N url | link URL | push key=value ... | wait | quit";

@@ -14,7 +14,8 @@ namespace TorreLor.Model
 
         public static readonly int[] PriceOptions = { 0, 100, 150, 200, 250, 300, 350, 400, 450, 500, 600, 700, 800, 900, 1000, 1250, 1500, 2000, 3000 };
 
-        public static readonly int[] CountOptions = { 0, 1, 2, 3, 4, 5 };
+        /// <summary>The first option means any; the last, 11, means no upper limit.</summary>
+        public static readonly int[] CountOptions = { 0, 1, 2, 3, 4, 5, 11 };
 
         /// <summary>English country name to its ISO 3166 code.</summary>
         public static readonly Dictionary<string, string> IsoCountryCode = new Dictionary<string, string>
