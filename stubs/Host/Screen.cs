@@ -75,7 +75,8 @@ namespace TorreLor.Host
                 s.Line($"== {leaf.GetType().Name} \"{leaf.Title}\"" + (leaf.IsBusy ? " (busy)" : ""));
                 foreach (var page in chain)
                 {
-                    if (page is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(nav.CurrentPage))
+                    if (page is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(nav.CurrentPage)
+                        && NavigationPage.GetHasNavigationBar(nav.CurrentPage))
                         s.Add(new Target { Kind = "back", Subject = nav, Text = "[back]" });
                     if (page is FlyoutPage fp && !fp.IsPresented)
                         s.Add(new Target { Kind = "flyout", Subject = fp, Text = "[menu] " + fp.Flyout?.Title });
@@ -84,8 +85,8 @@ namespace TorreLor.Host
                             s.Add(new Target { Kind = "tab", Subject = child, Owner = tp, Text = $"[tab] {child.Title}{(child == tp.CurrentPage ? " (current)" : "")}" });
                 }
                 foreach (var page in chain.AsEnumerable().Reverse())
-                    foreach (var item in page.ToolbarItems.Where(t => t.IsEnabled || true))
-                        s.Add(new Target { Kind = "toolbar", Subject = item, Text = "[toolbar] " + MenuText(item) });
+                    foreach (var item in page.ToolbarItems)
+                        s.Add(new Target { Kind = "toolbar", Subject = item, Text = "[toolbar] " + MenuText(item) + (item.IsEnabled ? "" : " (disabled)") });
                 var titleView = NavigationPage.GetTitleView(leaf);
                 if (titleView != null) s.Walk(titleView, false);
                 s.Walk(leaf, false);
@@ -142,17 +143,17 @@ namespace TorreLor.Host
                     Add(new Target { Kind = "button", Subject = imageButton, Text = "[tap] " + ImageName(imageButton.Source, imageButton) + disabled });
                     return;
                 case Entry entry:
-                    Add(new Target { Kind = "entry", Subject = entry, Text = $"[entry] {entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{disabled}" });
+                    Add(new Target { Kind = "entry", Subject = entry, Text = $"[entry] {Prefix(entry.Placeholder)}{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{disabled}" });
                     return;
                 case Editor editor:
-                    Add(new Target { Kind = "editor", Subject = editor, Text = $"[editor] {editor.Placeholder}: {OneLine(editor.Text)}{disabled}" });
+                    Add(new Target { Kind = "editor", Subject = editor, Text = $"[editor] {Prefix(editor.Placeholder)}{OneLine(editor.Text)}{disabled}" });
                     return;
                 case SearchBar search:
-                    Add(new Target { Kind = "search", Subject = search, Text = $"[search] {search.Placeholder}: {search.Text}{disabled}" });
+                    Add(new Target { Kind = "search", Subject = search, Text = $"[search] {Prefix(search.Placeholder)}{search.Text}{disabled}" });
                     return;
                 case Picker picker:
                     var count = picker.Items?.Count ?? 0;
-                    Add(new Target { Kind = "picker", Subject = picker, Text = $"[picker] {picker.Title}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < count ? picker.Items[picker.SelectedIndex] : "")} ({count} items){disabled}" });
+                    Add(new Target { Kind = "picker", Subject = picker, Text = $"[picker] {Prefix(picker.Title)}{(picker.SelectedIndex >= 0 && picker.SelectedIndex < count ? picker.Items[picker.SelectedIndex] : "")} ({count} items){disabled}" });
                     return;
                 case DatePicker date:
                     Add(new Target { Kind = "date", Subject = date, Text = $"[date] {date.Date:yyyy-MM-dd}{disabled}" });
@@ -195,6 +196,8 @@ namespace TorreLor.Host
                         Add(new Target { Kind = "action", Subject = item, Text = "[swipe] " + MenuText(item) });
                     break;
             }
+            if (taps.Length > 0 && (e is Layout || e is ContentView) && !ShowsAnything(e))
+                return;   // an empty container has no size on the phone: nothing to tap
             if (taps.Length > 0)
             {
                 var summary = Summary(e);
@@ -243,10 +246,10 @@ namespace TorreLor.Host
             switch (cell)
             {
                 case SwitchCell sc:
-                    Add(new Target { Kind = "switch", Subject = sc, Text = $"[switch] {sc.Text}: {(sc.On ? "on" : "off")}{disabled}" });
+                    Add(new Target { Kind = "switch", Subject = sc, Text = $"[switch] {Prefix(sc.Text)}{(sc.On ? "on" : "off")}{disabled}" });
                     break;
                 case EntryCell ec:
-                    Add(new Target { Kind = "entry", Subject = ec, Text = $"[entry] {ec.Label} {ec.Placeholder}: {ec.Text}{disabled}" });
+                    Add(new Target { Kind = "entry", Subject = ec, Text = $"[entry] {Prefix((ec.Label + " " + ec.Placeholder).Trim())}{ec.Text}{disabled}" });
                     break;
                 case ViewCell vc when Hidden(vc.View):
                     break;
@@ -380,6 +383,10 @@ namespace TorreLor.Host
             return content;
         }
 
+        static bool ShowsAnything(Element e) =>
+            !Hidden(e) && (!(e is Layout || e is ContentView || e is ScrollView) || e is VisualElement v && (v.HeightRequest > 0 || v.BackgroundColor != Color.Default && v.BackgroundColor.A > 0)
+                || e.LogicalChildren.Any(ShowsAnything));
+
         /// <summary>The visible text inside an element, joined with " | ".</summary>
         public static string Summary(Element e)
         {
@@ -393,6 +400,7 @@ namespace TorreLor.Host
                     case Button b: parts.Add(b.Text); return;
                     case Entry en: parts.Add(en.Text ?? en.Placeholder); return;
                     case ListView _: case ItemsView _: return;
+                    case View image when SourceOf(image) is ImageSource source && !source.IsEmpty: parts.Add($"({ImageName(source, image)})"); return;
                 }
                 foreach (var c in x.LogicalChildren) Collect(c);
             }
@@ -408,6 +416,8 @@ namespace TorreLor.Host
             if (label.TextType == TextType.Html && text != null) text = Regex.Replace(text, "<[^>]+>", " ");
             return OneLine(text);
         }
+
+        static string Prefix(string label) => string.IsNullOrWhiteSpace(label) ? "" : OneLine(label) + ": ";
 
         static string OneLine(string s) => s == null ? "" : Regex.Replace(s.Trim(), @"\s*\r?\n\s*", " / ");
 

@@ -27,6 +27,8 @@ namespace TorreLor.Host
         readonly List<object> dialogs = new List<object>();          // AlertArguments, ActionSheetArguments, PromptArguments, oldest first
         readonly HashSet<Page> appeared = new HashSet<Page>();
         readonly Dictionary<WebView, string> loaded = new Dictionary<WebView, string>();
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object> focusable = new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object>();
+        VisualElement openPicker;   // a picker, date or time picker whose dialog is open (its Focus() was called)
         Screen screen = new Screen();
 
         TextHost() { }
@@ -167,6 +169,9 @@ namespace TorreLor.Host
             return output.Append(screen).ToString();
         }
 
+        /// <summary>The number of the first item on the last screen whose line contains text (e.g. "[button] Log in"); 0 if none.</summary>
+        public int NumberOf(string text) => screen.Targets.FirstOrDefault(t => t.Text.Contains(text, StringComparison.OrdinalIgnoreCase))?.Number ?? 0;
+
         /// <summary>Runs f on the main loop (to look at or change app state from a test).</summary>
         public T Invoke<T>(Func<T> f) => Loop.Invoke(f);
 
@@ -186,7 +191,7 @@ namespace TorreLor.Host
                 var idle = Loop.IdleMilliseconds;
                 if (idle < idleMs) continue;
                 bool waitingForDialog;
-                lock (dialogs) waitingForDialog = dialogs.Count > 0;
+                lock (dialogs) waitingForDialog = dialogs.Count > 0 || openPicker != null;
                 if (Loop.AsyncVoidInFlight > 0 && !waitingForDialog && idle < graceMs) continue;
                 return;
             }
@@ -220,7 +225,7 @@ namespace TorreLor.Host
                     changed = true;
                 }
                 if (changed) return true;
-                var leaf = visible.Count > 0 ? visible[visible.Count - 1] : null;
+                foreach (var page in visible) HookFocus(page);
                 foreach (var web in visible.SelectMany(Screen.WebViews).ToList())
                 {
                     var url = web.Source is UrlWebViewSource u ? u.Url : web.Source is HtmlWebViewSource h ? "html:" + h.GetHashCode() : null;
@@ -235,6 +240,26 @@ namespace TorreLor.Host
             }
             catch (Exception e) { Report(e); }
             return changed;
+        }
+
+        /// <summary>
+        /// Renderers answer Focus(): the view gets focus, and a picker, date or time picker opens its dialog
+        /// (shown as "!! picker ..." until answered). Hidden pickers opened from a tap are common.
+        /// </summary>
+        void HookFocus(Element e)
+        {
+            if (e is VisualElement v && !focusable.TryGetValue(v, out _))
+            {
+                focusable.Add(v, null);
+                v.FocusChangeRequested += (sender, args) =>
+                {
+                    args.Result = true;
+                    Focus(v, args.Focus);
+                    if (v is Picker || v is DatePicker || v is TimePicker)
+                        openPicker = args.Focus ? v : openPicker == v ? null : openPicker;
+                };
+            }
+            foreach (var child in e.LogicalChildren.ToList()) HookFocus(child);
         }
 
         static IEnumerable<Page> AllPages(Application app)
@@ -269,7 +294,13 @@ namespace TorreLor.Host
                     ActionSheetArguments s => $"!! sheet \"{s.Title}\" [{string.Join(", ", (s.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { s.Destruction, s.Cancel }).Where(b => b != null))}]",
                     PromptArguments p => $"!! prompt \"{p.Title}\" {p.Message} ({p.Placeholder}) [{p.Accept}, {p.Cancel}]",
                     _ => "",
-                }).ToList();
+                }).Concat(new[] { openPicker switch
+                {
+                    Picker p => $"!! picker \"{p.Title}\" [{string.Join(", ", p.Items.Select((item, i) => $"{i} {item}"))}]",
+                    DatePicker d => $"!! date picker {d.Date:yyyy-MM-dd} (answer yyyy-MM-dd, {d.MinimumDate:yyyy-MM-dd}..{d.MaximumDate:yyyy-MM-dd})",
+                    TimePicker t => $"!! time picker {t.Time:hh\\:mm} (answer HH:mm)",
+                    _ => null,
+                } }).Where(line => line != null).ToList();
         }
 
         // ---- commands (run on the main loop) ----
@@ -292,7 +323,7 @@ namespace TorreLor.Host
                     App.SendOnAppLinkRequestReceived(uri);
                     return null;
                 case "push": AppWiring.Push(ParsePairs(rest)); return null;
-                case "wait": case "": return null;
+                case "wait": case "": case "quit": return null;
                 default: return Help;
             }
         }
@@ -429,6 +460,26 @@ namespace TorreLor.Host
         /// <summary>The phone's back key: a popup first, then the top modal page, then the navigation stack (each page may refuse through OnBackButtonPressed).</summary>
         string Back()
         {
+            object dialog;
+            lock (dialogs) dialog = dialogs.LastOrDefault();
+            if (dialog != null)
+            {
+                switch (dialog)
+                {
+                    case AlertArguments a: a.SetResult(false); break;
+                    case ActionSheetArguments s: s.SetResult(s.Cancel); break;
+                    case PromptArguments p: p.SetResult(null); break;
+                }
+                lock (dialogs) dialogs.Remove(dialog);
+                return null;
+            }
+            if (openPicker != null)
+            {
+                var picker = openPicker;
+                openPicker = null;
+                Focus(picker, false);
+                return null;
+            }
             var popups = AppWiring.Popups();
             if (popups.Count > 0)
             {
@@ -456,9 +507,23 @@ namespace TorreLor.Host
             object dialog;
             lock (dialogs)
             {
-                if (dialogs.Count == 0) return "!! no alert, sheet or prompt is open";
-                dialog = dialogs[dialogs.Count - 1];
+                dialog = dialogs.LastOrDefault();
             }
+            if (dialog == null && openPicker != null)
+            {
+                var picker = openPicker;
+                var target = new Target { Subject = picker, Kind = "picker" };
+                if (picker is Picker p && !int.TryParse(text, out _))
+                {
+                    var index = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
+                    if (index < 0) return "!! the picker's items are: " + string.Join(", ", p.Items);
+                    text = index.ToString(CultureInfo.InvariantCulture);
+                }
+                var reply = Pick(target, text);
+                if (reply == null) openPicker = null;
+                return reply;
+            }
+            if (dialog == null) return "!! no alert, sheet, prompt or picker is open";
             bool Is(string button) => button != null && string.Equals(button, text, StringComparison.OrdinalIgnoreCase);
             switch (dialog)
             {
