@@ -24,6 +24,8 @@ namespace TorreLor.Host
         public static void Configure(string apiBaseUrl)
         {
             Globals.APIBaseURL = apiBaseUrl;
+            Globals.MapsAPIBaseURL = apiBaseUrl;                                   // places and geocoding
+            Environment.SetEnvironmentVariable("TORRELOR_PLACES_URL", apiBaseUrl); // the places search bar
             DependencyService.Register<IStatusBar, StatusBarStandIn>();
             DependencyService.Register<IPhoneService, PhoneStandIn>();
             DependencyService.Register<IPlatformIntegrityService, IntegrityStandIn>();

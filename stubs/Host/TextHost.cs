@@ -107,12 +107,12 @@ namespace TorreLor.Host
         }
 
         /// <summary>
-        /// The back end: when no --api URL is given, the host would start stubs/Api in this process here.
-        /// stubs/Api does not exist yet, so this only answers its default address.
+        /// The back end: when no --api URL is given, the host starts stubs/Api in this process on its
+        /// default address.
         /// </summary>
         static string StartApi()
         {
-            return "http://127.0.0.1:45455/";
+            return TorreLor.Api.ApiServer.BaseUrl(TorreLor.Api.ApiServer.Start("http://127.0.0.1:45455/"));
         }
 
         void Subscribe()
