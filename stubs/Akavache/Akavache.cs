@@ -44,10 +44,12 @@ namespace Akavache
             {
                 lock (Gate)
                 {
-                    if (userAccount == null)
+                    // The file follows the data folder, which a host may set (XDG_DATA_HOME) for each run.
+                    var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TorreLor");
+                    var file = Path.Combine(root, applicationName, "useraccount.json");
+                    if (userAccount == null || userAccount.FilePath != file)
                     {
-                        var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TorreLor");
-                        userAccount = new JsonFileBlobCache(Path.Combine(root, applicationName, "useraccount.json"));
+                        userAccount = new JsonFileBlobCache(file);
                     }
 
                     return userAccount;
@@ -137,6 +139,7 @@ namespace Akavache
 
         private readonly object gate = new object();
         private readonly string path;
+        internal string FilePath => path;
         private readonly Dictionary<string, Entry> entries = new Dictionary<string, Entry>(StringComparer.Ordinal);
         private long nextOrder;
 

@@ -32,6 +32,14 @@ namespace TorreLor.Api
     public enum TenantAppPlatform { Android, iOS, Web }
     public enum MobileCodeRequestResponse { Denied, NotAuthenticated, UpdateRequired, CodeSent }
     public enum FENLATIAProfileSubscriptionType { Free = 0, Rewards = 10, Plus = 20, Pro = 40, Ultimate = 50 }
+    public enum ApplicationExternalStatus { Unknown = 0, Received, Processing, Approved, Accepted, Withdrawn, Declined }
+    public enum AppStatusGroup { Received = 1, Processing = 2, Paid = 3, Unsuccessful = 4, Withdrawn = 5 }
+    public enum ApplicationCategory { ApplicationFile = 11 }
+    public enum PropertyActivityItemType
+    {
+        NewProperty = 1, Shortlisted, ROLEvent, PendingRating, ApplicationUpdate, PropertyRemoved, MoveIn,
+        EnquiryInactivated, EnquiryUnsubscribed, AgentContacted, ApplicationAck, ApplicationReceived, ApplicationStatusUpdate
+    }
 
     [Flags]
     public enum FENLATIAProfileSubscriptionInclusions
@@ -345,6 +353,249 @@ namespace TorreLor.Api
         public bool Removed { get; set; }
     }
 
+    // ---- applications and activity ----
+    public class ApplicationModel
+    {
+        public int ID { get; set; }
+        public int PropertyID { get; set; }
+        public int ApplicationID { get; set; }
+        public string ApplicationIDPrefix { get; set; }
+        public DateTime DateCreatedUTC { get; set; }
+        public int StatusID { get; set; }
+        public int StatusRequiredID { get; set; }
+        public DateTime StatusDateUTC { get; set; }
+        public string RentOnApp { get; set; }
+        public string ApplicantList { get; set; }
+        public bool IsCurrentStatus { get; set; }
+        public bool HasChanged { get; set; }
+        public string StatusMessage { get; set; }
+        public ApplicationExternalStatus ExternalStatus { get; set; }
+    }
+
+    public class ApplicationData
+    {
+        public ApplicationModel AppDetail { get; set; }
+        public PropertyModel PropDetail { get; set; }
+    }
+
+    public class ApplicationFile
+    {
+        public int ID { get; set; }
+        public Guid ProspectGUID { get; set; }
+        public ApplicationCategory Category { get; set; }
+        public int Type { get; set; }
+        public string FileName { get; set; }
+        public string FileURL { get; set; }
+        public bool IsEncrypted { get; set; }
+        public DateTime DateAddedUTC { get; set; }
+        public DateTime LastUpdatedUTC { get; set; }
+        public byte[] FileByteArray { get; set; }
+        public string AddedBy { get; set; }
+        public double SizeInBytes { get; set; }
+        public string Title { get; set; }
+    }
+
+    public class PropertyActivityItemModel
+    {
+        public int ID { get; set; }
+        public Guid UserID { get; set; }
+        public string Initials { get; set; }
+        public int GroupCount { get; set; }
+        public PropertyActivityItemType ActivityType { get; set; }
+        public int ActivityID { get; set; }
+        public int StatusID { get; set; }
+        public int PropertyID { get; set; }
+        public PropertyModel PropDetail { get; set; }
+        public string StatusName { get; set; }
+        public string EmailSubject { get; set; }
+        public string EmailBody { get; set; }
+        public DateTime EventDate { get; set; } = Epoch.Value;
+        public DateTime DateAddedUTC { get; set; }
+        public bool Viewed { get; set; }
+        public string PropertyActivityItemJSON { get; set; }
+        public bool IsPropertySetAsDeleted { get; set; }
+    }
+
+    // ---- inspections, bookings, enquiries, organise, pre-qualification (InspectionRoutes) ----
+    // Times as the user's phone shows them ("local") are strings without a zone (yyyy-MM-ddTHH:mm:ss), as the app reads them.
+    public enum RequestType { None = 0, Register = 10, Change = 11, Cancel = 12, NotSuitable = 21, AdviseWhenTimes = 22, ChangeEnquiry = 31, CancelEnquiry = 32 }
+    public enum ResponseStatus { Ok = 1, TimeNoLongerAvailable = 11, AlreadyRegistered = 12, TimesNowAvailable = 13, ActiveEnquiry = 14, InvalidFirstLastName = 31, InvalidEmail = 32, InvalidMobile = 33, InvalidEnquiryID = 35, InvalidRequestData = 41, PropertyNotListed = 42 }
+    public enum InspectionStatus { None = 0, NewEnquiry = 10, TimesNotSuitable = 425, ConfirmedWeb = 428, Registered = 430, RemindedSMSReply = 434, ConfirmedSMSReply = 436, ChangedProspect = 440, CancelInspection = 1000, CancelledProspect = 1010, Unsubscribed = 1050 }
+    public enum PrequalQuestionType { Unknown = 0, TextSingleLine = 1, TextMultiline = 2, Dropdown = 3, Datepicker = 4, Checkbox = 5, CheckboxList = 6 }
+
+    public class BookingRequest
+    {
+        public RequestType RequestType { get; set; }
+        public int PropertyID { get; set; }
+        public int EnquiryID { get; set; }
+        public int InspectionID { get; set; }
+        public string Message { get; set; }
+        public DateTime InspectionDateTimeUTC { get; set; } = Epoch.Value;
+    }
+
+    public class InspectionTimeModel
+    {
+        public int InspectionID { get; set; }
+        public int StaffID { get; set; }
+        public int Duration { get; set; }
+        public DateTime StartDayTimeUTC { get; set; }
+        public string StartDayTime { get; set; }
+        public bool Available { get; set; }
+    }
+
+    public class AvailableDayModel
+    {
+        public DateTime AvailableDayUTC { get; set; }
+        public string AvailableDay { get; set; }
+        public List<InspectionTimeModel> AvailableTimes { get; set; } = new List<InspectionTimeModel>();
+    }
+
+    public class BookingResponse
+    {
+        public ResponseStatus Status { get; set; }
+        public int PropertyID { get; set; }
+        public int EnquiryID { get; set; }
+        public int InspectionID { get; set; }
+        public InspectionStatus InspectionStatus { get; set; }
+        public string InspectionDateTime { get; set; }
+        public DateTime InspectionDateTimeUTC { get; set; } = Epoch.Value;
+        public List<AvailableDayModel> AvailableDays { get; set; } = new List<AvailableDayModel>();
+    }
+
+    public class InspectionModel
+    {
+        public int ID { get; set; }
+        public int PropertyID { get; set; }
+        public int Duration { get; set; }
+        public int EnquiryID { get; set; }
+        public bool IsCancelled { get; set; }
+        public InspectionStatus EnquiryInspectionStatus { get; set; }
+        public DateTime StartDayTimeUTC { get; set; } = Epoch.Value;
+        public string StartDayTime { get; set; }
+        public Guid UserID { get; set; }
+        public string Initials { get; set; }
+        public string EnquirySource { get; set; }
+    }
+
+    public class InspectionData
+    {
+        public InspectionModel InspDetail { get; set; } = new InspectionModel();
+        public PropertyModel PropDetail { get; set; } = new PropertyModel();
+    }
+
+    public class EnquiryModel
+    {
+        public int ID { get; set; }
+        public int ProspectID { get; set; }
+        public int ActiveState { get; set; }
+        public int PropertyID { get; set; }
+        public int InspectionID { get; set; }
+        public int InspectionStatusID { get; set; }
+        public DateTime EnquiryDateUTC { get; set; }
+        public string Message { get; set; }
+        public DateTime RegisteredTimeUTC { get; set; } = Epoch.Value;
+    }
+
+    public class EnquiryData
+    {
+        public EnquiryModel EnqDetail { get; set; } = new EnquiryModel();
+        public PropertyModel PropDetail { get; set; } = new PropertyModel();
+        public InspectionModel InspDetail { get; set; } = new InspectionModel();
+    }
+
+    public class OrganiseInspectionTimeModel
+    {
+        public int InspectionID { get; set; }
+        public int StaffID { get; set; }
+        public int Duration { get; set; }
+        public string StartTime { get; set; }
+        public string EndTime { get; set; }
+        public DateTime StartDayTimeUTC { get; set; }
+        public bool Available { get; set; }
+    }
+
+    public class PropertyTravelTime
+    {
+        public int PropertyID { get; set; }
+        public int TimeToProperty { get; set; }
+    }
+
+    /// <summary>AllInspectionTimes is keyed by the local date (yyyy-MM-ddT00:00:00).</summary>
+    public class OrganisePropertyModel
+    {
+        public PropertyModel PropDetail { get; set; } = new PropertyModel();
+        public Dictionary<string, List<OrganiseInspectionTimeModel>> AllInspectionTimes { get; set; } = new Dictionary<string, List<OrganiseInspectionTimeModel>>();
+        public List<PropertyTravelTime> TravelTimes { get; set; } = new List<PropertyTravelTime>();
+        public string SelectedDateTimeString { get; set; } = string.Empty;
+        public InspectionStatus EnquiryInspectionStatusID { get; set; }
+        public int EnquiryID { get; set; }
+        public bool Available { get; set; }
+        public DateTime SelectedDateTimeUTC { get; set; } = Epoch.Value;
+    }
+
+    public class OrganiseDataModel
+    {
+        public List<OrganisePropertyModel> Properties { get; set; } = new List<OrganisePropertyModel>();
+        public List<InspectionData> Inspections { get; set; } = new List<InspectionData>();
+    }
+
+    public class PreQualificationQuestionSettings
+    {
+        public int QuestionID { get; set; }
+        public int SettingType { get; set; } = 1;
+        public Guid AgentID { get; set; }
+        public int PageNumber { get; set; } = 1;
+        public int SortOrder { get; set; }
+        public bool IsMandatory { get; set; }
+        public string RequiredAnswer { get; set; } = "";
+        public bool IsEnabled { get; set; } = true;
+    }
+
+    public class PreQualificationAnswer
+    {
+        public Guid AgentID { get; set; }
+        public int QuestionID { get; set; }
+        public int ProspectID { get; set; }
+        public string Answer { get; set; } = "";
+        public DateTime LastUpdatedUTC { get; set; } = Epoch.Value;
+    }
+
+    /// <summary>Answer comes before QuestionType: the app reads Answer when QuestionType is set.</summary>
+    public class PreQualificationQuestion
+    {
+        public int QuestionID { get; set; }
+        public string DisplayText { get; set; } = "";
+        public string QuestionOptions { get; set; } = "";
+        public bool QuestionEnabled { get; set; } = true;
+        public PreQualificationQuestionSettings QuestionSettings { get; set; }
+        public PreQualificationAnswer Answer { get; set; }
+        public PrequalQuestionType QuestionType { get; set; }
+    }
+
+    public class MultiplePreQualificationQuestion
+    {
+        public Guid AgentID { get; set; }
+        public int ProspectID { get; set; }
+        public List<PreQualificationQuestion> PreQualificationQuestions { get; set; } = new List<PreQualificationQuestion>();
+    }
+
+    public class FailedPrequalQuestion
+    {
+        public PropertyModel Property { get; set; }
+        public List<PreQualificationQuestion> PreQualificationQuestions { get; set; }
+    }
+
+    /// <summary>A question an agency asks before a booking (seed.json, per agency).</summary>
+    public class SeedPrequalQuestion
+    {
+        public int QuestionID { get; set; }
+        public string DisplayText { get; set; }
+        public PrequalQuestionType QuestionType { get; set; }
+        public string QuestionOptions { get; set; } = "";
+        public bool IsMandatory { get; set; }
+        public string RequiredAnswer { get; set; } = "";
+    }
+
     // ---- seed.json (the server's own shapes) ----
     public class Seed
     {
@@ -358,6 +609,23 @@ namespace TorreLor.Api
         public List<SeedTip> Tips { get; set; }
         public List<FENLATIAProfileSubscriptionTypeCardDetails> Subscriptions { get; set; }
         public List<JsonObject> EnergyPlans { get; set; }
+        public SeedMoveIn MoveIn { get; set; } = new SeedMoveIn();
+        public List<SeedApplication> Applications { get; set; } = new List<SeedApplication>();
+    }
+
+    /// <summary>An application made at an agent's with this mobile before the account existed; joined to the account that signs up with it.</summary>
+    public class SeedApplication
+    {
+        public string Mobile { get; set; }
+        public int PropertyID { get; set; }
+        public string Applicants { get; set; }
+        public List<SeedApplicationStatus> Statuses { get; set; } = new List<SeedApplicationStatus>();
+    }
+
+    public class SeedApplicationStatus
+    {
+        public ApplicationExternalStatus Status { get; set; }
+        public double DaysAgo { get; set; }
     }
 
     public class SeedSettings
@@ -415,6 +683,7 @@ namespace TorreLor.Api
         public string Key { get; set; }
         public bool EnableTenantAppSharing { get; set; }
         public List<SeedStaff> Staff { get; set; } = new List<SeedStaff>();
+        public List<SeedPrequalQuestion> PrequalQuestions { get; set; } = new List<SeedPrequalQuestion>();
     }
 
     public class SeedInspectionTime

@@ -96,6 +96,9 @@ namespace TorreLor.Api
             PropertyRoutes.Map(app);
             TipRoutes.Map(app);
             Places.Map(app);
+            ApplicationRoutes.Map(app);
+            Activity.Map(app);
+            MoveInRoutes.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();
             lock (running) running.Add(app);

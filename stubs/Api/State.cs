@@ -41,6 +41,8 @@ namespace TorreLor.Api
         public DateTime StartUTC { get; set; }
         public int Duration { get; set; }
         public bool Cancelled { get; set; }
+        /// <summary>How many people may book this time (a booking takes a place, a cancel frees it).</summary>
+        public int Places { get; set; } = 1;
     }
 
     /// <summary>What one user did to one property: like, hide, note, photos taken, visits.</summary>
@@ -117,6 +119,11 @@ namespace TorreLor.Api
         public int PropertyID { get; set; }
         public int Status { get; set; }
         public DateTime DateUTC { get; set; }
+        /// <summary>A seeded application's applicant mobile, until an account with it signs up (UserID empty till then).</summary>
+        public string Mobile { get; set; }
+        public string ApplicantList { get; set; }
+        public DateTime StatusDateUTC { get; set; }
+        public bool HasChanged { get; set; }
     }
 
     public sealed class ActivityRecord
@@ -127,6 +134,21 @@ namespace TorreLor.Api
         public int ActivityType { get; set; }
         public DateTime DateAddedUTC { get; set; }
         public string Json { get; set; }
+        public bool Viewed { get; set; }
+    }
+
+    /// <summary>A file of a user's application profile (the application PDF is category 11, type 1101, with its AppID).</summary>
+    public sealed class StoredFile
+    {
+        public int ID { get; set; }
+        public Guid UserID { get; set; }
+        public int AppID { get; set; }
+        public int Category { get; set; }
+        public int Type { get; set; }
+        public string FileName { get; set; }
+        public string Title { get; set; }
+        public byte[] Bytes { get; set; }
+        public DateTime DateAddedUTC { get; set; }
     }
 
     public sealed class State
@@ -163,8 +185,12 @@ namespace TorreLor.Api
         public List<InspectionRecord> Inspections { get; } = new List<InspectionRecord>();
         public List<ApplicationRecord> Applications { get; } = new List<ApplicationRecord>();
         public List<ActivityRecord> ActivityItems { get; } = new List<ActivityRecord>();
+        /// <summary>Pre-qualification answers: UserID is the user, the rest as the app sends them.</summary>
+        public List<(Guid UserID, PreQualificationAnswer Answer)> PrequalAnswers { get; } = new List<(Guid, PreQualificationAnswer)>();
+        public List<StoredFile> Files { get; } = new List<StoredFile>();
         public List<ShareGroup> ShareGroups { get; } = new List<ShareGroup>();
         public List<ShareGroupUser> ShareGroupUsers { get; } = new List<ShareGroupUser>();
+        public MoveInState MoveIn { get; } = new MoveInState();
 
         State(TextWriter log)
         {
@@ -342,6 +368,7 @@ namespace TorreLor.Api
             // Invitations sent to this mobile before the person had an account now name them.
             foreach (var invite in ShareGroupUsers.Where(x => x.UserID == Guid.Empty && !x.Removed && Mobiles.Same(x.Mobile, mobile)))
                 invite.UserID = user.UserID;
+            ApplicationRoutes.Join(this, user);
             return user;
         }
 
@@ -541,6 +568,7 @@ namespace TorreLor.Api
                 p.InsightsInspectedVisible = Has(user, FENLATIAProfileSubscriptionInclusions.PeopleInspected);
                 p.InsightsAppliedVisible = Has(user, FENLATIAProfileSubscriptionInclusions.ApplicationCount);
                 p.SuburbMatch = InSuburbs(r, user.Preferences?.Suburbs).NameMatch;
+                p.MMIToken = MoveInRoutes.TokenFor(this, user, r);
             }
             return p;
         }

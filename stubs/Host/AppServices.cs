@@ -46,6 +46,13 @@ namespace TorreLor.Host
 
         public static IReadOnlyList<Page> Popups() => PopupNavigation.Instance.PopupStack;
 
+        /// <summary>The map renderer's OnMapReady: the app's map hears that its native view has loaded.</summary>
+        public static void MapReady(Xamarin.Forms.Maps.Map map) => (map as CustomRenderers.Maps.SuburbMap)?.OnNativeMapLoaded?.Invoke();
+
+        /// <summary>The circle the renderer draws on the app's map.</summary>
+        public static string MapText(Xamarin.Forms.Maps.Map map) =>
+            (map as CustomRenderers.Maps.SuburbMap)?.CurrentSuburbCircle is CustomRenderers.Maps.SuburbCircle c ? FormattableString.Invariant($"; circle {c.Radius:0} m") : "";
+
         public static void ClosePopup() => _ = PopupNavigation.Instance.PopAsync();
 
         /// <summary>A person taps a push notification carrying this data.</summary>

@@ -18,7 +18,7 @@ namespace TorreLor.Host
     {
         public int Number;
         public string Kind;      // button, tap, span, entry, editor, search, picker, date, time, switch, checkbox, slider,
-                                 // stepper, web, row, item, carousel, toolbar, action, back, tab, flyout, refresh
+                                 // stepper, web, map, row, item, carousel, toolbar, action, back, tab, flyout, refresh
         public object Subject;   // the view, cell, item, menu item or page
         public object Owner;     // the list, label or container it belongs to
         public int Group = -1, Index = -1;
@@ -112,7 +112,12 @@ namespace TorreLor.Host
             text.AppendLine($"{t.Number,3} {t.Text}");
         }
 
-        static bool Hidden(Element e) => e is VisualElement v && (!v.IsVisible || v.Opacity <= 0);
+        static bool Hidden(Element e) => e is VisualElement v && (!v.IsVisible || v.Opacity <= 0 || InClosedRow(v));
+
+        /// <summary>A grid's child in a one-row place whose height is set to 0 takes no room: no one sees it.</summary>
+        static bool InClosedRow(VisualElement v) =>
+            v.Parent is Grid g && Grid.GetRowSpan(v) == 1 && Grid.GetRow(v) < g.RowDefinitions.Count
+            && g.RowDefinitions[Grid.GetRow(v)].Height is var h && h.IsAbsolute && h.Value == 0;
 
         public static TapGestureRecognizer[] Taps(IGestureRecognizers e) =>
             e?.GestureRecognizers.OfType<TapGestureRecognizer>().ToArray() ?? Array.Empty<TapGestureRecognizer>();
@@ -175,6 +180,10 @@ namespace TorreLor.Host
                     return;
                 case WebView web:
                     Add(new Target { Kind = "web", Subject = web, Text = "[web] " + WebText(web.Source) });
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    var region = map.VisibleRegion;
+                    Add(new Target { Kind = "map", Subject = map, Text = region == null ? "[map]" : FormattableString.Invariant($"[map] centre {region.Center.Latitude:0.#####},{region.Center.Longitude:0.#####}, {region.Radius.Meters:0} m round it") + AppWiring.MapText(map) });
                     return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning && !onlyTouchable) Plain("(busy)");
@@ -447,6 +456,15 @@ namespace TorreLor.Host
             HtmlWebViewSource h => $"html ({h.Html?.Length ?? 0} chars)",
             _ => "(empty)",
         };
+
+        /// <summary>Every map on the visible pages (for the platform's loading of them).</summary>
+        public static IEnumerable<Xamarin.Forms.Maps.Map> Maps(Element e)
+        {
+            if (e == null || Hidden(e)) yield break;
+            if (e is Xamarin.Forms.Maps.Map m) { yield return m; yield break; }
+            foreach (var c in e.LogicalChildren.ToList())
+                foreach (var x in Maps(c)) yield return x;
+        }
 
         /// <summary>Every WebView on the visible pages (for the platform's loading of their sources).</summary>
         public static IEnumerable<WebView> WebViews(Element e)

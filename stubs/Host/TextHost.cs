@@ -21,12 +21,13 @@ namespace TorreLor.Host
 
     public sealed class TextHost : IDisposable
     {
-        public const string Help = "commands: tap N | type N text | pick N index|yyyy-MM-dd|HH:mm|value | toggle N | back | answer text | go N url | link URL | push key=value ... | wait | quit";
+        public const string Help = "commands: tap N | type N text | pick N index|yyyy-MM-dd|HH:mm|value|[lat,lng,]metres (a map) | toggle N | back | answer text | go N url | link URL | push key=value ... | wait | quit";
 
         readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         readonly List<object> dialogs = new List<object>();          // AlertArguments, ActionSheetArguments, PromptArguments, oldest first
         readonly HashSet<Page> appeared = new HashSet<Page>();
         readonly Dictionary<WebView, string> loaded = new Dictionary<WebView, string>();
+        readonly HashSet<Xamarin.Forms.Maps.Map> readyMaps = new HashSet<Xamarin.Forms.Maps.Map>();
         readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object> focusable = new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object>();
         VisualElement openPicker;   // a picker, date or time picker whose dialog is open (its Focus() was called)
         Screen screen = new Screen();
@@ -112,7 +113,17 @@ namespace TorreLor.Host
         /// </summary>
         static string StartApi()
         {
-            return TorreLor.Api.ApiServer.BaseUrl(TorreLor.Api.ApiServer.Start("http://127.0.0.1:45455/"));
+            try
+            {
+                return TorreLor.Api.ApiServer.BaseUrl(TorreLor.Api.ApiServer.Start("http://127.0.0.1:45455/"));
+            }
+            catch (IOException)
+            {
+                // The default port is taken (another run): any free loopback port will do.
+                var url = TorreLor.Api.ApiServer.BaseUrl(TorreLor.Api.ApiServer.Start("http://127.0.0.1:0/"));
+                Console.WriteLine($"[host] port 45455 is taken; the back end is on {url}");
+                return url;
+            }
         }
 
         void Subscribe()
@@ -235,6 +246,12 @@ namespace TorreLor.Host
                     var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, address);
                     web.SendNavigating(navigating);
                     if (!navigating.Cancel) web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, address, WebNavigationResult.Success));
+                    changed = true;
+                }
+                // A map's native view is ready once it is first on screen (the renderer's OnMapReady).
+                foreach (var map in visible.SelectMany(Screen.Maps).Where(readyMaps.Add).ToList())
+                {
+                    AppWiring.MapReady(map);
                     changed = true;
                 }
             }
@@ -432,7 +449,13 @@ namespace TorreLor.Host
                 case CarouselView carousel:
                     ((IElementController)carousel).SetValueFromRenderer(CarouselView.PositionProperty, int.Parse(value, inv) - 1);
                     return null;
-                default: return $"!! {t.Number} is {t.Kind}: pick works on pickers, dates, times, sliders, steppers and carousels";
+                case Xamarin.Forms.Maps.Map map:
+                    // A pinch or pan: the map shows metres round the centre (or round lat,lng), as the native map reports it.
+                    var parts = value.Split(',');
+                    var centre = parts.Length == 3 ? new Xamarin.Forms.Maps.Position(double.Parse(parts[0], inv), double.Parse(parts[1], inv)) : map.VisibleRegion.Center;
+                    map.MoveToRegion(Xamarin.Forms.Maps.MapSpan.FromCenterAndRadius(centre, Xamarin.Forms.Maps.Distance.FromMeters(double.Parse(parts[parts.Length - 1], inv))));
+                    return null;
+                default: return $"!! {t.Number} is {t.Kind}: pick works on pickers, dates, times, sliders, steppers, carousels and maps";
             }
         }
 
@@ -558,6 +581,13 @@ namespace TorreLor.Host
             ((IElementController)web).SetValueFromRenderer(WebView.SourceProperty, source);
             loaded[web] = url;
             web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+            // A page on this machine (the back end's sign-on pages) may answer with a redirect, which the web view follows.
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.IsLoopback && uri.Scheme.StartsWith("http"))
+            {
+                using var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
+                var location = client.GetAsync(uri).GetAwaiter().GetResult().Headers.Location;
+                if (location != null) return Go(t, new Uri(uri, location).AbsoluteUri);
+            }
             return null;
         }
 

@@ -22,7 +22,8 @@ namespace TorreLor.Tests
         {
             Data = previous?.Data ?? Directory.CreateTempSubdirectory("torrelor-").FullName;
             Api = previous?.Api ?? ApiServer.Start("http://127.0.0.1:0/", TextWriter.Synchronized(apiLog));
-            if (previous != null) { apiLog = previous.apiLog; previous.Host.Dispose(); previous.Host = null; }
+            if (previous != null) { apiLog = previous.apiLog; previous.Host.Run("wait"); previous.Host.Dispose(); previous.Host = null; }
+            App.User = null; // a phone starts one app per process; here the last one's user would linger
             Host = TextHost.Start(new[] { "--api", ApiServer.BaseUrl(Api), "--data", Data });
             Screen = Host.FirstScreen;
         }
@@ -55,6 +56,8 @@ namespace TorreLor.Tests
 
         public void Dispose()
         {
+            // The app's own background work finishes before the next app starts in this process.
+            Host?.Run("wait");
             Host?.Dispose();
             ApiServer.Stop(Api);
         }

@@ -139,7 +139,10 @@ namespace TorreLor.View
                     if ((appData == null))
                         DialogService.ShowToast("Sorry we couldn't withdraw your application. Please try again", 5000, null, ToastPosition.Bottom);
                     else
+                    {
                         await App.ApplicationService.WithdrawApplication(appData);
+                        await OnApplicationWithdrawn();
+                    }
                 }
             }
             catch (Exception ex)

@@ -1,0 +1,97 @@
+using TorreLor.Api;
+using TorreLor.Extensions;
+using Xunit;
+
+namespace TorreLor.Tests
+{
+    /// <summary>The account jobs: sign in, guest, register, single sign-on, forced update.</summary>
+    [Collection(AppCollection.Name)]
+    public class AccountTests
+    {
+        [Fact]
+        public void A_new_user_signs_in_with_the_sms_code_and_lands_on_preferences()
+        {
+            using var app = new AppSession();
+            app.SignIn();
+            Assert.Contains("== PreferencesPage", app.Screen);
+            var state = ApiServer.StateOf(app.Api);
+            lock (state.Gate) Assert.Single(state.Users, u => u.Mobile.EndsWith("412345678"));
+        }
+
+        [Fact]
+        public void A_wrong_code_and_a_malformed_number_get_the_apps_own_messages()
+        {
+            using var app = new AppSession();
+            app.Do("tap [Australia]");
+            app.Do("tap [Log in]");
+            app.Do("type [entry] 0412 34");
+            Assert.Contains("Please enter a valid mobile number", app.Screen);
+            app.Do("answer OK");
+            app.Do("type [entry] 0412 345 678");
+            app.Do("type [4-digit code] " + (app.SmsCode() == "0000" ? "1111" : "0000"));
+            app.Do("tap [Verify]");
+            Assert.Contains("Sorry that code is incorrect", app.Screen);
+        }
+
+        [Fact]
+        public void A_guest_goes_on_to_preferences_and_is_asked_to_create_an_account_for_a_profile()
+        {
+            using var app = new AppSession();
+            app.Do("tap [Australia]");
+            app.Do("tap [Continue without logging in]");
+            Assert.Contains("== PreferencesPage", app.Screen);
+            Assert.True(app.Host.Invoke(() => App.User.IsGuestUser()));
+        }
+
+        [Fact]
+        public void Creating_an_account_validates_the_mobile_and_saves_the_details()
+        {
+            using var app = new AppSession();
+            app.Do("tap [Australia]");
+            app.Do("tap [Create an account]");
+            app.Do("tap [Add your mobile number]");
+            app.Do("type [0412 345 678] 0412 999 888");
+            app.Do("type [Code] " + app.SmsCode());
+            app.Do("type [First name] Jane");
+            app.Do("type [Last name] Citizen");
+            app.Do("type [Email] jane@example.com");
+            app.Do("tap [Save]");
+            Assert.Contains("== PreferencesPage", app.Screen);
+            var state = ApiServer.StateOf(app.Api);
+            lock (state.Gate) Assert.Contains(state.Users, u => u.FirstName == "Jane" && u.Email == "jane@example.com");
+        }
+
+        [Fact]
+        public void Single_sign_on_opens_the_providers_page_when_the_server_allows_it()
+        {
+            using var app = new AppSession();
+            var state = ApiServer.StateOf(app.Api);
+            lock (state.Gate) state.Settings.IsSingleSignOnEnabled = true;
+            app.Do("tap [Australia]");
+            app.Do("tap [Log in]");
+            Assert.Contains("== SingleSignOnPage", app.Screen);
+            app.Do($"go [web] {ApiServer.BaseUrl(app.Api)}sso/Login?mobile=0412555666");
+            Assert.Contains("== PreferencesPage", app.Screen);
+            lock (state.Gate) Assert.Contains(state.Users, u => u.Mobile.EndsWith("412555666"));
+        }
+
+        [Fact]
+        public void An_old_build_must_update_before_a_code_is_sent()
+        {
+            Environment.SetEnvironmentVariable("TORRELOR_BUILD", "80");
+            try
+            {
+                using var app = new AppSession();
+                app.Do("tap [Australia]");
+                app.Do("tap [Log in]");
+                app.Do("type [entry] 0412 345 678");
+                Assert.Contains("== UpdateVersionPage", app.Screen);
+                Assert.Throws<InvalidOperationException>(() => app.SmsCode());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TORRELOR_BUILD", null);
+            }
+        }
+    }
+}
