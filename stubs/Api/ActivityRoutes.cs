@@ -69,7 +69,8 @@ namespace TorreLor.Api
         {
             var g = app.MapGroup("api/Activity").RequireUser();
 
-            // GET api/Activity?dateTime=yyyy-MM-dd-HH-mm-ss-fffffff -> the items since then, newest first (hidden properties left out).
+            // GET api/Activity?dateTime=yyyy-MM-dd-HH-mm-ss-fffffff -> the items since then, newest first; left out: the properties
+            // this user hid, and Shortlisted items of properties their owner no longer likes (un-liking undoes the shortlist).
             g.MapGet("", (HttpContext ctx, string dateTime) =>
             {
                 var since = DateTime.TryParseExact(dateTime ?? "", "yyyy-MM-dd-HH-mm-ss-fffffff", CultureInfo.InvariantCulture,
@@ -82,6 +83,7 @@ namespace TorreLor.Api
                     var items = state.ActivityItems
                         .Where(r => circle.Contains(r.UserID) && r.DateAddedUTC >= since)
                         .Where(r => state.Property(r.PropertyID) is not PropertyRecord p || !state.IsHidden(me, p))
+                        .Where(r => r.ActivityType != (int)PropertyActivityItemType.Shortlisted || state.PropertyState(r.UserID, r.PropertyID)?.LikeState == LikeState.Liked)
                         .OrderByDescending(r => r.DateAddedUTC)
                         .Select(r => View(state, r, me, Web.BaseUrl(ctx)))
                         .ToList();

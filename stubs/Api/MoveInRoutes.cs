@@ -432,8 +432,8 @@ namespace TorreLor.Api
         public static decimal GasBill(JsonObject plan, double days, double consumption)
         {
             if (plan == null || plan["MaxDailyConsumption"] is JsonNode max && consumption / days > (double)max) return -1;
-            var bill = (decimal)((double)plan["DailyCharge"] * days + (double)plan["PerUnitAmount"] * consumption);
-            return Math.Round(bill, 2);
+            var bill = (decimal)plan["DailyCharge"] * (decimal)days + (decimal)plan["PerUnitAmount"] * (decimal)consumption;
+            return Math.Round(bill, 2, MidpointRounding.AwayFromZero);
         }
     }
 }

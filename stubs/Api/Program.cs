@@ -96,6 +96,7 @@ namespace TorreLor.Api
             PropertyRoutes.Map(app);
             TipRoutes.Map(app);
             Places.Map(app);
+            InspectionRoutes.Map(app);
             ApplicationRoutes.Map(app);
             Activity.Map(app);
             MoveInRoutes.Map(app);

@@ -93,5 +93,99 @@ namespace TorreLor.Tests
                 Environment.SetEnvironmentVariable("TORRELOR_BUILD", null);
             }
         }
+
+        [Fact]
+        public void A_signed_in_user_restarts_on_the_property_list_and_signs_out_from_the_menu()
+        {
+            using var first = new AppSession();
+            first.SignIn();
+            using var app = first.WithCompletedPreferences();
+            Assert.Contains("== PropertyListPage", app.Screen);
+
+            app.Do("tap [menu_icon.png]");
+            app.Do("tap [Log out]");
+            Assert.Contains("== LoginPage", app.Screen);
+            Assert.True(app.Host.Invoke(() => App.User.IsInvalid()));
+        }
+
+        [Fact]
+        public void Deleting_the_account_removes_the_user_and_returns_to_the_login_page()
+        {
+            using var first = new AppSession();
+            first.SignIn();
+            using var app = first.WithCompletedPreferences();
+            app.Do("tap [menu_icon.png]");
+            app.Do("tap [Delete account]");
+            app.Do("tap [Delete user]");
+            app.Do("wait");
+            Assert.Contains("== LoginPage", app.Screen);
+            var state = ApiServer.StateOf(app.Api);
+            lock (state.Gate) Assert.Empty(state.Users);
+        }
+
+        [Fact]
+        public void A_token_replaced_by_a_sign_in_elsewhere_signs_the_app_out_at_restart()
+        {
+            using var first = new AppSession();
+            first.SignIn();
+            var state = ApiServer.StateOf(first.Api);
+            lock (state.Gate) state.IssueToken(state.Users.Single());
+            using var app = first.WithCompletedPreferences();
+            Assert.Contains("== LoginPage", app.Screen);
+            Assert.True(app.Host.Invoke(() => App.User.IsInvalid()));
+        }
+
+        [Fact]
+        public void Unsubscribing_from_everything_says_so_and_returns_to_the_list()
+        {
+            using var first = new AppSession();
+            first.SignIn();
+            using var app = first.WithCompletedPreferences();
+            app.Do("tap [menu_icon.png]");
+            app.Do("tap [Unsubscribe and Cancel]");
+            app.Do("tap [[button] Unsubscribe from all]");
+            Assert.Contains("You have unsubscribed", app.Screen);
+            Assert.Contains("toast Successfully unsubscribed", app.Do("tap [circle_plus_icon.png]"));
+            Assert.Contains("== PropertyListPage", app.Screen);
+        }
+
+        [Fact]
+        public void A_token_near_its_expiry_is_refreshed_at_restart()
+        {
+            using var first = new AppSession();
+            first.SignIn();
+            var state = ApiServer.StateOf(first.Api);
+            Guid old;
+            lock (state.Gate) { var user = state.Users.Single(); old = user.Token; user.TokenExpiryUTC = DateTime.UtcNow.AddDays(2); }
+            using var app = first.WithCompletedPreferences();
+            Assert.Contains("== PropertyListPage", app.Screen);
+            var token = app.Host.Invoke(() => App.User.Token);
+            Assert.NotEqual(old, token);
+            lock (state.Gate) Assert.Equal(state.Users.Single().Token, token);
+        }
+
+        [Fact]
+        public void A_mobile_that_already_has_an_account_cannot_be_given_to_a_new_one()
+        {
+            using var app = new AppSession();
+            var state = ApiServer.StateOf(app.Api);
+            lock (state.Gate) state.CreateUser("61412345678");   // someone signed up with it on another phone
+            app.Do("tap [Australia]");
+            app.Do("tap [Create an account]");
+            app.Do("tap [Add your mobile number]");
+            app.Do("type [0412 345 678] 0412 345 678");
+            app.Do("type [Code] " + app.SmsCode());
+            Assert.Contains("Sorry that mobile is already assigned to another account", app.Screen);
+        }
+
+        [Fact]
+        public void Facebook_sign_in_is_a_plain_stand_in_that_leaves_the_person_on_the_login_page()
+        {
+            using var app = new AppSession();
+            app.Do("tap [Australia]");
+            Assert.DoesNotContain("Sign in with Apple", app.Screen);
+            Assert.Contains(">> facebook login", app.Do("tap [Continue with Facebook]"));
+            Assert.Contains("== LoginPage", app.Screen);
+        }
     }
 }

@@ -31,7 +31,7 @@ namespace TorreLor.Tests
         /// <summary>Runs one command; "tap [text]" taps the first item whose line contains text.</summary>
         public string Do(string command)
         {
-            var m = Regex.Match(command, @"^(tap|type|pick|toggle|go) \[(.+?)\](.*)$");
+            var m = Regex.Match(command, @"^(tap|type|pick|toggle|go) \[(.+)\](.*)$");
             if (m.Success)
             {
                 var n = Host.NumberOf(m.Groups[2].Value);
@@ -52,6 +52,29 @@ namespace TorreLor.Tests
             Do($"type [entry] {mobile}");
             Do($"type [4-digit code] {SmsCode()}");
             Do("tap [Verify]");
+        }
+
+        /// <summary>
+        /// Completes the signed-in user's preferences on the back end (one suburb, any price and size), as the
+        /// preferences page would, and restarts the app on the same data: it opens on the property list.
+        /// </summary>
+        public AppSession WithCompletedPreferences(string suburb = "Newtown")
+        {
+            var state = ApiServer.StateOf(Api);
+            lock (state.Gate)
+            {
+                var seed = state.Suburbs.First(s => s.SuburbName == suburb);
+                var user = state.Users.Last();
+                user.Preferences.Suburbs.Add(new TorreLor.Api.SuburbModel
+                {
+                    ID = 1, SuburbName = seed.SuburbName, Suburb = seed.SuburbName, Postcode = seed.Postcode, State = seed.State,
+                    CountryCode = seed.CountryCode, Country = seed.Country, Latitude = seed.Latitude, Longitude = seed.Longitude, Radius = 2000,
+                });
+                user.Preferences.MaxBeds = user.Preferences.MaxBaths = user.Preferences.MaxCars = 11;
+                user.Preferences.MaxPrice = state.Settings.PriceNoLimit;
+                user.Preferences.Initialized = TorreLor.Api.InitializedState.Completed;
+            }
+            return new AppSession(this);
         }
 
         public void Dispose()
