@@ -23,9 +23,21 @@ namespace TorreLor.Tests
             Data = previous?.Data ?? Directory.CreateTempSubdirectory("torrelor-").FullName;
             Api = previous?.Api ?? ApiServer.Start("http://127.0.0.1:0/", TextWriter.Synchronized(apiLog));
             if (previous != null) { apiLog = previous.apiLog; previous.Host.Run("wait"); previous.Host.Dispose(); previous.Host = null; }
-            App.User = null; // a phone starts one app per process; here the last one's user would linger
+            ForgetLastApp();
             Host = TextHost.Start(new[] { "--api", ApiServer.BaseUrl(Api), "--data", Data });
             Screen = Host.FirstScreen;
+        }
+
+        /// <summary>
+        /// A phone starts one app per process; here the last app's user and service singletons would linger, so
+        /// they are dropped as a process end would drop them.
+        /// </summary>
+        static void ForgetLastApp()
+        {
+            App.User = null;
+            foreach (var type in typeof(App).Assembly.GetTypes())
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                    if (field.Name == "instance" && field.FieldType == type && !field.IsInitOnly) field.SetValue(null, null);
         }
 
         /// <summary>Runs one command; "tap [text]" taps the first item whose line contains text.</summary>
@@ -47,7 +59,7 @@ namespace TorreLor.Tests
         /// <summary>Signs a new user in with a mobile number and the code the server sends to it.</summary>
         public void SignIn(string mobile = "0412 345 678", string country = "Australia")
         {
-            Do($"tap [{country}]");
+            if (Screen.Contains("Where are you looking to rent?")) Do($"tap [{country}]");
             Do("tap [Log in]");
             Do($"type [entry] {mobile}");
             Do($"type [4-digit code] {SmsCode()}");

@@ -53,7 +53,7 @@ namespace TorreLor.Tests
         {
             using var app = SignedIn();
             Locked(app, s => s.Users.Single().AppEnabled = true);
-            app.Do("tap [Applications]");
+            app.Do("link https://www.torrelor.example/application?id=104");   // the deep link opens the list too
             Assert.Contains("You have not submitted any applications yet.", app.Screen);
             app.Do("tap [Open 2Apply]");
             Assert.Contains(">> browser https://apply.example/au", app.Screen);
@@ -234,12 +234,13 @@ namespace TorreLor.Tests
         }
 
         [Fact]
-        public void Activity_rows_withdraw_note_review_hide_and_undo_a_shortlist()
+        public void Activity_rows_withdraw_note_review_hide_book_and_undo_a_shortlist()
         {
             using var app = SignedIn(Applicant);
             AddActivity(app, 104, PropertyActivityItemType.PendingRating, 1);
             AddActivity(app, 107, PropertyActivityItemType.Shortlisted, 0.5);
-            Locked(app, s => s.PropertyState(s.Users.Single().UserID, 107, create: true).LikeState = LikeState.Liked);
+            AddActivity(app, 105, PropertyActivityItemType.Shortlisted, 0.6);
+            Locked(app, s => s.PropertyState(s.Users.Single().UserID, 107, create: true).LikeState = s.PropertyState(s.Users.Single().UserID, 105, create: true).LikeState = LikeState.Liked);
             app.Do("tap [Activity]");
             app.Do("wait");
 
@@ -266,10 +267,11 @@ namespace TorreLor.Tests
             Assert.DoesNotContain("Albion Street", app.Screen);
 
             app.Do("tap [Shortlisted]");
-            Assert.Contains("9 Australia Street", app.Screen);
-            app.Do("tap [Undo Shortlisting]");
+            app.Do($"tap {app.Host.NumberOf("9 Australia Street") + 3}");   // its Undo Shortlisting
             app.Do("wait");
             Assert.DoesNotContain("Australia Street", app.Screen);
+            app.Do($"tap {app.Host.NumberOf("15 Wilson Street") + 1}");     // its Book inspection button
+            Assert.Contains("Select a day and time to Inspect", app.Screen);
         }
 
         [Fact]
@@ -293,6 +295,11 @@ namespace TorreLor.Tests
             Assert.Contains("== ActivityListPage", app.Screen);
             Assert.True(Locked(app, s => s.ActivityItems.Where(r => r.PropertyID == 106).All(r => r.Viewed)));
             Assert.False(Locked(app, s => s.ActivityItems.Where(r => r.PropertyID == 109).Any(r => r.Viewed)));
+
+            app.Do("link https://www.torrelor.example/activitysummary?id=109");
+            Assert.Contains("== PropertyActivityPage", app.Screen);
+            Assert.Contains("5/120 Brunswick Street, Fitzroy", app.Screen);
+            Assert.Contains("[row] (circle_icon.png) | Received", app.Screen);
         }
     }
 }

@@ -16,11 +16,19 @@ namespace TorreLor.Tests
     {
         const string Partner = "https://app.movemein.com.au/";
 
-        static AppSession SignedIn()
+        /// <summary>A new user signed in; with completed preferences the app restarts on the property list (footer, menu).</summary>
+        static AppSession SignedIn(bool onPropertyList = false)
         {
             var first = new AppSession();
             first.SignIn();
-            return first.WithCompletedPreferences();
+            return onPropertyList ? first.WithCompletedPreferences() : first;
+        }
+
+        /// <summary>The hub, as the movemein notification without an application opens it.</summary>
+        static void OpenHub(AppSession app)
+        {
+            app.Do("push messageType=movemein");
+            Assert.Contains("== MoveMeInPage", app.Screen);
         }
 
         static T Locked<T>(AppSession app, Func<State, T> f)
@@ -45,7 +53,7 @@ namespace TorreLor.Tests
         static int Started(AppSession app, int propertyId = 101)
         {
             var id = Apply(app, propertyId, ApplicationExternalStatus.Accepted);
-            app.Do("tap [Move Me In]");
+            OpenHub(app);
             app.Do("tap [Electricity]");
             Assert.Contains("== MoveInWebViewPage", app.Screen);
             return id;
@@ -54,7 +62,7 @@ namespace TorreLor.Tests
         [Fact]
         public void The_hub_lists_the_services_and_a_typed_address_opens_the_partners_connect_page()
         {
-            using var app = SignedIn();
+            using var app = SignedIn(onPropertyList: true);
             app.Do("tap [Move Me In]");
             var screen = app.Screen;
             Assert.True(screen.IndexOf("| Internet") < screen.IndexOf("| Home Phone") && screen.IndexOf("| Home Phone") < screen.IndexOf("| Pay TV"), screen);
@@ -130,7 +138,7 @@ namespace TorreLor.Tests
         [Fact]
         public void After_unsubscribing_from_everything_the_popup_offers_the_move_in_hub()
         {
-            using var app = SignedIn();
+            using var app = SignedIn(onPropertyList: true);
             app.Do("tap [menu_icon]");
             app.Do("tap [Unsubscribe and Cancel]");
             app.Do("tap [[button] Unsubscribe from all properties]");
@@ -144,8 +152,7 @@ namespace TorreLor.Tests
         public void The_movemein_push_opens_the_hub_or_the_request_of_its_application()
         {
             using var app = SignedIn();
-            app.Do("push messageType=movemein");
-            Assert.Contains("== MoveMeInPage", app.Screen);
+            OpenHub(app);
             var id = Apply(app, 102, ApplicationExternalStatus.Accepted);
             app.Do($"push messageType=movemein applicationID={id}");
             Assert.Contains($"[web] {Partner}Home/Index?requestGuid={Lead(app, id).RequestGuid}&Source=tenantapp&Service=", app.Screen);
@@ -159,7 +166,7 @@ namespace TorreLor.Tests
         {
             using var app = SignedIn();
             Apply(app, 109, ApplicationExternalStatus.Accepted);
-            app.Do("tap [Move Me In]");
+            OpenHub(app);
             app.Do("tap [Electricity]");
             Assert.Contains("Can not connect utility services, please contact your agent.", app.Screen);
             app.Do("answer OK");
@@ -172,7 +179,7 @@ namespace TorreLor.Tests
         {
             using var app = SignedIn();
             var id = Apply(app, 104, ApplicationExternalStatus.Accepted);
-            app.Do("tap [Move Me In]");
+            OpenHub(app);
             app.Do("tap [Home Phone]");
             var agent = Locked(app, s => s.Seed.MoveIn.Agents["harbour"].AgentToken);
             Assert.Contains($"[web] {Partner}Connect/Index?applicationid={id}&prospectid=0&address=27+Albion+Street+Surry+Hills+2010&firstname=&lastname=&mobile=61412345678&email=&agenttoken={agent}&Source=tenantapp&Service=HomePhone", app.Screen);
@@ -184,19 +191,19 @@ namespace TorreLor.Tests
             using var app = SignedIn();
             Apply(app, 105, ApplicationExternalStatus.Accepted);
             var crown = Apply(app, 101, ApplicationExternalStatus.Accepted);
-            app.Do("tap [Move Me In]");
+            OpenHub(app);
             app.Do("tap [Internet]");
             app.Do("tap [Continue]");
             Assert.Contains("Please select an address", app.Screen);
             app.Do("answer OK");
-            app.Do("pick [picker] 3/45 Crown Street, Surry Hills");
+            app.Do("pick [picker] 2");   // after "Select a property" and "Property not in list": the newest first
             Assert.Contains("[picker] 3/45 Crown Street", app.Screen);
             app.Do("tap [Continue]");
             Assert.Contains($"[web] {Partner}Home/Index?requestGuid={Lead(app, crown).RequestGuid}&Source=tenantapp&Service=Internet", app.Screen);
         }
 
         [Fact]
-        public void A_started_move_in_reopens_its_request_without_logging_it_again_and_a_declined_one_is_logged_anew()
+        public async Task A_started_move_in_reopens_its_request_without_logging_it_again_and_a_declined_one_is_logged_anew()
         {
             using var app = SignedIn();
             var id = Started(app);
@@ -206,7 +213,7 @@ namespace TorreLor.Tests
             Assert.Contains("&Service=Internet", app.Screen);
             Assert.Single(Locked(app, s => s.ActivityItems.Where(x => x.ActivityType == (int)PropertyActivityItemType.MoveIn).ToList()));
 
-            app.Host.Invoke(() => App.MoveInPlanService.DisableLog(id)).Wait();
+            await app.Host.Invoke(() => App.MoveInPlanService.DisableLog(id));
             Assert.Equal(ConnectionLogState.Disabled, Locked(app, s => s.MoveIn.Logs.Single().State));
             app.Do("tap [close_icon_white]");
             app.Do("answer Exit");
@@ -242,7 +249,7 @@ namespace TorreLor.Tests
                 s.Applications.Add(theirs);
                 s.MoveIn.Logs.Add(new ConnectionLog { ID = s.NextId("mmi-log"), UserID = other.UserID, ApplicationID = theirs.ID, State = ConnectionLogState.Active });
             });
-            app.Do("tap [Move Me In]");
+            OpenHub(app);
             app.Do("tap [Electricity]");
             Assert.Contains("== MoveInInProgressPage", app.Screen);
             Assert.Contains("Another applicant is working on this stuff.", app.Screen);
@@ -250,15 +257,15 @@ namespace TorreLor.Tests
         }
 
         [Fact]
-        public void Gas_estimates_come_back_by_the_position_of_the_plans_asked_for()
+        public async Task Gas_estimates_come_back_by_the_position_of_the_plans_asked_for()
         {
             using var app = new AppSession();
             // Gas Basic: 0.82 a day over 91.25 days and 0.034 a unit for 5000 units; 9999 is no plan; 9001 is electricity;
             // the welcome special has no charges.
-            var quarter = app.Host.Invoke(() => App.MoveInPlanService.GetGasPrice(MMIEstimationDuration.Quarterly, 5000, new List<int> { 9003, 9999, 9005, 9001 })).Result;
+            var quarter = await app.Host.Invoke(() => App.MoveInPlanService.GetGasPrice(MMIEstimationDuration.Quarterly, 5000, new List<int> { 9003, 9999, 9005, 9001 }));
             Assert.Equal(new[] { 244.83m, -1m, 0m, -1m }, quarter);
             // over Gas Basic's 150 units a day: no price
-            var month = app.Host.Invoke(() => App.MoveInPlanService.GetGasPrice(MMIEstimationDuration.Monthly, 5000, new List<int> { 9005, 9003 })).Result;
+            var month = await app.Host.Invoke(() => App.MoveInPlanService.GetGasPrice(MMIEstimationDuration.Monthly, 5000, new List<int> { 9005, 9003 }));
             Assert.Equal(new[] { 0m, -1m }, month);
         }
     }

@@ -740,8 +740,8 @@ namespace TorreLor.ViewModel
                     // keep their earlier setting.
                     PreferencesService.UseBiometrics = UseBiometrics == TriState.Yes;
                     LoggerService.TrackEventUseBiometrics();
-                    AppLinkService.Instance.IsLoginPath = false;
-                    await NavigationService.NavigateToPropertyListPage();
+                    // Opens the list and replays a link that arrived before login.
+                    await NavigateForSuccessfulLogin();
                 }
                 else
                 {
