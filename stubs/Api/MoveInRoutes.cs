@@ -233,7 +233,7 @@ namespace TorreLor.Api
                 var u = s.Seed.MoveIn.DailyUsage;
                 if (!u.BaseKwh.TryGetValue(state ?? "", out var baseKwh) || Days(duration) is not double days || people < 0) return Results.BadRequest();
                 var daily = baseKwh + u.PerPersonKwh * people + (hasPool ? u.PoolKwh : 0) - (hasGas ? u.GasSavesKwh : 0);
-                return Results.Json(Math.Round((decimal)(Math.Max(0, daily) * days), 0));
+                return Results.Json(Math.Round((decimal)(Math.Max(0, daily) * days), 0, MidpointRounding.AwayFromZero));
             }));
 
             // GET api/MoveIn/GasEstimate?duration=&consumption=&planIDs=1_2_ -> one bill a plan, in the order given:

@@ -297,6 +297,7 @@ namespace TorreLor.Tests
             Assert.False(Locked(app, s => s.ActivityItems.Where(r => r.PropertyID == 109).Any(r => r.Viewed)));
 
             app.Do("link https://www.torrelor.example/activitysummary?id=109");
+            app.Do("wait");
             Assert.Contains("== PropertyActivityPage", app.Screen);
             Assert.Contains("5/120 Brunswick Street, Fitzroy", app.Screen);
             Assert.Contains("[row] (circle_icon.png) | Received", app.Screen);

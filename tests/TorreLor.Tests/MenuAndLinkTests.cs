@@ -102,5 +102,27 @@ namespace TorreLor.Tests
                 Environment.SetEnvironmentVariable("TORRELOR_BUILD", null);
             }
         }
+
+        [Fact]
+        public void Upgrading_opens_the_membership_page_on_the_chosen_tier_since_nothing_is_purchased_in_the_app()
+        {
+            using var app = SignedIn();
+            app.Do("tap [[tap] (insights_inspected_icon.png)]");
+            Assert.Contains("== SubscriptionTypesPage", app.Screen);
+            Assert.Contains("Premium", app.Screen);
+            Assert.Contains(">> browser https://torrelor.example/membership?highlight=Ultimate&src=", app.Do("tap [Upgrade to Ultimate]"));
+        }
+
+        [Fact]
+        public void Calendar_sync_is_turned_on_in_the_settings()
+        {
+            using var app = SignedIn();
+            app.Do("tap [menu_icon.png]");
+            app.Do("tap [Settings]");
+            app.Do("tap [circle_grey_outline.png]");
+            app.Do("answer Yes");
+            Assert.Contains("(tick_circle_filled_maroon.png)", app.Screen);
+            Assert.Equal(TorreLor.Model.TriState.Yes, app.Host.Invoke(() => TorreLor.Services.PreferencesService.AddToCalendar));
+        }
     }
 }

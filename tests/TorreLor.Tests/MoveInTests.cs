@@ -172,6 +172,8 @@ namespace TorreLor.Tests
             app.Do("answer OK");
             Assert.Contains("== MoveInUnsubPage", app.Screen);
             Assert.Empty(Locked(app, s => s.MoveIn.Logs));
+            app.Do("tap [No, thank you]");
+            Assert.Contains("== PropertyListPage", app.Screen);
         }
 
         [Fact]

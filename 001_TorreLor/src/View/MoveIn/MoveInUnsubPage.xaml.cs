@@ -61,6 +61,7 @@ namespace TorreLor.View.MoveIn
 
             // While this awaits, the view model's IsLoading binding hides the Yes button and shows
             // the Processing indicator.
+            vm.IsLoading = true;
             if (await vm.UnSubscribe(propertyID))
             {
                 await NavigationService.NavigateToRoot();
@@ -72,6 +73,7 @@ namespace TorreLor.View.MoveIn
 
             // Without a try/finally, an exception above leaves the flag set and both actions stay
             // disabled.
+            vm.IsLoading = false;
             isNavigating = false;
             
         }
