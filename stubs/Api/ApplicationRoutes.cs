@@ -220,7 +220,7 @@ namespace TorreLor.Api
         }
 
         /// <summary>Moves the application to a status and tells the user, as the agency's e-mail in their activity.</summary>
-        static void SetStatus(State state, ApplicationRecord a, ApplicationExternalStatus status, DateTime whenUtc)
+        public static void SetStatus(State state, ApplicationRecord a, ApplicationExternalStatus status, DateTime whenUtc)
         {
             a.Status = (int)status;
             a.StatusDateUTC = whenUtc;

@@ -311,7 +311,7 @@ namespace TorreLor.Api
         };
 
         /// <summary>Unsubscribes an enquiry and cancels its booking; the booking's ID, or 0.</summary>
-        static int Unsubscribe(State s, UserModel me, EnquiryRecord e)
+        public static int Unsubscribe(State s, UserModel me, EnquiryRecord e)
         {
             var i = s.Inspections.FirstOrDefault(x => x.ID == e.InspectionID && Active(x));
             if (i != null) SetStatus(s, i, InspectionStatus.CancelledProspect);

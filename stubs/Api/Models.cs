@@ -353,6 +353,19 @@ namespace TorreLor.Api
         public bool Removed { get; set; }
     }
 
+    public class ShareGroupUsers
+    {
+        public ShareGroup Group { get; set; }
+        public List<ShareGroupUser> Users { get; set; }
+    }
+
+    public class AddGroupUserResponse
+    {
+        public bool Success { get; set; }
+        public ShareGroupUser ReturnValue { get; set; }
+        public string ErrorMessage { get; set; }
+    }
+
     // ---- applications and activity ----
     public class ApplicationModel
     {

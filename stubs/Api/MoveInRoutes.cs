@@ -282,9 +282,7 @@ namespace TorreLor.Api
             {
                 var a = Mine(s, Web.Me(ctx), AppOf(s, secretToken));
                 if (a == null || !s.MoveIn.Submissions.TryGetValue(secretToken, out var sub)) return Results.NotFound();
-                var c = sub.ConnectionDetails;
-                var chosen = new[] { (MMIConnectionType.Electricity, c?.ElectricityDetails), (MMIConnectionType.Gas, c?.GasDetails), (MMIConnectionType.BottledGas, c?.BottledGasDetails) }
-                    .Where(x => x.Item2?.SelectedPlan == true).Select(x => (x.Item1, Plan: Plan(s, x.Item2.SelectedPlanID.ToString(), x.Item1)));
+                var chosen = Chosen(sub.ConnectionDetails).Select(x => (x.Item1, Plan: Plan(s, x.Item2.SelectedPlanID.ToString(), x.Item1)));
                 return Results.Json(new
                 {
                     FullName = $"{sub.PrimaryOccupant.FirstName} {sub.PrimaryOccupant.LastName}",
@@ -305,9 +303,7 @@ namespace TorreLor.Api
             var o = body?.PrimaryOccupant;
             if (o == null || new[] { o.FirstName, o.LastName, o.Email, o.Mobile }.Any(string.IsNullOrWhiteSpace)) return "The main applicant's details are incomplete.";
             if (o.DOB.AddYears(18) > DateTime.UtcNow) return "The main applicant must be 18 or over.";
-            var c = body.ConnectionDetails;
-            var chosen = new[] { (MMIConnectionType.Electricity, c?.ElectricityDetails), (MMIConnectionType.Gas, c?.GasDetails), (MMIConnectionType.BottledGas, c?.BottledGasDetails) }
-                .Where(x => x.Item2?.SelectedPlan == true).ToList();
+            var chosen = Chosen(body.ConnectionDetails);
             if (chosen.Count == 0) return "Choose at least one plan.";
             var state = s.Property(a.PropertyID).Suburb.State;
             foreach (var (type, choice) in chosen)
@@ -318,6 +314,10 @@ namespace TorreLor.Api
             }
             return null;
         }
+
+        static List<(MMIConnectionType, MMIPlanChoice)> Chosen(MMIConnectionDetails c) =>
+            new[] { (MMIConnectionType.Electricity, c?.ElectricityDetails), (MMIConnectionType.Gas, c?.GasDetails), (MMIConnectionType.BottledGas, c?.BottledGasDetails) }
+                .Where(x => x.Item2?.SelectedPlan == true).ToList();
 
         static IResult Locked(HttpContext ctx, Func<State, IResult> f)
         {
@@ -374,8 +374,10 @@ namespace TorreLor.Api
             if (lead == null || lead.ProspectID != prospectID) return new MMIRequestReady();
             if (a.Status != Paid) return new MMIRequestReady { RequestReadyStatusDTO = MMIRequestReadyStatus.Fatal };
             var link = s.Seed.MoveIn.PartnerBaseUrl;
-            if (Log(s, me, a.ID)?.State == ConnectionLogState.Completed || s.MoveIn.Submissions.ContainsKey(secretToken))
-                return new MMIRequestReady { RequestReadyStatusDTO = MMIRequestReadyStatus.Completed, AppLink = $"{link}Home/Summary?requestGuid={lead.RequestGuid}" };
+            // Submitted: processing until the app logs it complete.
+            var completed = Log(s, me, a.ID)?.State == ConnectionLogState.Completed;
+            if (completed || s.MoveIn.Submissions.ContainsKey(secretToken))
+                return new MMIRequestReady { RequestReadyStatusDTO = completed ? MMIRequestReadyStatus.Completed : MMIRequestReadyStatus.Processing, AppLink = $"{link}Home/Summary?requestGuid={lead.RequestGuid}" };
             var state = s.Property(a.PropertyID).Suburb.State;
             var energy = s.EnergyPlans.Any(p => (int)p["ConnectionType"] != (int)MMIConnectionType.BottledGas && p["States"].AsArray().Any(x => (string)x == state));
             return new MMIRequestReady
@@ -400,20 +402,22 @@ namespace TorreLor.Api
             return true;
         }
 
-        /// <summary>Withdraws the listed applications and unsubscribes the listed enquiries that are the user's.</summary>
+        /// <summary>
+        /// Withdraws the listed applications and unsubscribes the listed enquiries that are the user's, as their own
+        /// withdraw and unsubscribe do (the agency's e-mail in their activity, a booking cancelled).
+        /// </summary>
         static int Cancel(State s, UserModel me, MoveInData body)
         {
             static int IdOf(JsonObject o, string detail) => (int?)o?[detail]?["ID"] ?? 0;
             var n = 0;
-            foreach (var a in s.Applications.Where(a => a.UserID == me.UserID && ApplicationRoutes.CanWithdraw(a) && body.AppList.Any(x => IdOf(x, "AppDetail") == a.ID)))
+            foreach (var a in s.Applications.Where(a => a.UserID == me.UserID && ApplicationRoutes.CanWithdraw(a) && body.AppList.Any(x => IdOf(x, "AppDetail") == a.ID)).ToList())
             {
-                a.Status = (int)ApplicationExternalStatus.Withdrawn;
-                a.StatusDateUTC = DateTime.UtcNow;
+                ApplicationRoutes.SetStatus(s, a, ApplicationExternalStatus.Withdrawn, DateTime.UtcNow);
                 n++;
             }
-            foreach (var e in s.Enquiries.Where(e => e.UserID == me.UserID && e.ActiveState == 0 && body.EnqList.Any(x => IdOf(x, "EnqDetail") == e.ID)))
+            foreach (var e in s.Enquiries.Where(e => e.UserID == me.UserID && e.ActiveState == 0 && body.EnqList.Any(x => IdOf(x, "EnqDetail") == e.ID)).ToList())
             {
-                e.ActiveState = 2;
+                InspectionRoutes.Unsubscribe(s, me, e);
                 n++;
             }
             return n;

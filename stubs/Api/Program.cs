@@ -100,6 +100,7 @@ namespace TorreLor.Api
             ApplicationRoutes.Map(app);
             Activity.Map(app);
             MoveInRoutes.Map(app);
+            ShareGroupRoutes.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();
             lock (running) running.Add(app);

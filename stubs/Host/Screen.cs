@@ -18,7 +18,7 @@ namespace TorreLor.Host
     {
         public int Number;
         public string Kind;      // button, tap, span, entry, editor, search, picker, date, time, switch, checkbox, slider,
-                                 // stepper, web, map, row, item, carousel, toolbar, action, back, tab, flyout, refresh
+                                 // stepper, range, web, map, row, item, carousel, toolbar, action, back, tab, flyout, refresh
         public object Subject;   // the view, cell, item, menu item or page
         public object Owner;     // the list, label or container it belongs to
         public int Group = -1, Index = -1;
@@ -180,6 +180,9 @@ namespace TorreLor.Host
                     return;
                 case WebView web:
                     Add(new Target { Kind = "web", Subject = web, Text = "[web] " + WebText(web.Source) });
+                    return;
+                case Xamarin.RangeSlider.Forms.RangeSlider range:
+                    Add(new Target { Kind = "range", Subject = range, Text = $"[range] {range.LowerValue}..{range.UpperValue} ({range.MinimumValue}..{range.MaximumValue}){disabled}" });
                     return;
                 case Xamarin.Forms.Maps.Map map:
                     var region = map.VisibleRegion;

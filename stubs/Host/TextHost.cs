@@ -21,7 +21,7 @@ namespace TorreLor.Host
 
     public sealed class TextHost : IDisposable
     {
-        public const string Help = "commands: tap N | type N text | pick N index|yyyy-MM-dd|HH:mm|value|[lat,lng,]metres (a map) | toggle N | back | answer text | go N url | link URL | push key=value ... | wait | quit";
+        public const string Help = "commands: tap N | type N text | pick N index|yyyy-MM-dd|HH:mm|value|lower,upper|[lat,lng,]metres (a map) | toggle N | back | answer text | go N url | link URL | push key=value ... | wait | quit";
 
         readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         readonly List<object> dialogs = new List<object>();          // AlertArguments, ActionSheetArguments, PromptArguments, oldest first
@@ -449,13 +449,21 @@ namespace TorreLor.Host
                 case CarouselView carousel:
                     ((IElementController)carousel).SetValueFromRenderer(CarouselView.PositionProperty, int.Parse(value, inv) - 1);
                     return null;
+                case Xamarin.RangeSlider.Forms.RangeSlider range:
+                    // Dragging the thumbs: "lower,upper"; the renderer reports each thumb that moved.
+                    var ends = value.Split(',');
+                    if (ends.Length != 2) return "!! pick N lower,upper";
+                    float lower = float.Parse(ends[0], inv), upper = float.Parse(ends[1], inv);
+                    if (lower != range.LowerValue) range.OnLowerValueChanged(lower);
+                    if (upper != range.UpperValue) range.OnUpperValueChanged(upper);
+                    return null;
                 case Xamarin.Forms.Maps.Map map:
                     // A pinch or pan: the map shows metres round the centre (or round lat,lng), as the native map reports it.
                     var parts = value.Split(',');
                     var centre = parts.Length == 3 ? new Xamarin.Forms.Maps.Position(double.Parse(parts[0], inv), double.Parse(parts[1], inv)) : map.VisibleRegion.Center;
                     map.MoveToRegion(Xamarin.Forms.Maps.MapSpan.FromCenterAndRadius(centre, Xamarin.Forms.Maps.Distance.FromMeters(double.Parse(parts[parts.Length - 1], inv))));
                     return null;
-                default: return $"!! {t.Number} is {t.Kind}: pick works on pickers, dates, times, sliders, steppers, carousels and maps";
+                default: return $"!! {t.Number} is {t.Kind}: pick works on pickers, dates, times, sliders, range sliders, steppers, carousels and maps";
             }
         }
 

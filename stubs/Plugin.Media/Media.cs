@@ -1,5 +1,5 @@
 // Stand-in for the Xam.Plugin.Media package (not served here): only the members the app calls.
-// This machine has no camera and no photo library: the support flags are false, and a photo request is
+// This machine has no camera: its flags are false (picking from the gallery is supported), and a photo request is
 // reported as one line ("camera <Directory>/<Name>") through MessagingCenter and answered as cancelled (null).
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
@@ -24,7 +24,7 @@ namespace Plugin.Media
 
         public bool IsTakePhotoSupported => false;
 
-        public bool IsPickPhotoSupported => false;
+        public bool IsPickPhotoSupported => true;   // the gallery: see Xamarin.Essentials' MediaPicker
 
         /// <summary>Reports the request and answers as a person who cancelled: null.</summary>
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)

@@ -5,6 +5,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
@@ -276,17 +277,21 @@ namespace Xamarin.Essentials
 
     public static class MediaPicker
     {
-        // The text host has no camera or gallery: the request is reported and answered as cancelled.
+        // The text host has no camera: a capture is reported and answered as cancelled.
         public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null)
         {
             StandIn.Report("camera");
             return Task.FromResult<FileResult>(null);
         }
 
+        /// <summary>The phone's gallery is the folder Pictures in the app's data folder: the person picks its newest picture (none there: cancelled).</summary>
         public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
         {
-            StandIn.Report("pickphoto");
-            return Task.FromResult<FileResult>(null);
+            var gallery = Path.Combine(StandIn.Folder, "Pictures");
+            Directory.CreateDirectory(gallery);
+            var newest = new DirectoryInfo(gallery).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault();
+            StandIn.Report(newest == null ? $"pickphoto: no picture in {gallery}" : $"pickphoto {newest.FullName}");
+            return Task.FromResult(newest == null ? null : new FileResult(newest.FullName));
         }
     }
 

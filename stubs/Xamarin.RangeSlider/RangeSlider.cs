@@ -1,6 +1,7 @@
 // Stand-in for the Xamarin.RangeSlider package (not served here): only the members the app calls.
-// A two-thumb slider as a plain Forms view: the two values are kept inside [MinimumValue, MaximumValue]
-// and LowerValueChanged/UpperValueChanged are raised whenever a value changes.
+// A two-thumb slider as a plain Forms view: the two values are kept inside [MinimumValue, MaximumValue].
+// As in the package, LowerValueChanged/UpperValueChanged are raised only when a person drags a thumb (the
+// renderer calls OnLowerValueChanged/OnUpperValueChanged), not when code or a binding sets a value.
 using System;
 using Xamarin.Forms;
 
@@ -15,12 +16,10 @@ namespace Xamarin.RangeSlider.Forms
             nameof(MaximumValue), typeof(float), typeof(RangeSlider), 1f, propertyChanged: OnBoundsChanged);
 
         public static readonly BindableProperty LowerValueProperty = BindableProperty.Create(
-            nameof(LowerValue), typeof(float), typeof(RangeSlider), 0f, BindingMode.TwoWay,
-            coerceValue: Clamp, propertyChanged: (b, o, n) => ((RangeSlider)b).LowerValueChanged?.Invoke(b, EventArgs.Empty));
+            nameof(LowerValue), typeof(float), typeof(RangeSlider), 0f, coerceValue: Clamp);
 
         public static readonly BindableProperty UpperValueProperty = BindableProperty.Create(
-            nameof(UpperValue), typeof(float), typeof(RangeSlider), 0f, BindingMode.TwoWay,
-            coerceValue: Clamp, propertyChanged: (b, o, n) => ((RangeSlider)b).UpperValueChanged?.Invoke(b, EventArgs.Empty));
+            nameof(UpperValue), typeof(float), typeof(RangeSlider), 0f, coerceValue: Clamp);
 
         public float MinimumValue
         {
@@ -49,6 +48,18 @@ namespace Xamarin.RangeSlider.Forms
         public event EventHandler LowerValueChanged;
 
         public event EventHandler UpperValueChanged;
+
+        public void OnLowerValueChanged(float value)
+        {
+            LowerValue = value;
+            LowerValueChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void OnUpperValueChanged(float value)
+        {
+            UpperValue = value;
+            UpperValueChanged?.Invoke(this, EventArgs.Empty);
+        }
 
         static object Clamp(BindableObject bindable, object value)
         {

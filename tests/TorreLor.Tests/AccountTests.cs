@@ -34,13 +34,23 @@ namespace TorreLor.Tests
         }
 
         [Fact]
-        public void A_guest_goes_on_to_preferences_and_is_asked_to_create_an_account_for_a_profile()
+        public void A_guest_searches_and_is_asked_to_sign_in_for_their_activity()
         {
             using var app = new AppSession();
             app.Do("tap [Australia]");
             app.Do("tap [Continue without logging in]");
             Assert.Contains("== PreferencesPage", app.Screen);
             Assert.True(app.Host.Invoke(() => App.User.IsGuestUser()));
+
+            app.Do("tap [Add Location]");
+            app.Do("type [Enter Suburb] Newtown");
+            app.Do("wait");
+            app.Do("tap [[tap] Newtown NSW]");
+            app.Do("tap [Save]");
+            app.Do("tap [Search]");
+            Assert.Contains("== PropertyListPage", app.Screen);
+            app.Do("tap [| Activity]");
+            Assert.Contains("== SignInRequiredActivityPage", app.Screen);
         }
 
         [Fact]

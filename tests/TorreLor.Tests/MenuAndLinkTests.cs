@@ -124,5 +124,29 @@ namespace TorreLor.Tests
             Assert.Contains("(tick_circle_filled_maroon.png)", app.Screen);
             Assert.Equal(TorreLor.Model.TriState.Yes, app.Host.Invoke(() => TorreLor.Services.PreferencesService.AddToCalendar));
         }
+
+        [Fact]
+        public void Property_links_open_the_property_its_activity_or_the_applications()
+        {
+            using var app = SignedIn();
+            app.Do("link https://www.torrelor.example/property?id=105");
+            Assert.Contains("== PropertyPage", app.Screen);
+            Assert.Contains("15 Wilson Street", app.Screen);
+            app.Do("link https://www.torrelor.example/activitysummary?id=105");
+            Assert.Contains("== PropertyActivityPage", app.Screen);
+            app.Do("link https://www.torrelor.example/application?id=105");
+            Assert.Contains("== ApplicationListPage", app.Screen);
+        }
+
+        [Fact]
+        public void The_footer_tabs_open_their_pages()
+        {
+            using var app = SignedIn();
+            foreach (var (tab, page) in new[] { ("Activity", "ActivityListPage"), ("Inspections", "InspectionListPage"), ("Applications", "ApplicationListPage"), ("Move Me In", "MoveMeInPage"), ("Search", "PropertyListPage") })
+            {
+                app.Do($"tap [| {tab}]");
+                Assert.Contains($"== {page}", app.Screen);
+            }
+        }
     }
 }

@@ -15,14 +15,15 @@ namespace TorreLor.Services
 {
 	/// <summary>
 	/// Singleton behind the calendar sync. The chosen calendar ID and the sync choice live in
-	/// PreferencesService. The inspection-to-event map lives only in this instance.
+	/// PreferencesService. The inspection-to-event map is kept on the device.
 	/// </summary>
 	public class CalendarService
 	{
 		#region Constructors
 
 		private static CalendarService instance = null;
-		private readonly Dictionary<int, string> calendarDictionary = new Dictionary<int, string>();
+		private const string keyCalendarEvents = "CalendarEvents";
+		private Dictionary<int, string> calendarDictionary;
 
 		public IList<Plugin.Calendars.Abstractions.Calendar> Calendars { get; set; }
 
@@ -134,7 +135,7 @@ namespace TorreLor.Services
 
 				await CrossCalendars.Current.AddOrUpdateEventAsync(calendar, calendarEvent);
 				// Read after the add call, which is where a new event gets its ExternalID.
-				calendarDictionary[inspectionID] = calendarEvent.ExternalID;
+				(await Events())[inspectionID] = calendarEvent.ExternalID;
 
 				await Save();
 			}
@@ -159,6 +160,7 @@ namespace TorreLor.Services
 		{
 			try
 			{
+				await Events();
 				string externalID = GetCalendarExternalID(inspectionID);
 
 				if (externalID.IsEmpty())
@@ -195,6 +197,7 @@ namespace TorreLor.Services
 		{
 			try
 			{
+				await Events();
 				string externalID = GetCalendarExternalID(inspectionID);
 
 				if (externalID.IsNotEmpty())
@@ -420,14 +423,20 @@ namespace TorreLor.Services
 			return string.Empty;
 		}
 
+		/// <summary>
+		/// The inspection-to-event map, read from the device once, so events added before a restart
+		/// can still be updated and deleted.
+		/// </summary>
+		private async Task<Dictionary<int, string>> Events()
+		{
+			return calendarDictionary ?? (calendarDictionary = await LocalDataService.Instance.Get<Dictionary<int, string>>(keyCalendarEvents) ?? new Dictionary<int, string>());
+		}
+
 		private async Task Save()
 		{
 			try
 			{
-				await LocalDataService.Instance.RemoveAll<Plugin.Calendars.Abstractions.Calendar>();
-				// Clears and rewrites all stored calendars, keyed by ExternalID. The inspection
-				// map is not part of this.
-				await LocalDataService.Instance.Save<Plugin.Calendars.Abstractions.Calendar>(Calendars.ToSafeDictionary(x => x.ExternalID));
+				await LocalDataService.Instance.Save(keyCalendarEvents, calendarDictionary);
 			}
 			catch (Exception ex)
 			{

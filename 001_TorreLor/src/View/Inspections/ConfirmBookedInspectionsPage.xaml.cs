@@ -1,6 +1,7 @@
 using TorreLor.Extensions;
 using TorreLor.Model;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -18,6 +19,7 @@ namespace TorreLor.View.Inspections
             // The view model owns the list data, so it triggers the header rebuild through this
             // command.
             vm.BuildHeaderCommand = new Command(() => BuildHeader());
+            Task.Run(vm.LoadAsync);
             BindingContext = vm;
             // Format example: "Friday ,3 May".
             lblInspectTime.Text = $"Unconfirmed {Culture.Inspection}s for {vm.TomorrowDate.ToString("dddd ,d MMMM")}";

@@ -650,7 +650,9 @@ namespace TorreLor.View.Inspections
                 orgDataForDay.Inspections = vm.InspectionsOnDay.OrderBy(i => i.InspDetail.StartDayTimeUTC).ToList();
                 orgDataForDay.Properties = vm.PropsAvailOnDay;
 
-                await App.InspectionService.UpdateInspections(vm.InspectionsOnDay.Select(i => i.InspDetail).ToList());
+                // The new bookings are not in the cache yet (UpdateInspections only touches cached
+                // ones), so it is reloaded; the list would otherwise drop them when it reappears.
+                await App.InspectionService.GetInspections(forceReload: true);
                 await App.PropertyService.RemoveProperties(vm.InspectionsOnDay.Select(i => i.PropDetail).ToList());
 
                 // Subscribers must register with <ContentPage, OrganiseDataModel> and this message

@@ -445,9 +445,9 @@ namespace TorreLor.ViewModel.ContentViews
             }
         }
         /// <summary>
-        /// Merges the questions from several agents into PrequalQuestions. When PrequalQuestions
-        /// already holds items, the first duplicate found makes the method return without storing
-        /// the merged list.
+        /// Merges the questions from several agents into PrequalQuestions. After the first agent's
+        /// questions, the first duplicate found makes the method return without storing the merged
+        /// list.
         /// </summary>
         public async Task GetMultiplePrequalQuestions(Dictionary<int, Guid> propsWithAgentIDs)
         {
@@ -459,7 +459,7 @@ namespace TorreLor.ViewModel.ContentViews
                 MultipleQuestions = result;
                 for (int i = 0; i < result.Count; i++)
                 {
-                    if (PrequalQuestions.Count == 0)
+                    if (questionList.Count == 0)
                     {
                         questionList.AddRange(result[i].PreQualificationQuestions);
                     }

@@ -156,9 +156,9 @@ namespace TorreLor.ViewModel.Inspections
 
         public ConfirmBookedInspectionsViewModel(BindableObject page) : base(page)
         {
-            // The collection exists before the background load so bindings never see null.
+            // The collection exists before the page starts the background load, so bindings never
+            // see null.
             BookedInspections = new ObservableCollection<InspectionData>();
-            Task.Run(LoadAsync);
         }
 
         public async Task LoadAsync()
