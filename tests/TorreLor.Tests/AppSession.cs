@@ -38,6 +38,9 @@ namespace TorreLor.Tests
             foreach (var type in typeof(App).Assembly.GetTypes())
                 foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
                     if (field.Name == "instance" && field.FieldType == type && !field.IsInitOnly) field.SetValue(null, null);
+            // Their finalizers clear "instance" too: let them run now, not in the middle of the next app.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         /// <summary>Runs one command; "tap [text]" taps the first item whose line contains text.</summary>
