@@ -95,6 +95,7 @@ namespace TorreLor.Api
             SettingRoutes.Map(app);
             PropertyRoutes.Map(app);
             TipRoutes.Map(app);
+            SearchRoutes.Map(app);
             Places.Map(app);
             InspectionRoutes.Map(app);
             ApplicationRoutes.Map(app);

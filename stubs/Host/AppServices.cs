@@ -49,9 +49,12 @@ namespace TorreLor.Host
         /// <summary>The map renderer's OnMapReady: the app's map hears that its native view has loaded.</summary>
         public static void MapReady(Xamarin.Forms.Maps.Map map) => (map as CustomRenderers.Maps.SuburbMap)?.OnNativeMapLoaded?.Invoke();
 
-        /// <summary>The circle the renderer draws on the app's map.</summary>
+        /// <summary>The circles the renderer draws on the app's map (the one being edited, the suburbs'), and its pins.</summary>
         public static string MapText(Xamarin.Forms.Maps.Map map) =>
-            (map as CustomRenderers.Maps.SuburbMap)?.CurrentSuburbCircle is CustomRenderers.Maps.SuburbCircle c ? FormattableString.Invariant($"; circle {c.Radius:0} m") : "";
+            ((map as CustomRenderers.Maps.SuburbMap)?.CurrentSuburbCircle is CustomRenderers.Maps.SuburbCircle c ? FormattableString.Invariant($"; circle {c.Radius:0} m") : "")
+            + ((map as CustomRenderers.Maps.SuburbMap)?.PreviousSuburbCircles?.Count is int n && n > 0 ? $"; {n} suburb circle{(n == 1 ? "" : "s")}" : "")
+            + (map.Pins.Count > 0 ? "; pins: " + string.Join(" | ", map.Pins.Select(p => p.Label)) : "")
+            + (map.MapType != Xamarin.Forms.Maps.MapType.Street ? $"; {map.MapType.ToString().ToLowerInvariant()} view" : "");
 
         public static void ClosePopup() => _ = PopupNavigation.Instance.PopAsync();
 

@@ -1,7 +1,7 @@
 // Stand-in for the ZXing.Net.Mobile.Forms package (not served here): only the members the app calls.
 // The barcode types come from the served ZXing.Net package. The view is a plain Forms Image that holds
-// the format, the encoding options and the value to encode; a text host shows BarcodeValue, since it
-// cannot draw the picture.
+// the format, the encoding options and the value to encode. It cannot draw the picture, so its image is
+// named after what it encodes ("QR_CODE {value}"), which a text host shows.
 using Xamarin.Forms;
 using ZXing;
 using ZXing.Common;
@@ -18,7 +18,8 @@ namespace ZXing.Net.Mobile.Forms
             defaultValueCreator: _ => new EncodingOptions());
 
         public static readonly BindableProperty BarcodeValueProperty = BindableProperty.Create(
-            nameof(BarcodeValue), typeof(string), typeof(ZXingBarcodeImageView), string.Empty);
+            nameof(BarcodeValue), typeof(string), typeof(ZXingBarcodeImageView), string.Empty,
+            propertyChanged: (b, _, value) => ((ZXingBarcodeImageView)b).Source = ImageSource.FromFile($"{((ZXingBarcodeImageView)b).BarcodeFormat} {value}"));
 
         public BarcodeFormat BarcodeFormat
         {

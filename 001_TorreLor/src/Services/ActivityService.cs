@@ -116,7 +116,8 @@ namespace TorreLor.Services
             try
             {
                 var body = JsonConvert.SerializeObject(item);
-                await RemoteDataService.Instance.HttpPost("api/Activity/Item/Create", body);
+                // The item is kept under the ID the server gave it, so a later remove names it there.
+                item.ID = (await RemoteDataService.Instance.HttpPost<PropertyActivityItemModel>("api/Activity/Item/Create", body))?.ID ?? item.ID;
                 await LocalDataService.Instance.Save(item.ID.ToString(), item);
                 DataChangedEventService.RaiseActivityDataChanged(this);
             }

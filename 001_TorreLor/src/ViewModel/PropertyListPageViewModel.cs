@@ -273,6 +273,8 @@ namespace TorreLor.ViewModel
                 else
                 {
                     IsShowNoMatchProperty = true;
+                    if (!FilteredSearchItemList.OfType<DividerItemViewModel>().Any())
+                        FilteredSearchItemList.Add(new DividerItemViewModel());
                     FilteredSearchItemList.AddRange(SurroundingProperty, NotifyCollectionChangedAction.Add);
                 }
             }
@@ -1010,8 +1012,8 @@ namespace TorreLor.ViewModel
 
         private string GetFeaturesLowResultText()
         {
-            var itemCount = FilteredSearchItemList.Count(si => si.Type == SearchItemType.Property || si.Type == SearchItemType.SurroundingProperty);
             var matchCount = FilteredSearchItemList.Count(si => si.Type == SearchItemType.Property);
+            var itemCount = matchCount + SurroundingProperty.Count(si => si.Type == SearchItemType.SurroundingProperty);
             // Example: 3 direct matches out of 12 items reads "3 direct matched properties out of
             // 12 properties." The conditional parts begin with a space, which doubles the space
             // after the number.

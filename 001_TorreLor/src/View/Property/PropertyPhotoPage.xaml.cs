@@ -18,6 +18,7 @@ namespace TorreLor.View.Property
     public partial class PropertyPhotoPage : ContentPage
     {
         List<string> propertyImages;
+        int startPosition;
         PropertyPhotoPageViewModel vm;
         bool isNavigating;
 
@@ -28,6 +29,7 @@ namespace TorreLor.View.Property
             this.SetBinding(Xamarin.Forms.Page.TitleProperty, new Xamarin.Forms.Binding("PageTitle"));
 
             this.propertyImages = images;
+            this.startPosition = position;
 
             vm = new PropertyPhotoPageViewModel(this);
             vm.StrPropID = strPropID;
@@ -95,6 +97,9 @@ namespace TorreLor.View.Property
                 await vm.GetPhotos();
             else
                 await vm.LoadProperyImages(propertyImages);
+            // The carousel goes back to the first photo when its list arrives, so the photo the
+            // page was opened at is chosen again once the list is in.
+            vm.Position = startPosition;
             vm.IsLoading = false;
         }
 

@@ -250,37 +250,39 @@ namespace TorreLor.View.Search
                         // per degree, e.g. 2220 m / 1000 / 111 = 0.02 degrees.
                         var RADIUS_KM = suburb.Radius / 1000 / 111;
 
-                        suburb.MinLatitude = suburb.Latitude - RADIUS_KM;
-                        suburb.MaxLatitude = suburb.Latitude + RADIUS_KM;
+                        // The bounds are worked out here only: writing them into the user's suburbs
+                        // would change the preferences, and the list would drop a map-area search.
+                        var MinLatitude = suburb.Latitude - RADIUS_KM;
+                        var MaxLatitude = suburb.Latitude + RADIUS_KM;
 
                         // A degree of longitude shrinks by cos(latitude), so the same distance
                         // spans more longitude away from the equator; at latitude -60 the 0.02
                         // degrees becomes 0.04.
                         var adjustedRadius = RADIUS_KM / Math.Cos(Convert.ToDouble(Math.PI / 180) * suburb.Latitude);
-                        suburb.MinLongitude = suburb.Longitude - adjustedRadius;
-                        suburb.MaxLongitude = suburb.Longitude + adjustedRadius;
+                        var MinLongitude = suburb.Longitude - adjustedRadius;
+                        var MaxLongitude = suburb.Longitude + adjustedRadius;
 
 
                         // The bounds are compared by absolute value and the zero default marks
                         // "not yet set", so the first suburb always seeds every bound.
-                        if (Math.Abs(suburb.MinLatitude) < Math.Abs(LAT_START) || LAT_START == default)
+                        if (Math.Abs(MinLatitude) < Math.Abs(LAT_START) || LAT_START == default)
                         {
-                            LAT_START = suburb.MinLatitude;
+                            LAT_START = MinLatitude;
                         }
 
-                        if (Math.Abs(suburb.MaxLatitude) > Math.Abs(LAT_END) || LAT_END == default)
+                        if (Math.Abs(MaxLatitude) > Math.Abs(LAT_END) || LAT_END == default)
                         {
-                            LAT_END = suburb.MaxLatitude;
+                            LAT_END = MaxLatitude;
                         }
 
-                        if (Math.Abs(suburb.MinLongitude) < Math.Abs(LONG_START) || LONG_START == default)
+                        if (Math.Abs(MinLongitude) < Math.Abs(LONG_START) || LONG_START == default)
                         {
-                            LONG_START = suburb.MinLongitude;
+                            LONG_START = MinLongitude;
                         }
 
-                        if (Math.Abs(suburb.MaxLongitude) > Math.Abs(LONG_END) || LONG_END == default)
+                        if (Math.Abs(MaxLongitude) > Math.Abs(LONG_END) || LONG_END == default)
                         {
-                            LONG_END = suburb.MaxLongitude;
+                            LONG_END = MaxLongitude;
                         }
                     }
 
