@@ -401,11 +401,12 @@ namespace TorreLor.Services
             {
                 var item = property;
 
-                // Activity cleanup runs before the server update. Liked drops only the Shortlisted
-                // entries, while Disliked drops every activity entry for the property.
+                // Activity cleanup runs before the server update. Neutral (un-shortlisted) drops
+                // only the Shortlisted entries, while Disliked drops every activity entry for the
+                // property.
                 switch (item.LikeState)
                 {
-                    case LikeState.Liked:
+                    case LikeState.Neutral:
                         await RemoveShortlistedPropertyActivityAsync(item);
                         break;
 

@@ -289,7 +289,9 @@ namespace TorreLor.View.ContentViews
                         this.Property.InspectionsAvailable = response.AvailableDays.Count;
                         await App.PropertyService.SaveProperty(this.Property);
 
-                        BuildNewTimes("There are now times available to inspect this property, press OK to view times.", requestType);
+                        // A time picked from them is booked: asking for times again would only
+                        // answer TimesNowAvailable again.
+                        BuildNewTimes("There are now times available to inspect this property, press OK to view times.", RequestType.Register);
 
                         break;
                     case ResponseStatus.Ok:

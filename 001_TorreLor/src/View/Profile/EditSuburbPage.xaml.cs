@@ -29,6 +29,7 @@ namespace TorreLor.View.Profile
 
             vm = new ViewModel.Profile.EditSuburbPageViewModel(this);
             vm.Suburb = suburb;
+            vm.Radius = suburb.Radius;
             vm.SkipAddPage = SkipAddPage;
             vm.CurrentSuburbs = currentSuburbs;
 
