@@ -83,6 +83,9 @@ namespace TorreLor.Tests
             app.Do("push messageType=open%20webview url=https://help.torrelor.example/news title=News");
             Assert.Contains("== WebViewPage", app.Screen);
             Assert.Contains("https://help.torrelor.example/news", app.Screen);
+            app.Do("push messageType=ebas encryptedId=0b1c2d3e-4f50-4a61-8b72-c3d4e5f60105");
+            Assert.Contains("== PropertyPage", app.Screen);
+            Assert.Contains("15 Wilson Street", app.Screen);
         }
 
         [Fact]
