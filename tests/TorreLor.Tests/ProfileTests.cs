@@ -76,6 +76,16 @@ namespace TorreLor.Tests
         }
 
         [Fact]
+        public void B_after_a_new_users_first_search_a_property_link_opens_the_property()
+        {
+            using var app = new AppSession();
+            SignInAndSearch(app);
+            app.Do("link https://www.torrelor.example/property?id=105");
+            Assert.Contains("== PropertyPage", app.Screen);
+            Assert.Contains("15 Wilson Street", app.Screen);
+        }
+
+        [Fact]
         public void C_edited_preferences_show_in_the_summary()
         {
             using var app = new AppSession();

@@ -604,6 +604,7 @@ namespace TorreLor.ViewModel
       try
       {
         await NavigationService.NavigateToPropertyListPage();
+        AppLinkService.Instance.IsLoginPath = false;
       }
       catch (Exception ex)
       {
