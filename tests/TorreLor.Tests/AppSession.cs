@@ -56,6 +56,15 @@ namespace TorreLor.Tests
             return Screen = Host.Run(command);
         }
 
+        /// <summary>Reads or changes the back end's state under its lock.</summary>
+        public T Locked<T>(Func<State, T> f)
+        {
+            var state = ApiServer.StateOf(Api);
+            lock (state.Gate) return f(state);
+        }
+
+        public void Locked(Action<State> f) => Locked(s => { f(s); return 0; });
+
         /// <summary>The last code the back end sent to a mobile, as the person reads it from the SMS.</summary>
         public string SmsCode() => Regex.Matches(apiLog.ToString(), @"\[sms\] code for \S+: (\d{4})").Last().Groups[1].Value;
 

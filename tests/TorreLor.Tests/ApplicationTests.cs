@@ -26,14 +26,8 @@ namespace TorreLor.Tests
 
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
 
-        static T Locked<T>(AppSession app, Func<State, T> f)
-        {
-            var state = ApiServer.StateOf(app.Api);
-            lock (state.Gate) return f(state);
-        }
-
         static void AddActivity(AppSession app, int propertyId, PropertyActivityItemType type, double hoursAgo, int statusId = 0, double eventInHours = 0) =>
-            Locked(app, s => Activity.Add(s, s.Users.Single().UserID, propertyId, type, DateTime.UtcNow.AddHours(-hoursAgo),
+            app.Locked(s => Activity.Add(s, s.Users.Single().UserID, propertyId, type, DateTime.UtcNow.AddHours(-hoursAgo),
                 new { StatusID = statusId, StatusName = type.ToString(), EventDate = eventInHours == 0 ? Epoch.Value : DateTime.UtcNow.AddHours(eventInHours) }));
 
         [Fact]
@@ -52,13 +46,13 @@ namespace TorreLor.Tests
         public void The_2Apply_banner_shows_only_while_the_rating_is_nought_and_there_are_no_applications()
         {
             using var app = SignedIn();
-            Locked(app, s => s.Users.Single().AppEnabled = true);
+            app.Locked(s => s.Users.Single().AppEnabled = true);
             app.Do("link https://www.torrelor.example/application?id=104");   // the deep link opens the list too
             Assert.Contains("You have not submitted any applications yet.", app.Screen);
             app.Do("tap [Open 2Apply]");
             Assert.Contains(">> browser https://apply.example/au", app.Screen);
 
-            Locked(app, s => s.Users.Single().FirstName = "Jo");   // a name on the profile: rating 2 of 10
+            app.Locked(s => s.Users.Single().FirstName = "Jo");   // a name on the profile: rating 2 of 10
             app.Do("tap [search_icon.png]");
             app.Do("tap [Applications]");
             Assert.DoesNotContain("Open 2Apply", app.Screen);
@@ -109,7 +103,7 @@ namespace TorreLor.Tests
             app.Do("answer Yes");
             Assert.Contains("== ApplicationListPage", app.Screen);
             Assert.DoesNotContain("King Street", app.Screen);
-            Assert.Equal((int)ApplicationExternalStatus.Withdrawn, Locked(app, s => s.Applications.Single(a => a.PropertyID == 106).Status));
+            Assert.Equal((int)ApplicationExternalStatus.Withdrawn, app.Locked(s => s.Applications.Single(a => a.PropertyID == 106).Status));
         }
 
         [Fact]
@@ -137,7 +131,7 @@ namespace TorreLor.Tests
         public void Starting_an_application_needs_an_inspection_and_sends_the_form_once()
         {
             using var app = SignedIn();
-            Locked(app, s =>
+            app.Locked(s =>
             {
                 var user = s.Users.Single().UserID;
                 var slot = new InspectionSlot { ID = s.NextId("slot", 5001), PropertyID = 104, StartUTC = DateTime.UtcNow.AddDays(-1), Duration = 15 };
@@ -161,7 +155,7 @@ namespace TorreLor.Tests
 
             app.Do("tap [Albion Street]");      // inspected yesterday
             Assert.Contains("Success!", app.Screen);
-            var made = Locked(app, s => s.Applications.Single());
+            var made = app.Locked(s => s.Applications.Single());
             Assert.Equal((104, (int)ApplicationExternalStatus.Received), (made.PropertyID, made.Status));
             app.Do("tap [OK]");
             app.Do("tap [Albion Street]");
@@ -210,7 +204,7 @@ namespace TorreLor.Tests
             AddActivity(app, 106, PropertyActivityItemType.PropertyRemoved, 1);                            // cancelled, not booked
             AddActivity(app, 107, PropertyActivityItemType.Shortlisted, 2);
             AddActivity(app, 108, PropertyActivityItemType.Shortlisted, 2);                                // no longer liked
-            Locked(app, s =>
+            app.Locked(s =>
             {
                 s.PropertyState(s.Users.Single().UserID, 107, create: true).LikeState = LikeState.Liked;
                 return s.ActivityItems.First(r => r.PropertyID == 101).Viewed = true;
@@ -240,7 +234,7 @@ namespace TorreLor.Tests
             AddActivity(app, 104, PropertyActivityItemType.PendingRating, 1);
             AddActivity(app, 107, PropertyActivityItemType.Shortlisted, 0.5);
             AddActivity(app, 105, PropertyActivityItemType.Shortlisted, 0.6);
-            Locked(app, s => s.PropertyState(s.Users.Single().UserID, 107, create: true).LikeState = s.PropertyState(s.Users.Single().UserID, 105, create: true).LikeState = LikeState.Liked);
+            app.Locked(s => s.PropertyState(s.Users.Single().UserID, 107, create: true).LikeState = s.PropertyState(s.Users.Single().UserID, 105, create: true).LikeState = LikeState.Liked);
             app.Do("tap [Activity]");
             app.Do("wait");
 
@@ -256,7 +250,7 @@ namespace TorreLor.Tests
             app.Do("tap [Save]");
             Assert.Contains("4/210 King Street, Newtown", app.Screen);
             Assert.Contains("Notes: Ask about parking", app.Screen);
-            Assert.Equal("Ask about parking", Locked(app, s => s.PropertyState(s.Users.Single().UserID, 106).Note));
+            Assert.Equal("Ask about parking", app.Locked(s => s.PropertyState(s.Users.Single().UserID, 106).Note));
 
             app.Do("tap [Review]");
             Assert.Contains("== PropertyReviewPage", app.Screen);
@@ -293,8 +287,8 @@ namespace TorreLor.Tests
             app.Do("tap [back_arrow_white]");
             app.Do("wait");
             Assert.Contains("== ActivityListPage", app.Screen);
-            Assert.True(Locked(app, s => s.ActivityItems.Where(r => r.PropertyID == 106).All(r => r.Viewed)));
-            Assert.False(Locked(app, s => s.ActivityItems.Where(r => r.PropertyID == 109).Any(r => r.Viewed)));
+            Assert.True(app.Locked(s => s.ActivityItems.Where(r => r.PropertyID == 106).All(r => r.Viewed)));
+            Assert.False(app.Locked(s => s.ActivityItems.Where(r => r.PropertyID == 109).Any(r => r.Viewed)));
 
             app.Do("link https://www.torrelor.example/activitysummary?id=109");
             app.Do("wait");

@@ -31,23 +31,15 @@ namespace TorreLor.Tests
             Assert.Contains("== MoveMeInPage", app.Screen);
         }
 
-        static T Locked<T>(AppSession app, Func<State, T> f)
-        {
-            var state = ApiServer.StateOf(app.Api);
-            lock (state.Gate) return f(state);
-        }
-
-        static void Locked(AppSession app, Action<State> f) => Locked(app, s => { f(s); return 0; });
-
         /// <summary>An application of the signed-in user that has reached this status.</summary>
-        static int Apply(AppSession app, int propertyId, ApplicationExternalStatus status) => Locked(app, s =>
+        static int Apply(AppSession app, int propertyId, ApplicationExternalStatus status) => app.Locked(s =>
         {
             var a = new ApplicationRecord { ID = s.NextId("application", 7001), UserID = s.Users.First().UserID, PropertyID = propertyId, Status = (int)status, DateUTC = DateTime.UtcNow };
             s.Applications.Add(a);
             return a.ID;
         });
 
-        static MoveInLead Lead(AppSession app, int applicationId) => Locked(app, s => s.MoveIn.Leads.Single(l => l.ApplicationID == applicationId));
+        static MoveInLead Lead(AppSession app, int applicationId) => app.Locked(s => s.MoveIn.Leads.Single(l => l.ApplicationID == applicationId));
 
         /// <summary>The user picks Electricity on the hub for their paid application: the partner's request opens.</summary>
         static int Started(AppSession app, int propertyId = 101)
@@ -73,7 +65,7 @@ namespace TorreLor.Tests
             app.Do("type [search] 12 Bourke");
             app.Do("tap [12 Bourke Street]");
             app.Do("tap [Continue]");
-            var token = Locked(app, s => s.Seed.MoveIn.TaAgentToken);
+            var token = app.Locked(s => s.Seed.MoveIn.TaAgentToken);
             Assert.Contains($"[web] {Partner}Connect/Index?address=12+Bourke+Street+Surry+Hills+NSW+2010&firstname=&lastname=&mobile=61412345678&email=&agenttoken={token}&Source=tenantapp&Service=Gas", app.Screen);
         }
 
@@ -83,7 +75,7 @@ namespace TorreLor.Tests
             using var app = SignedIn();
             var id = Started(app);
             Assert.Contains($"[web] {Partner}Home/Index?requestGuid={Lead(app, id).RequestGuid}&Source=tenantapp&Service=Electricity", app.Screen);
-            Locked(app, s =>
+            app.Locked(s =>
             {
                 Assert.Equal(ConnectionLogState.Active, s.MoveIn.Logs.Single(l => l.ApplicationID == id).State);
                 var data = s.MoveIn.Data.Single().Data;
@@ -116,7 +108,7 @@ namespace TorreLor.Tests
             using var app = SignedIn();
             var processing = Apply(app, 105, ApplicationExternalStatus.Processing);
             var declined = Apply(app, 110, ApplicationExternalStatus.Declined);
-            var enquiry = Locked(app, s =>
+            var enquiry = app.Locked(s =>
             {
                 var e = new EnquiryRecord { ID = s.NextId("enquiry", 7001), UserID = s.Users.Single().UserID, PropertyID = 106, EnquiryDateUTC = DateTime.UtcNow };
                 s.Enquiries.Add(e);
@@ -127,7 +119,7 @@ namespace TorreLor.Tests
             app.Do("tap [Done]");
             app.Do("tap [Yes Please]");
             Assert.Contains("== MoveMeInPage", app.Screen);
-            Locked(app, s =>
+            app.Locked(s =>
             {
                 int Status(int id) => s.Applications.Single(a => a.ID == id).Status;
                 Assert.Equal(((int)ApplicationExternalStatus.Withdrawn, (int)ApplicationExternalStatus.Declined, (int)ApplicationExternalStatus.Accepted), (Status(processing), Status(declined), Status(paid)));
@@ -156,7 +148,7 @@ namespace TorreLor.Tests
             var id = Apply(app, 102, ApplicationExternalStatus.Accepted);
             app.Do($"push messageType=movemein applicationID={id}");
             Assert.Contains($"[web] {Partner}Home/Index?requestGuid={Lead(app, id).RequestGuid}&Source=tenantapp&Service=", app.Screen);
-            Assert.Equal(ConnectionLogState.Active, Locked(app, s => s.MoveIn.Logs.Single().State));
+            Assert.Equal(ConnectionLogState.Active, app.Locked(s => s.MoveIn.Logs.Single().State));
         }
 
         // ---- the hub's classification and the partner's addresses ----
@@ -171,7 +163,7 @@ namespace TorreLor.Tests
             Assert.Contains("Can not connect utility services, please contact your agent.", app.Screen);
             app.Do("answer OK");
             Assert.Contains("== MoveInUnsubPage", app.Screen);
-            Assert.Empty(Locked(app, s => s.MoveIn.Logs));
+            Assert.Empty(app.Locked(s => s.MoveIn.Logs));
             app.Do("tap [No, thank you]");
             Assert.Contains("== PropertyListPage", app.Screen);
         }
@@ -183,7 +175,7 @@ namespace TorreLor.Tests
             var id = Apply(app, 104, ApplicationExternalStatus.Accepted);
             OpenHub(app);
             app.Do("tap [Home Phone]");
-            var agent = Locked(app, s => s.Seed.MoveIn.Agents["harbour"].AgentToken);
+            var agent = app.Locked(s => s.Seed.MoveIn.Agents["harbour"].AgentToken);
             Assert.Contains($"[web] {Partner}Connect/Index?applicationid={id}&prospectid=0&address=27+Albion+Street+Surry+Hills+2010&firstname=&lastname=&mobile=61412345678&email=&agenttoken={agent}&Source=tenantapp&Service=HomePhone", app.Screen);
         }
 
@@ -213,16 +205,16 @@ namespace TorreLor.Tests
             app.Do("answer Exit");
             app.Do("tap [Internet]");
             Assert.Contains("&Service=Internet", app.Screen);
-            Assert.Single(Locked(app, s => s.ActivityItems.Where(x => x.ActivityType == (int)PropertyActivityItemType.MoveIn).ToList()));
+            Assert.Single(app.Locked(s => s.ActivityItems.Where(x => x.ActivityType == (int)PropertyActivityItemType.MoveIn).ToList()));
 
             await app.Host.Invoke(() => App.MoveInPlanService.DisableLog(id));
-            Assert.Equal(ConnectionLogState.Disabled, Locked(app, s => s.MoveIn.Logs.Single().State));
+            Assert.Equal(ConnectionLogState.Disabled, app.Locked(s => s.MoveIn.Logs.Single().State));
             app.Do("tap [close_icon_white]");
             app.Do("answer Exit");
             app.Do("tap [Gas]");
             Assert.Contains("&Service=Gas", app.Screen);
-            Assert.Equal(ConnectionLogState.Active, Locked(app, s => s.MoveIn.Logs.Single().State));
-            Assert.Equal(2, Locked(app, s => s.ActivityItems.Count(x => x.ActivityType == (int)PropertyActivityItemType.MoveIn)));
+            Assert.Equal(ConnectionLogState.Active, app.Locked(s => s.MoveIn.Logs.Single().State));
+            Assert.Equal(2, app.Locked(s => s.ActivityItems.Count(x => x.ActivityType == (int)PropertyActivityItemType.MoveIn)));
         }
 
         [Fact]
@@ -230,7 +222,7 @@ namespace TorreLor.Tests
         {
             using var app = SignedIn();
             var id = Started(app);
-            Locked(app, s => s.MoveIn.Logs.Single().State = ConnectionLogState.Completed);
+            app.Locked(s => s.MoveIn.Logs.Single().State = ConnectionLogState.Completed);
             app.Do("tap [close_icon_white]");
             app.Do("answer Exit");
             app.Do("tap [Gas]");
@@ -244,7 +236,7 @@ namespace TorreLor.Tests
         {
             using var app = SignedIn();
             Apply(app, 102, ApplicationExternalStatus.Accepted);
-            Locked(app, s =>
+            app.Locked(s =>
             {
                 var other = s.CreateUser("61498765432");
                 var theirs = new ApplicationRecord { ID = s.NextId("application", 7001), UserID = other.UserID, PropertyID = 102, Status = (int)ApplicationExternalStatus.Accepted };
@@ -255,7 +247,7 @@ namespace TorreLor.Tests
             app.Do("tap [Electricity]");
             Assert.Contains("== MoveInInProgressPage", app.Screen);
             Assert.Contains("Another applicant is working on this stuff.", app.Screen);
-            Assert.Single(Locked(app, s => s.MoveIn.Logs.ToList()));
+            Assert.Single(app.Locked(s => s.MoveIn.Logs.ToList()));
         }
 
         [Fact]

@@ -40,8 +40,6 @@ namespace TorreLor.Tests
             if (!app.Screen.Contains("== MenuPage")) app.Do("tap [menu_icon]");
         }
 
-        static void TapButton(AppSession app, string text) => app.Do($"tap {app.Host.NumberOf("[button] " + text)}");
-
         /// <summary>Taps the first item whose whole line is text (where a card and its parts start alike).</summary>
         static void TapExactly(AppSession app, string text)
         {
@@ -69,7 +67,7 @@ namespace TorreLor.Tests
             Assert.Equal(InitializedState.Completed, prefs.Initialized);
             Assert.Equal(("Newtown", 3000.0), (prefs.Suburbs.Single().SuburbName, prefs.Suburbs.Single().Radius));
 
-            TapButton(app, "Preferences");   // Early Bird shows once the tips have loaded
+            app.Do("tap [[button] Preferences]");   // Early Bird shows once the tips have loaded
             app.Do("toggle [checkbox] off");
             app.Do("tap [Search]");
             Assert.True(Stored(app).Preferences.EarlyBirdUnsubDateUTC > DateTime.UtcNow);
@@ -94,10 +92,10 @@ namespace TorreLor.Tests
             app.Do("pick [Just Me] 1");
             app.Do("tap [Apartment, Townhouse]");
             app.Do("tap [Apartment]");
-            TapButton(app, "Done");
+            app.Do("tap [[button] Done]");
             app.Do("tap [None]");
             app.Do("tap [Pets Allowed]");
-            TapButton(app, "Save");
+            app.Do("tap [[button] Save]");
             app.Do("type [eg shed] garden, shed");
             app.Do("tap [Confirm]");
 
@@ -114,7 +112,7 @@ namespace TorreLor.Tests
             app.Do("tap [Move in now]");
             app.Do("tap [move in before]");
             app.Do($"pick [date] {date:yyyy-MM-dd}");
-            TapButton(app, "Save");
+            app.Do("tap [[button] Save]");
             Assert.Contains("[tap] Move in before", app.Screen);
             Assert.Contains($"[date] {date:yyyy-MM-dd}", app.Screen);
 
@@ -172,16 +170,16 @@ namespace TorreLor.Tests
             Menu(app);
             app.Do("tap [Your Group]");
             app.Do("back");   // the invite popup opens by itself on an empty group
-            TapButton(app, "Next");
+            app.Do("tap [[button] Next]");
             app.Do("tap [move in after]");
             app.Do($"pick [date] {DateTime.Now.Date.AddDays(30):yyyy-MM-dd}");
-            TapButton(app, "Next");
+            app.Do("tap [[button] Next]");
             Assert.Contains("== NewUserLocationPage", app.Screen);
             AddSuburb(app, "Redf", "Redfern NSW");
-            TapButton(app, "Next");
+            app.Do("tap [[button] Next]");
             app.Do("pick [range] 3,14");
             app.Do("tap [Pets Allowed]");
-            TapButton(app, "Next");
+            app.Do("tap [[button] Next]");
             Assert.Contains("between $200 and $1000 per week, allow pets", app.Screen);
             app.Do("tap [Confirm]");
 
@@ -210,7 +208,7 @@ namespace TorreLor.Tests
             app.Do("type [0412 345 678] 0412 999 001");
             app.Do("type [Code] " + app.SmsCode());
             Assert.Contains("6141 299 9001 | Edit", app.Screen);
-            TapButton(app, "Save");
+            app.Do("tap [[button] Save]");
 
             Assert.Contains("== PropertyListPage", app.Screen);
             var user = Stored(app, "0412 999 001");
@@ -230,7 +228,7 @@ namespace TorreLor.Tests
             app.Do("tap [Your Group]");
             app.Do("tap [Select from contacts]");
             app.Do("tap [Sam Flatmate]");
-            TapButton(app, "Send Invite");
+            app.Do("tap [[button] Send Invite]");
             app.Do("type [Group Name] Flat 12");
             Assert.Contains("61412555003 | Pending", app.Screen);
 
@@ -240,7 +238,7 @@ namespace TorreLor.Tests
             SignInAndSearch(app, Sam);
             Menu(app);
             Assert.Contains("invited to join the TenantApp Group: Flat 12.", app.Screen);
-            TapButton(app, "Accept");
+            app.Do("tap [[button] Accept]");
             app.Do("tap [Your Group]");
 
             Assert.Equal(2, app.Screen.Split('\n').Count(l => l.Contains("[row]") && l.Contains("Accepted")));
@@ -290,7 +288,7 @@ namespace TorreLor.Tests
             SignInAndSearch(app);
             app.Do("tap [recommended_filled.png]");
             Assert.Contains("SmartFind / Property Suggestions", app.Screen);
-            TapButton(app, "OK");
+            app.Do("tap [[button] OK]");
             Assert.DoesNotContain("SmartFind / Property Suggestions", app.Screen);
         }
 
@@ -374,13 +372,13 @@ namespace TorreLor.Tests
             Menu(app);
             app.Do("tap [Your Group]");
             app.Do($"type [Enter a contact] {Me}");
-            TapButton(app, "Send Invite");
+            app.Do("tap [[button] Send Invite]");
             Assert.Contains("You can't invite yourself.", app.Screen);
             app.Do("type [Enter a contact] 0412 555 004");
-            TapButton(app, "Send Invite");
+            app.Do("tap [[button] Send Invite]");
             app.Do("tap [plus_button_icon]");
             app.Do("type [Enter a contact] 0412 555 004");
-            TapButton(app, "Send Invite");
+            app.Do("tap [[button] Send Invite]");
             Assert.Contains("This mobile has already been invited to your group.", app.Screen);
             Assert.Contains("61412555004 | Pending", app.Screen);   // "NA" names show the mobile
 
@@ -412,7 +410,7 @@ namespace TorreLor.Tests
             }
             SignInAndSearch(app, Sam);
             Menu(app);
-            TapButton(app, "Decline");
+            app.Do("tap [[button] Decline]");
             app.Do("back");
             Menu(app);
 

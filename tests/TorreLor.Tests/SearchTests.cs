@@ -41,11 +41,7 @@ namespace TorreLor.Tests
             return new AppSession(first);
         }
 
-        static T Locked<T>(AppSession app, Func<State, UserModel, T> f)
-        {
-            var state = ApiServer.StateOf(app.Api);
-            lock (state.Gate) return f(state, state.Users.Last());
-        }
+        static T Locked<T>(AppSession app, Func<State, UserModel, T> f) => app.Locked(s => f(s, s.Users.Last()));
 
         /// <summary>
         /// Taps the first item that is what (or, when what ends with a space, starts with it) after the first line
@@ -63,8 +59,6 @@ namespace TorreLor.Tests
 
         /// <summary>Opens a listing from a list: the tap on its card (the line after its row).</summary>
         static string Open(AppSession app, string address) => TapAfter(app, address, "[tap] ");
-
-        static string TapNumberOf(AppSession app, string text) => app.Do($"tap {app.Host.NumberOf(text)}");
 
         /// <summary>The addresses of the listings on the screen, in order (one per row).</summary>
         static List<string> Rows(string screen) =>
@@ -87,7 +81,7 @@ namespace TorreLor.Tests
             Assert.True(divider > 0 && app.Screen.IndexOf("12 Bourke Street") > divider, app.Screen);
             Assert.True(app.Screen.IndexOf("9 Australia Street") > divider);
 
-            TapNumberOf(app, "[button] Hide other properties");
+            app.Do("tap [[button] Hide other properties]");
             Assert.DoesNotContain("12 Bourke Street", app.Screen);
             Assert.Contains("Yeah, show me", app.Screen);
 
@@ -320,9 +314,9 @@ namespace TorreLor.Tests
             using var app = Searching();
             app.Do("tap [Show other properties]");
             Open(app, "12 Bourke Street");
-            TapNumberOf(app, "[tap] Video tour");
+            app.Do("tap [[tap] Video tour]");
             Assert.Contains(">> browser https://www.youtube.com/watch?v=torrelor102", app.Screen);
-            TapNumberOf(app, "[button] Video tour");
+            app.Do("tap [[button] Video tour]");
             Assert.Contains("== VideoTourPage \"12 Bourke Street, Surry Hills\"", app.Screen);
             Assert.Contains("[web] html", app.Screen);
         }
@@ -493,7 +487,7 @@ namespace TorreLor.Tests
             Assert.Equal(1, Locked(app, (s, u) => s.TipViews.Single(v => v.UserID == u.UserID && v.TipID == 2).Views));
             app.Do("tap [back_arrow]");
 
-            TapNumberOf(app, "[action] Hide");
+            app.Do("tap [[action] Hide]");
             app.Do("answer I'm sure");
             Assert.DoesNotContain("Test the taps", app.Screen);
             Assert.True(Locked(app, (s, u) => s.TipViews.Single(v => v.UserID == u.UserID && v.TipID == 2).Hidden));
@@ -519,7 +513,7 @@ namespace TorreLor.Tests
         public void The_Early_Bird_tile_saves_its_date_and_stays_away_until_then()
         {
             using var app = Searching(OnlyTip(5));
-            TapNumberOf(app, "[button] Notify me about new Early Bird properties");
+            app.Do("tap [[button] Notify me about new Early Bird properties]");
             app.Do("answer Ok");
             var until = Locked(app, (s, u) => u.Preferences.EarlyBirdUnsubDateUTC);
             Assert.InRange(until, DateTime.UtcNow.AddMonths(3).AddMinutes(-5), DateTime.UtcNow.AddMonths(3));
