@@ -45,9 +45,8 @@ namespace TorreLor.Converters
             }
             catch (Exception ex)
             {
-                // A null value makes ToString throw here again, so this log line itself fails for
-                // a null input.
-                Logger.LogError("StringToUriConverter", "Converter value" + value.ToString(), ex);
+                // A null value is logged as empty text here.
+                Logger.LogError("StringToUriConverter", "Converter value" + value?.ToString(), ex);
                 return ImageSource.FromResource("no_property_image.png");
             }
         }
