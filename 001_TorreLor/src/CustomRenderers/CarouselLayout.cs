@@ -149,7 +149,7 @@ namespace TorreLor.CustomRenderers
 
                 // An index past the end keeps the old view, and SelectedItem becomes null further
                 // down.
-                if (this.SelectedIndex <= this.ItemsSource.Count - 1)
+                if (this.SelectedIndex >= 0 && this.SelectedIndex <= this.ItemsSource.Count - 1)
                 {
                     object newContent = this.ItemsSource[this.SelectedIndex];
                     // ItemTemplate must be set and must create a View; otherwise the failure is
@@ -211,7 +211,9 @@ namespace TorreLor.CustomRenderers
                     this.Content = view;
                 }
 
-                if (this.selectedIndex >= 0)
+                if (this.selectedIndex >= 0 && this.selectedIndex == this.SelectedIndex)
+                    OnSelectedIndexChanged(this, this.SelectedIndex, this.SelectedIndex);
+                else if (this.selectedIndex >= 0)
                     this.SelectedIndex = this.selectedIndex;
             }
             catch (Exception e)
