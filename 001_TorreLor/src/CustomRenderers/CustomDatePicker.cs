@@ -72,7 +72,10 @@ namespace TorreLor.CustomRenderers
 			}
 			else if (UsingNullableDate)
 			{
-				format = Format;
+				if (Format != "    ")
+				{
+					format = Format;
+				}
 				Format = "    "; // This is an ANDROID hack to throw away the format when the value is null. This avoids garbled display - 1931-05-1-m
 			}
 		}
