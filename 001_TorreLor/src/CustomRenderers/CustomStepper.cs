@@ -8,8 +8,8 @@ namespace TorreLor.CustomRenderers
 {
 	/// <summary>
 	/// Row of minus button, value label and plus button. Text holds the integer value, default 1,
-	/// with Minimum 0 and Maximum 99. The buttons' enabled states change only in the click
-	/// handlers.
+	/// with Minimum 0 and Maximum 99. The buttons' enabled states follow Text, Minimum and
+	/// Maximum.
 	/// </summary>
 	public class CustomStepper : StackLayout
 	{
@@ -49,7 +49,7 @@ namespace TorreLor.CustomRenderers
 				FontSize = 16,
 				TextColor = Colors.Black,
 			};
-			// Minus starts disabled and is re-enabled only by a plus click.
+			// Minus starts disabled until the states are set from the value below.
 			MinusBtn = new Button
 			{
 				Text = "-",
@@ -74,6 +74,11 @@ namespace TorreLor.CustomRenderers
 
 			PlusBtn.Clicked += PlusBtn_Clicked;
 			MinusBtn.Clicked += MinusBtn_Clicked;
+			PropertyChanged += (s, e) =>
+			{
+				if (e.PropertyName == nameof(Text) || e.PropertyName == nameof(Minimum) || e.PropertyName == nameof(Maximum))
+					UpdateButtons();
+			};
 
 			label = new Label
 			{
@@ -91,6 +96,13 @@ namespace TorreLor.CustomRenderers
 			Children.Add(MinusBtn);
 			Children.Add(label);
 			Children.Add(PlusBtn);
+			UpdateButtons();
+		}
+
+		private void UpdateButtons()
+		{
+			MinusBtn.IsEnabled = Text > Minimum;
+			PlusBtn.IsEnabled = Text < Maximum;
 		}
 
 		private void MinusBtn_Clicked(object sender, EventArgs e)
