@@ -138,7 +138,7 @@ namespace TorreLor.CustomRenderers
                     // Adds the pinch step weighted by the start scale. For example, startScale 2
                     // and e.Scale 1.05 adds 0.1.
                     currentScale += (e.Scale - 1) * startScale;
-                    currentScale = Math.Max(MIN_SCALE - OVERSHOOT, currentScale);
+                    currentScale = Math.Min(MAX_SCALE, Math.Max(MIN_SCALE - OVERSHOOT, currentScale));
 
                     // Maps ScaleOrigin into a fraction of the scaled content, so the point under
                     // the fingers stays roughly in place.
