@@ -50,13 +50,21 @@ namespace TorreLor.Extensions
             // slider unchanged.
             var maxOption = double.Parse(InspectionResult.MaxOption);
             if (maxOption == 0) return;
-            Maximum = maxOption;
 
             var minOption = double.Parse(InspectionResult.MinOption);
             // Equal bounds would give no range, so the minimum is pulled down by 5 but not below
             // 0. E.g. min and max both 3 gives a range of 0 to 3.
             if (minOption == maxOption) minOption = Math.Max(0, minOption - 5);
-            Minimum = minOption;
+            if (maxOption > Minimum)
+            {
+                Maximum = maxOption;
+                Minimum = minOption;
+            }
+            else
+            {
+                Minimum = minOption;
+                Maximum = maxOption;
+            }
 
             double result = 0;
             // A missing or unparsable answer leaves 0, which is still used if 0 falls in range.
