@@ -86,7 +86,7 @@ namespace TorreLor.Helpers
                 {
                     // Pickup is the device's current location; the drop-off is given as both an
                     // address and coordinates.
-                    await Xamarin.Essentials.Launcher.OpenAsync($"uber://?action=setPickup&pickup=my_location&dropoff[formatted_address]={Address}&dropoff[latitude]={Latitude}&dropoff[longitude]={Longitude}");
+                    await Xamarin.Essentials.Launcher.OpenAsync($"uber://?action=setPickup&pickup=my_location&dropoff[formatted_address]={Address}&dropoff[latitude]={Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}&dropoff[longitude]={Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
                 }
                 else
                 {
