@@ -230,6 +230,10 @@ namespace TorreLor.Tests
             using var app = Searching();
             TapAfter(app, "Crown Street", "[tap] (heart_outline.png)");
             TapAfter(app, "Crown Street", "[tap] (hide_icon.png)");
+            app.Do("answer Cancel");   // Cancel keeps the property
+            Assert.Contains("Crown Street", app.Screen);
+            Assert.False(Locked(app, (s, u) => s.PropertyState(u.UserID, 101).Deleted));
+            TapAfter(app, "Crown Street", "[tap] (hide_icon.png)");
             app.Do("answer I'm sure");
             Assert.Contains(">> toast Property Moved to Hidden", app.Screen);
             Assert.DoesNotContain("Crown Street", app.Screen);

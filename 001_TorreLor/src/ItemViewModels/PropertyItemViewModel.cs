@@ -283,9 +283,8 @@ namespace TorreLor.ItemViewModels
         {
             try
             {
-                // ConfirmHideProperty returns nothing, so a Cancel in the dialog does not stop the
-                // hide below.
-                await ConfirmHideProperty();
+                // ConfirmHideProperty returns false on Cancel, which stops the hide below.
+                if (!await ConfirmHideProperty()) return;
 
                 Deleted = true;
                 LikeState = LikeState.Disliked;
@@ -299,14 +298,14 @@ namespace TorreLor.ItemViewModels
             }
         }
 
-        async Task ConfirmHideProperty()
+        async Task<bool> ConfirmHideProperty()
         {
             try
             {
                 // Reloads the user first so the stored ConfirmOnHideProperty flag is current
                 // before deciding whether to ask.
                 await UserService.Instance.ReloadUser();
-                if (!App.User.ConfirmOnHideProperty) return;
+                if (!App.User.ConfirmOnHideProperty) return true;
 
                 var proceed = await DialogService.DisplayConfirm(
                     "Are you sure?", 
@@ -314,16 +313,18 @@ namespace TorreLor.ItemViewModels
                     "I'm sure", 
                     "Cancel");
 
-                if (!proceed) return;
+                if (!proceed) return false;
 
                 // After one confirmed hide the prompt is switched off and saved, so later hides
                 // skip the dialog.
                 App.User.ConfirmOnHideProperty = false;
                 await UserService.Instance.SaveUser();
+                return true;
             }
             catch (Exception ex)
             {
                 LoggerService.TrackError(ex);
+                return true;
             }
         }
 
