@@ -43,7 +43,11 @@ namespace TorreLor.Model
 					    countrySettings = new CountrySettingsScotland();
 					    break;
 
-				    // Every country other than Scotland gets the Australian settings.
+				    case Country.NewZealand:
+					    countrySettings = new CountrySettingsNewZealand();
+					    break;
+
+				    // Every country other than Scotland and New Zealand gets the Australian settings.
 				    default:
 					    countrySettings = new CountrySettingsAustralia();
 					    break;
