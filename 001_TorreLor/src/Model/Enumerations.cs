@@ -248,9 +248,9 @@ namespace TorreLor.Model
                 case MMIEnergexInspectionWindow.From9: return "9am-2pm";
                 case MMIEnergexInspectionWindow.From10: return "10am-3pm";
                 case MMIEnergexInspectionWindow.From11: return "11am-4pm";
-                // The noon window is written as "12am-5pm"; the other windows give five-hour spans
+                // The noon window is written as "12pm-5pm"; the other windows give five-hour spans
                 // that start at the named hour.
-                case MMIEnergexInspectionWindow.From12: return "12am-5pm";
+                case MMIEnergexInspectionWindow.From12: return "12pm-5pm";
                 case MMIEnergexInspectionWindow.From1: return "1pm-6pm";
                 default: return "";
             }
