@@ -38,11 +38,11 @@ namespace TorreLor.Model
             get { return picture; }
             set
             {
-                // A plain string is stored as is; any other value is read as a nested data.url
+                // A plain string or null is stored as is; any other value is read as a nested data.url
                 // object.
-                if (value is string)
+                if (value == null || value is string)
                 {
-                    picture = value.ToString();
+                    picture = value as string;
                 }
                 else
                 {
