@@ -47,8 +47,15 @@ namespace TorreLor.Model
         {
             get
             {
-                // Derived from the stored UTC start, with no slot offset applied.
-                return this.StartDayTimeUTC.AddMinutes(this.Duration);
+                // Derived from the stored UTC start, shifted to the booked slot's start.
+                var start = this.StartDayTimeUTC;
+
+                if (this.SlotsEnabled && InspectionSlotNo > 1)
+                {
+                    start = start.AddMinutes(this.SlotDuration * (InspectionSlotNo - 1));
+                }
+
+                return start.AddMinutes(this.Duration);
             }
         }
 
@@ -74,8 +81,12 @@ namespace TorreLor.Model
             }
             set
             {
-                // Writes the plain local string, which the getter parses back and shifts again by
-                // the slot offset.
+                // Removes the slot offset before storing, since the getter adds it back.
+                if (this.SlotsEnabled && InspectionSlotNo > 1)
+                {
+                    value = value.AddMinutes(-this.SlotDuration * (InspectionSlotNo - 1));
+                }
+
                 this.StartDayTimeString = value.ToString();
             }
         }
