@@ -150,8 +150,8 @@ namespace TorreLor.Model
             String ipAddress = await App.MoveInPlanService.GetIPAddress();            
             // The lookup result is wrapped in a URI so that only Host is kept. A value that cannot
             // be parsed makes the Uri constructor throw here.
-            Uri uri = new Uri("http://" + ipAddress);
-            submitData.IPAddress = uri.Host.ToString();
+            Uri uri = string.IsNullOrWhiteSpace(ipAddress) ? null : new Uri("http://" + ipAddress);
+            submitData.IPAddress = uri?.Host.ToString();
 
             if (string.IsNullOrEmpty(submitData.IPAddress))
             {
