@@ -166,12 +166,12 @@ namespace TorreLor.Model
                     message += $"\nNumber: {PassportNumber}";
 
                 // DobFound checks only the raw string, so for a non-Australian country DateOfBirth
-                // is null and .Value throws.
+                // is null and the raw string is shown instead.
                 if (DobFound)
-                    message += $"\nDOB: {DateOfBirth.Value.ToString("dd MMM yyyy")}";
+                    message += $"\nDOB: {DateOfBirth?.ToString("dd MMM yyyy") ?? RawDob}";
 
                 if (ExpiryFound)
-                    message += $"\nExpiry: {ExpiryDate.Value.ToString("dd MMM yyyy")}";
+                    message += $"\nExpiry: {ExpiryDate?.ToString("dd MMM yyyy") ?? RawExpiry}";
 
                 if (NameFound)
                     message += $"\nName: {Name}";
