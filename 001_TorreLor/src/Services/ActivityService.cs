@@ -180,6 +180,10 @@ namespace TorreLor.Services
             try
             {
                 var items = await GetRemoteItems(dateTime);
+                if (items == null)
+                {
+                    return;
+                }
                 // Booking responses are cleared before invalid items are filtered out, so items
                 // that are dropped still clear them.
                 await ClearBookingResponse(items);
