@@ -39,7 +39,10 @@ namespace TorreLor.Services
 
 		~CalendarService()
 		{
-			instance = null;
+			if (ReferenceEquals(instance, this))
+			{
+				instance = null;
+			}
 		}
 
         public static void DisposeObject()
