@@ -288,6 +288,10 @@ namespace TorreLor.Services
             try
             {
                 var items = await RemoteDataService.Instance.HttpGet<List<EnquiryData>>("api/Enquiry/Search", false);
+                if (items == null)
+                {
+                    return;
+                }
 
                 // The whole cache is cleared before the fresh list is saved. If the fetch throws,
                 // this line never runs, so the old cache stays and reloaded stays false, and the
