@@ -59,7 +59,8 @@ namespace TorreLor.Services
 
         ~PropertyService()
         {
-            instance = null;
+            if (ReferenceEquals(instance, this))
+                instance = null;
         }
 
         public static void DisposeObject()
