@@ -244,7 +244,7 @@ namespace TorreLor.Services
                 if(user != null)
                 {
                     properties.Add("User.UserID", user.UserID.ToString());
-                    properties.Add("User.Mobile", user.Mobile.ToString());
+                    properties.Add("User.Mobile", user.Mobile?.ToString());
                 }
 
                 LoggerService.TrackError(new Exception("CheckCodeToValidateMobile failed"), properties);
@@ -261,7 +261,7 @@ namespace TorreLor.Services
         {
             try
             {
-                string apiUrl = $"api/Account/ValidateIdentityProvider?providerType={(int)providerType}&providerUserId={providerUserID}&email={email}";
+                string apiUrl = $"api/Account/ValidateIdentityProvider?providerType={(int)providerType}&providerUserId={WebUtility.UrlEncode(providerUserID)}&email={WebUtility.UrlEncode(email)}";
 
                 var user = await RemoteDataService.Instance.HttpGet<UserModel>(apiUrl, true);
 
