@@ -618,6 +618,7 @@ namespace TorreLor.View
             catch (Exception ex)
             {
                 Logger.LogError("ActivityListPage", "NavigateToPropertyActivityAsync", ex);
+                isNavigating = false;
             }
         }
 
