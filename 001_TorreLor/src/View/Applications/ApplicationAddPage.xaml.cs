@@ -155,6 +155,12 @@ namespace TorreLor.View.Applications
       catch (Exception ex)
       {
         Logger.LogError(GetType().Name, "PropertyListView_ItemSelected", ex);
+
+        if (this.isProcessing)
+        {
+          this.isProcessing = false;
+          this.cvProcessing.ShowComplete(BuildCompletedProcessingLayout(false));
+        }
       }
 
       // Clearing the selection lets the same property be tapped again later, and it also resets
