@@ -28,7 +28,7 @@ namespace TorreLor.View.ContentViews
                 InspectionTimeModel selectedTime = null;
                 if (selectedDay != null)
                 {
-                    selectedTime = selectedDay.AvailableTimes.Where(time => time.StartDayTime == vm.SelectedTime)
+                    selectedTime = selectedDay.AvailableTimes?.Where(time => time.StartDayTime == vm.SelectedTime)
                     .FirstOrDefault();
                 }
 
