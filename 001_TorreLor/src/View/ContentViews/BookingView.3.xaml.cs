@@ -580,10 +580,9 @@ namespace TorreLor.View.ContentViews
 						PreQualificationAnswer answer = vm.PrequalQuestions.Find( x => x.QuestionID == prospectQuestion.QuestionID ).Answer;
 						if( answer != null )
 						{
-							// The same answer object is shared by the source question and every
-							// prospect question, so the IDs written here overwrite those already
-							// on it; after the loop it holds the last prospect's values.
-							prospectQuestion.Answer = answer;
+							// Each prospect question gets its own answer object holding the
+							// source answer text, so the IDs written here stay per prospect.
+							prospectQuestion.Answer = new PreQualificationAnswer { Answer = answer.Answer };
 							prospectQuestion.Answer.AgentID = multipleQuestion.AgentID;
 							prospectQuestion.Answer.LastUpdatedUTC = DateTime.UtcNow;
 							prospectQuestion.Answer.ProspectID = multipleQuestion.ProspectID;
