@@ -121,6 +121,11 @@ namespace TorreLor.View.ContentViews
             catch (Exception ex)
             {
                 Logger.LogError(nameof(BookingView), "BuildRequireAppPreApproval - TapGestureRecognizer", ex);
+                if (vm.Processing)
+                {
+                    vm.Processing = false;
+                    BuildEmailPDFApplicationMessage(false);
+                }
             }
             // Reached after an exception too, so a failed attempt never leaves Apply locked.
             isNavigating = false;
