@@ -563,7 +563,6 @@ namespace TorreLor.View.ContentViews
                 slCalendarAndPickerOuter.Children.Add(imgCalendar, 0, 0);
 
                 // Initialise the date picker
-                datePicker.ItemsSource = vm.AvailableDays;
                 datePicker.ItemDisplayBinding = new Binding("AvailableDayFormatted");
 
                 // Days without any times are removed, so the day picker offers only days that have
@@ -571,8 +570,9 @@ namespace TorreLor.View.ContentViews
                 if (vm.AvailableDays?.Count > 0)
                 {
                     // Remove days with no times
-                    vm.AvailableDays.RemoveAll(d => d.AvailableTimes?.Count == 0);
+                    vm.AvailableDays.RemoveAll(d => d.AvailableTimes == null || d.AvailableTimes.Count == 0);
                 }
+                datePicker.ItemsSource = vm.AvailableDays;
 
                 // An earlier day selection is kept if it is still offered. Otherwise the first day
                 // and its first time become the selection.
