@@ -142,6 +142,8 @@ namespace TorreLor.View.ContentViews
             else
             {
                 // When there is a phone number, email takes column 0 and phone takes column 2.
+                control.slPhoneContainer.IsVisible = true;
+                control.bvGridSeparator.IsVisible = true;
                 control.gridContactAgent.Children.Add(control.slEmailContainer, 0, 1, 0, 1);
                 control.gridContactAgent.Children.Add(control.slPhoneContainer, 2, 3, 0, 1);
 
