@@ -167,7 +167,7 @@ namespace TorreLor.View.ContentViews
                     var mediaOptions = new StoreCameraMediaOptions
                     {
                         Directory = "TenantApp",
-                        Name = "profile_" + DateTime.Now + ".jpg",
+                        Name = "profile_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg",
                         PhotoSize = PhotoSize.Small
                     };
 
