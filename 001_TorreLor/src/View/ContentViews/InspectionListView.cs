@@ -164,12 +164,19 @@ namespace TorreLor.View.ContentViews
                     {
                         Text = "Confirm",
                         Command = new Command<InspectionData>(async (inspData) => {
-                            await App.InspectionService.ConfirmInspection(inspData);
-                            var listInspections = await App.InspectionService.GetInspections();
-                            // A null service result becomes an empty list, so rebuilding the day
-                            // never works on a null list.
-                            vm.InspectionList = listInspections ?? new List<InspectionData>();
-                            vm.BuildDisplayListForDay();
+                            try
+                            {
+                                await App.InspectionService.ConfirmInspection(inspData);
+                                var listInspections = await App.InspectionService.GetInspections();
+                                // A null service result becomes an empty list, so rebuilding the day
+                                // never works on a null list.
+                                vm.InspectionList = listInspections ?? new List<InspectionData>();
+                                vm.BuildDisplayListForDay();
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogError("InspectionListView", "Confirm inspection command", ex);
+                            }
                         }),
                     };
                     menuItem.SetBinding(MenuItem.CommandParameterProperty, nameof(OrganiseListItemModel.ListItem));
