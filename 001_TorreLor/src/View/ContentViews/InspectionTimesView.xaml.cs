@@ -154,7 +154,10 @@ namespace TorreLor.View.ContentViews
                         var firstTime = vm.OrgProperty.AllInspectionTimes.FirstOrDefault();
 
                         if (firstTime.Equals(default(KeyValuePair<DateTime, List<OrganiseInspectionTimeModel>>)))
+                        {
+                            svTimesList.Content = svTimes;
                             return;
+                        }
 
                         selectedDate = firstTime.Key;
                         foreach (var time in firstTime.Value)
@@ -214,7 +217,10 @@ namespace TorreLor.View.ContentViews
                     var firstTime = vm.OrgProperty.AllInspectionTimes.FirstOrDefault();
 
                     if (firstTime.Equals(default(KeyValuePair<DateTime, List<OrganiseInspectionTimeModel>>)))
+                    {
+                        svTimesList.Content = svTimes;
                         return;
+                    }
 
                     selectedDate = firstTime.Key;
                     foreach (var time in firstTime.Value)
