@@ -12,6 +12,7 @@ namespace TorreLor.View.ContentViews
     {
         public static readonly BindableProperty PropertyProperty = BindableProperty.Create(propertyName: "Property", returnType: typeof(PropertyModel), declaringType: typeof(NoteOnPropertyView), defaultValue: default(PropertyModel), propertyChanged: OnPropertyChanged);
         public static string oldNote = "";
+        string baselineNote = "";
 
         public event EventHandler OnSavedNote;
         public event EventHandler<string> DialogClosed;
@@ -48,7 +49,7 @@ namespace TorreLor.View.ContentViews
         {
             // Undo unsaved edits: the editor is two-way bound to vm.Property.Note, so typed text
             // is already in the model.
-            vm.Property.Note = oldNote;
+            vm.Property.Note = baselineNote;
             HideDialog();
         }
 
@@ -71,10 +72,10 @@ namespace TorreLor.View.ContentViews
                         App.User.Mobile ?? string.Empty
                     }
                 });
-                // Snapshot before saving, so closing after a successful save restores the saved
-                // text rather than an earlier version.
-                oldNote = vm.Property.Note;
                 await App.PropertyService.SaveAndUpdateProperty(vm.Property);
+                // Snapshot after a successful save, so closing restores the saved
+                // text rather than an earlier version.
+                baselineNote = oldNote = vm.Property.Note;
                 HideDialog();
             }
             catch (Exception e)
@@ -153,7 +154,7 @@ namespace TorreLor.View.ContentViews
                     view.vm.Property = (PropertyModel)newValue;
                     // Each newly assigned property becomes the baseline that closing without
                     // saving reverts to.
-                    oldNote = view.vm.Property.Note;
+                    oldNote = view.baselineNote = view.vm.Property.Note;
                 }
             }
             catch (Exception e)
