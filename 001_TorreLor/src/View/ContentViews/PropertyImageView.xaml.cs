@@ -246,6 +246,8 @@ namespace TorreLor.View.ContentViews
                 // A hidden (disliked) property has its heart taps removed so it can't be liked.
                 if (property.LikeState == LikeState.Disliked)
                     DisableLikeStateTap();
+                else
+                    imgLikeState.InputTransparent = false;
             }
             catch (Exception ex)
             {
@@ -370,6 +372,7 @@ namespace TorreLor.View.ContentViews
 
             vm.Property.Deleted = false;
             vm.Property.LikeState = LikeState.Neutral;
+            imgLikeState.InputTransparent = false;
             OnPropertyUpdated?.Invoke(vm.Property, false);
             await App.PropertyService.SaveAndUpdateProperty(vm.Property);
 
@@ -435,7 +438,7 @@ namespace TorreLor.View.ContentViews
 
         void DisableLikeStateTap()
         {
-            imgLikeState.GestureRecognizers.Clear();
+            imgLikeState.InputTransparent = true;
         }
 
 
@@ -461,6 +464,8 @@ namespace TorreLor.View.ContentViews
 
             if (property.LikeState == LikeState.Disliked)
                 control.DisableLikeStateTap();
+            else
+                control.imgLikeState.InputTransparent = false;
         }
 
         static void OnStatusBackgroundColorChanged(BindableObject bindable, object oldValue, object newValue)
@@ -486,14 +491,17 @@ namespace TorreLor.View.ContentViews
         {
             try
             {
-                // CanPullRefresh is set to the inverse of IsDragging as read here and reported
-                // through CanPullRefreshChanged. OnImageSwiping fires only when that read is true.
+                // IsDragging still holds its old value here, so the new value is its inverse.
+                // CanPullRefresh is set to the inverse of the new value and reported through
+                // CanPullRefreshChanged. OnImageSwiping fires only when dragging starts.
                 if (e.PropertyName == "IsDragging")
                 {
-                    if (PropertyCarousel.IsDragging)
+                    var isDragging = !PropertyCarousel.IsDragging;
+
+                    if (isDragging)
                         OnImageSwiping?.Invoke(vm.Property, null);
 
-                    CanPullRefresh = !PropertyCarousel.IsDragging;
+                    CanPullRefresh = !isDragging;
                     CanPullRefreshChanged?.Invoke(vm.Property, CanPullRefresh);
                 }
             }
