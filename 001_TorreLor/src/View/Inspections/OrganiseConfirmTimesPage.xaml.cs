@@ -25,6 +25,7 @@ namespace TorreLor.View.Inspections
 
         private bool isNavigating;
         private bool isCancelling;
+        private bool confirmFailed;
 
         public event EventHandler ClearPropertySelection;
 
@@ -600,6 +601,7 @@ namespace TorreLor.View.Inspections
             try
             {
                 vm.ConfirmingInspections = true;
+                confirmFailed = false;
 
                 // InspectionsOnDay is read after the save. Any property matched by one of its
                 // inspections is treated as booked and removed from both lists.
@@ -664,6 +666,8 @@ namespace TorreLor.View.Inspections
             catch (Exception e)
             {
                 LoggerService.TrackError(e);
+                confirmFailed = true;
+                await DisplayAlert("Error", $"Your {Culture.Inspection.ToLower()}s could not be confirmed. Please try again.", "OK");
             }
             finally
             {
@@ -712,6 +716,7 @@ namespace TorreLor.View.Inspections
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     cvBookingView.IsVisible = false;
+                    isNavigating = false;
                 });
 
                 vm.DimmingMenu = false;
@@ -728,9 +733,9 @@ namespace TorreLor.View.Inspections
             {
                 vm.Loading = true;
                 // The answers are saved after the bookings have been confirmed.
-                await ConfirmInspections().ContinueWith(async x => await cvBookingView.SaveMultipleAnswers());
+                await ConfirmInspections().ContinueWith(async x => { if (!confirmFailed) await cvBookingView.SaveMultipleAnswers(); });
                 cvBookingView.CloseBookingPopUp();
-                await NavigationService.NavigateToRoot();
+                if (!confirmFailed) await NavigationService.NavigateToRoot();
                 vm.Loading = false;
 
             };
@@ -742,7 +747,7 @@ namespace TorreLor.View.Inspections
                 vm.Loading = true;
                 cvBookingView.CloseBookingPopUp();
                 await ConfirmInspections();
-                await NavigationService.NavigateToRoot();
+                if (!confirmFailed) await NavigationService.NavigateToRoot();
                 vm.Loading = false;
 
             };
