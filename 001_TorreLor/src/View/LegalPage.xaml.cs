@@ -57,6 +57,7 @@ namespace TorreLor.View {
         private void wb_Navigating(object sender, WebNavigatingEventArgs e) {
             var url = e.Url.ToLower();
             if (url.Contains("http:")) {
+                e.Cancel = true;
                 Uri uri = new Uri(url.Replace("http:", "https:"));
                 wbLegal.Source = new UrlWebViewSource { Url = uri.AbsoluteUri };
             }
