@@ -131,12 +131,13 @@ namespace TorreLor.View
             catch (FeatureNotSupportedException featEx)
             {
                 await DisplayAlert("Sorry", $"We're unable to continue with logging in.\n{featEx.Message}", "OK");
+                ResetForm();
             }
             catch (Exception ex)
             {
-                // An unexpected failure is only logged: the form is not reset, so the mobile entry
-                // stays disabled until the country or tab changes.
+                // An unexpected failure is logged and the form is reset so the user can try again.
                 Logger.LogError("LoginPage", "btnRequestCode_Clicked - " + eMobile.Text, ex);
+                ResetForm();
             }
 
             // Runs after both success and handled failures, but a throw from DisplayAlert inside a
@@ -194,6 +195,7 @@ namespace TorreLor.View
             catch (Exception ex)
             {
                 Logger.LogError("LoginPage", "btnValidateCode_Clicked - " + eMobile.Text, ex);
+                ResetForm();
             }
         }
 
