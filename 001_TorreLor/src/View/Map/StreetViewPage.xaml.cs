@@ -16,7 +16,7 @@ namespace TorreLor.View.Map
 
             // Street-level panorama at the property's coordinates, passed as latitude,longitude in
             // cbll.
-            streetView.Source = string.Format("https://www.google.com/maps?q&layer=c&cbll={0},{1}", property.Latitude, property.Longitude);
+            streetView.Source = string.Format(System.Globalization.CultureInfo.InvariantCulture, "https://www.google.com/maps?q&layer=c&cbll={0},{1}", property.Latitude, property.Longitude);
         }
 
         void btnClicked_Back(object sender, EventArgs e)
