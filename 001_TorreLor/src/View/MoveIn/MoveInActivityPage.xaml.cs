@@ -84,7 +84,20 @@ namespace TorreLor.View.MoveIn
             vm.IsLoading = true;
             Task.Run(async () =>
             {
-                await vm.PopulateUserActivity();
+                try
+                {
+                    await vm.PopulateUserActivity();
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError("MoveInActivityPage", "PopulateLists", ex);
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        vm.IsLoading = false;
+                        await DisplayAlert("Activity", "Unable to load your activity. Please try again.", "OK");
+                    });
+                    return;
+                }
                 // ItemsSource and label text are UI state and must be set on the main thread, not
                 // on the Task.Run worker.
                 Device.BeginInvokeOnMainThread(() =>
@@ -100,10 +113,9 @@ namespace TorreLor.View.MoveIn
                     ApplicationsListView.ItemsSource = vm.ApplicationList;
                     lblApplications.Text = "Applications (" + vm.ApplicationList.Count.ToString() + ")";
                     lblToggleApplications.IsVisible = vm.ApplicationList.Count > 0;
+                    // Cleared on the main thread only once the lists are shown.
+                    vm.IsLoading = false;
                 });
-                // This runs on the worker, not the main thread, and can run before the queued UI
-                // update; any exception from loading is lost in the unobserved task.
-                vm.IsLoading = false;
             });
         }
 
@@ -180,14 +192,15 @@ namespace TorreLor.View.MoveIn
                     }
                     else
                         await NavigationService.NavigateTo(new MoveInStandardSummaryPage(vm.MoveInData.Address));
-                    // Not reached on an exception, so the Processing indicator stays up after a
-                    // failure that is only logged.
+                    // Not reached on an exception; the catch below ends the Processing indicator.
                     vm.IsLoading = false;
                 }
             }
             catch (Exception ex)
             {
                 Logger.LogError("MoveInActivityPage", "btnConfirm_Clicked", ex);
+                vm.IsLoading = false;
+                await DisplayAlert("Clear Activity", "Something went wrong. Please try again.", "OK");
             }
         }
 
