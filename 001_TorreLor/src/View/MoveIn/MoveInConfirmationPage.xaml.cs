@@ -40,8 +40,8 @@ namespace TorreLor.View.MoveIn
             {
                 vm.IsLoading = true;
 
-                // The list is built off the UI thread; the view model properties are set from the
-                // background task.
+                // The list is built off the UI thread; the view model properties are set on the
+                // main thread.
                 Task.Run(() =>
                 {
                     // One entry per property: applications are grouped by property ID and the
@@ -56,10 +56,13 @@ namespace TorreLor.View.MoveIn
                     keyValue.Insert(0, new KeyValuePair<int, string>(-1, "Select a property"));
                     keyValue.Insert(1, new KeyValuePair<int, string>(0, "Property not in list"));
 
-                    vm.PropertyAddressList = keyValue;
-                    vm.IsAddressPicker = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        vm.PropertyAddressList = keyValue;
+                        vm.IsAddressPicker = true;
 
-                    vm.IsLoading = false;
+                        vm.IsLoading = false;
+                    });
                 });
             }
         }
@@ -206,6 +209,8 @@ namespace TorreLor.View.MoveIn
         {
             vm.IsLoading = true;
 
+            try
+            {
             string streetNumber = ceStreetNumber.Text ?? "";
             string street = ceStreet.Text ?? "";
             string suburb = ceSuburb.Text ?? "";
@@ -277,7 +282,15 @@ namespace TorreLor.View.MoveIn
                 }
             }
 
-            vm.IsLoading = false;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("MoveInConfirmationPage", "Continue", ex);
+            }
+            finally
+            {
+                vm.IsLoading = false;
+            }
         }
     }
 }
