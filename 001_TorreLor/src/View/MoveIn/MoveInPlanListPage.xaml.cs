@@ -27,6 +27,7 @@ namespace TorreLor.View.MoveIn
 		private bool defaultPropertyGas;
 		private bool defaultPropertySolar;
 		private List<string> defaultElectricityBillEstimate;
+		private List<MMIElectricityPlan> defaultElectricityPlans;
 		private List<string> defaultGasBillEstimate;
 
 		public MoveInPlanListPage (
@@ -67,6 +68,7 @@ namespace TorreLor.View.MoveIn
 				defaultPropertyGas = requestRetrieval.Property.Gas;
 				defaultPropertySolar = requestRetrieval.Property.Solar;
 				defaultElectricityBillEstimate = planList.Electricity.Select(p => p.BillEstimate).ToList();
+				defaultElectricityPlans = planList.Electricity.ToList();
 				if (plansElectricity == 0)
 				{
 					plan = new MMIGasPlan();
@@ -184,11 +186,10 @@ namespace TorreLor.View.MoveIn
 					requestRetrieval.Property.Gas = this.defaultPropertyGas;
 					requestRetrieval.Property.Solar = this.defaultPropertySolar;
 					int i = 0;
-					foreach (MMIElectricityPlan p in vm.PlanList.Electricity)
+					foreach (MMIElectricityPlan p in defaultElectricityPlans)
 					{
-						// Relies on the electricity list having the same count and order as when
-						// the snapshot was taken; a longer list after a settings update would run
-						// past the end.
+						// Restores onto the plans captured with the snapshot, so count and order
+						// match even after a settings update replaced the list.
 						p.BillEstimate = defaultElectricityBillEstimate[i++];
 					}
 					break;
