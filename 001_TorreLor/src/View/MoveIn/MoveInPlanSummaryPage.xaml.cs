@@ -137,14 +137,18 @@ namespace TorreLor.View.MoveIn
 
         async void btnConfirm_Clicked(object sender, EventArgs e)
         {
+            if (isNavigating)
+                return;
+            isNavigating = true;
             vm.IsLoading = true;
 
             // The short delay lets the loading indicator render before navigation work starts.
             await System.Threading.Tasks.Task.Delay(50);
 
             // The plan is added before NextPlan runs, so the next step sees it in selectedPlans.
-            // Each tap of Confirm adds the plan again.
-            selectedPlans.Add(vm.Plan);
+            // A plan already in the list is not added again.
+            if (!selectedPlans.Contains(vm.Plan))
+                selectedPlans.Add(vm.Plan);
 
             // Choosing a gas plan ends the prompt to pick another plan.
             if (vm.Plan is MMIGasPlan){
@@ -153,6 +157,8 @@ namespace TorreLor.View.MoveIn
 
             await vm.Plan.NextPlan(vm.MoveInData, requestRetrieval, planList, peopleAtProp, duration, noOfBottledGas, selectedPlans, selectAnotherPlan );
 
+            // NextPlan may stay on this page after an alert, so Confirm can be tapped again.
+            isNavigating = false;
             vm.IsLoading = false;
         }
     }
