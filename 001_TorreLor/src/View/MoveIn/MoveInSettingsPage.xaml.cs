@@ -104,6 +104,8 @@ namespace TorreLor.View.MoveIn
         async void btnNext_Clicked(object sender, EventArgs e)
         {
             vm.IsLoading = true;
+            vm.requestRetrieval.Property.Pool = vm.HasPool;
+            vm.requestRetrieval.Property.Gas = vm.HasGas;
             vm.requestRetrieval.Property.Solar = vm.HasSolarPanels;
             var dblplan = await vm.GetPlans();
             await NavigationService.NavigateTo(new MoveInPlanListPage(vm.moveInData, vm.requestRetrieval, dblplan, vm.PeopleAtProp,vm.Duration,0,new MMIElectricityPlan(),null), true);
