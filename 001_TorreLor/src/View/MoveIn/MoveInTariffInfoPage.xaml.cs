@@ -24,9 +24,9 @@ namespace TorreLor.View.MoveIn
 
 
             // The fact sheet is opened through the online viewer rather than loaded as a PDF
-            // directly; the URL is appended unencoded, so any query string it has is read as part
-            // of the viewer's own query.
-            pdfUri = new Uri("https://docs.google.com/gview?embedded=true&url=" + tariffPdfURL);
+            // directly; the URL is encoded before it is appended, so any query string it has stays
+            // part of the document address.
+            pdfUri = new Uri("https://docs.google.com/gview?embedded=true&url=" + Uri.EscapeDataString(tariffPdfURL ?? string.Empty));
 
             // Must run before the header and sections below are touched, since those named
             // controls exist only after InitializeComponent.
