@@ -108,9 +108,27 @@ namespace TorreLor.View
 
             this.listView.ItemSelected += async (sender, args) =>
             {
-                AddressPrediction addressPrediction = (AddressPrediction)args.SelectedItem;
+                if (!(args.SelectedItem is AddressPrediction addressPrediction))
+                {
+                    return;
+                }
 
-                PlaceDetail placeDetail = await this._placesService.GetPlaceDetailsAsync(addressPrediction.PlaceId);
+                PlaceDetail placeDetail;
+                try
+                {
+                    placeDetail = await this._placesService.GetPlaceDetailsAsync(addressPrediction.PlaceId);
+                }
+                catch (Exception ex)
+                {
+                    _analytics.TrackError(ex);
+                    return;
+                }
+
+                this.ceStreetNumber.Text = string.Empty;
+                this.ceStreet.Text = string.Empty;
+                this.ceSuburb.Text = string.Empty;
+                this.ceState.Text = string.Empty;
+                this.cePostcode.Text = string.Empty;
 
                 // Each component is matched against the types in this order, and only its first
                 // matching type is used. State takes the short name, while the other fields take
@@ -199,6 +217,7 @@ namespace TorreLor.View
                 // Same summary format as after a place search, so manual edits and search results
                 // read alike.
                 this.ceSearchAddress.Text = ceStreetNumber.Text + " " + ceStreet.Text + ", " + ceSuburb.Text + " " + ceState.Text + " " + cePostcode.Text;
+                this.listView.IsVisible = false;
 
                 // Focus returns to the first field so the tenant can keep editing. This is the
                 // step the guard above protects.
@@ -222,7 +241,7 @@ namespace TorreLor.View
             this.cePostcode.Unfocus();
         }
 
-        void btnContinue_Clicked(System.Object sender, System.EventArgs e)
+        async void btnContinue_Clicked(System.Object sender, System.EventArgs e)
         {
             this.btnContinue.IsEnabled = false;
             ((App)App.Current).IsBusy = true;
@@ -245,7 +264,7 @@ namespace TorreLor.View
             {
                 // The redirect URL in the query must match the callback scheme passed as the
                 // second argument, or the sign-up flow will not return to the app.
-                WebAuthenticator2.AuthenticateAsync(new Uri($"{Constants.AAD_B2C_AuthorityBase}userRegistration?redirect_url=torrelor://completemyregistration&info={jsonEncoded}"), "torrelor://completemyregistration");
+                await WebAuthenticator2.AuthenticateAsync(new Uri($"{Constants.AAD_B2C_AuthorityBase}userRegistration?redirect_url=torrelor://completemyregistration&info={Uri.EscapeDataString(jsonEncoded)}"), "torrelor://completemyregistration");
             }
             catch (Exception exception)
             {
