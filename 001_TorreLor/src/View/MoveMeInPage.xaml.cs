@@ -155,11 +155,18 @@ namespace TorreLor.View
 
             Task.Run(async () =>
             {
-                isMMIOn = await App.MoveInPlanService.IsMMIOn();
+                try
+                {
+                    isMMIOn = await App.MoveInPlanService.IsMMIOn();
 
-                var serviceList = await App.MoveInPlanService.GetConnectionService();
-                if (serviceList != null)
-                    vm.ConnectionServiceList = serviceList;
+                    var serviceList = await App.MoveInPlanService.GetConnectionService();
+                    if (serviceList != null)
+                        vm.ConnectionServiceList = serviceList;
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(nameof(MoveMeInPage), nameof(PopulateConnectionServices), ex);
+                }
 
                 vm.IsLoading = false;
             });
