@@ -119,6 +119,8 @@ namespace TorreLor.View.MyActivity {
                             var applicationData = await App.ApplicationService.GetApplicationData(latestPropertyActivityItem.ActivityID);
                             if (applicationData != null)
                                 await Services.NavigationService.NavigateTo(new Applications.ApplicationPage(applicationData, null), true);
+                            else
+                                IsNavigating = false;
                             return;
                         }
 
@@ -141,6 +143,7 @@ namespace TorreLor.View.MyActivity {
                         await Services.NavigationService.NavigateTo(page, true);
                     } catch (global::System.Exception e) {
                         Extensions.Logger.LogError(nameof(PropertyActivityPage), nameof(AddGestures), e);
+                        IsNavigating = false;
                     }
                 }, () => {
                     // The tap command can only run while IsNavigating is false; OnAppearing clears
@@ -310,6 +313,7 @@ namespace TorreLor.View.MyActivity {
         private void OnMoreClicked() {
             try {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => {
+                    try {
                     // Stops a second tap from opening another action sheet before the first choice
                     // is made; the flag is cleared only after the sheet closes.
                     if (moreClicked)
@@ -317,7 +321,8 @@ namespace TorreLor.View.MyActivity {
 
                     moreClicked = true;
                     // Awaited before the options are built; the result is not used here.
-                    await App.PropertyService.GetEnableTenantAppSharing(vm.Property.Agent.ID);
+                    if (vm.Property.Agent != null)
+                        await App.PropertyService.GetEnableTenantAppSharing(vm.Property.Agent.ID);
                     var optionsList = await Helpers.PropertyPageActionSheetHelper.GetPropertyPageOptions(vm.Property);
                     var option = await Services.DialogService.DisplayActionSheet("Choose Action", optionsList.ToArray());
                     moreClicked = false;
@@ -346,6 +351,10 @@ namespace TorreLor.View.MyActivity {
                         case "Show My Gallery for This Property":
                             await ShowGallery();
                             break;
+                    }
+                    } catch (global::System.Exception ex) {
+                        moreClicked = false;
+                        Extensions.Logger.LogError(nameof(PropertyActivityPage), nameof(OnMoreClicked), ex);
                     }
                 });
             } catch(global::System.Exception e) {
