@@ -45,9 +45,9 @@ namespace TorreLor.View
         {
             if (vm.MinPrice >= vm.MaxPrice)
             {
-                // Move the maximum to the option just above the new minimum so the two stay
-                // strictly ordered. PriceOptions must run in ascending order for this.
-                vm.MaxPrice = Globals.PriceOptions[Array.IndexOf(Globals.PriceOptions, vm.MinPrice) + 1];
+                // Move the maximum to the option just above the new minimum (or the highest option
+                // if none is above) so the two stay ordered. PriceOptions must run in ascending order for this.
+                vm.MaxPrice = Globals.PriceOptions[Math.Min(Array.IndexOf(Globals.PriceOptions, vm.MinPrice) + 1, Globals.PriceOptions.Length - 1)];
             }
             // Width is not positive before layout, so a width is copied to the picker only once it
             // has been measured.
@@ -62,8 +62,8 @@ namespace TorreLor.View
             if (vm.MaxPrice <= vm.MinPrice)
             {
                 // Same rule from the other side: pull the minimum to the option just below the new
-                // maximum.
-                vm.MinPrice = Globals.PriceOptions[Array.IndexOf(Globals.PriceOptions, vm.MaxPrice) - 1];
+                // maximum, or to the lowest option if none is below.
+                vm.MinPrice = Globals.PriceOptions[Math.Max(Array.IndexOf(Globals.PriceOptions, vm.MaxPrice) - 1, 0)];
             }
             if (slMaxPrice.Width > 0)
             {
