@@ -87,8 +87,11 @@ namespace TorreLor.View.Property
                 }
                 await NavigationService.NavigateBack(true);
             }
-            catch
+            catch (Exception ex)
             {
+                vm.SendingMessage = false;
+                Logger.LogError("ContactAgentPage", "btnSend_Contact", ex);
+                await DisplayAlert("Error", "Your message could not be sent. Please try again.", "OK");
             }
         }
 
