@@ -391,7 +391,7 @@ namespace TorreLor.View.Property
                             // Show toast or dialog
                             string ActivityTabcurrentUserLastUpdateMessage = "Moved property to Activity 'Cancelled'";
                             // This relies on the enum order. Any status at or above Confirmed
-                            // counts as a confirmed booking and gets a toast. Lower statuses fall
+                            // counts as a cancellation and gets a toast. Lower statuses fall
                             // through to the dialogs below.
                             if (response?.InspectionStatus >= InspectionStatus.Confirmed)
                             {
@@ -689,8 +689,8 @@ namespace TorreLor.View.Property
         private void ContactAgentView_OnEnquiryAdded(object sender, PropertyChangingEventArgs e)
         {
             var enquiry = sender as EnquiryModel;
-            // This replaces only a placeholder enquiry whose ID is 0. A saved enquiry is kept.
-            if (vm.Enquiry.ID == 0)
+            // This replaces only a missing enquiry or a placeholder whose ID is 0. A saved enquiry is kept.
+            if (vm.Enquiry == null || vm.Enquiry.ID == 0)
             {
                 vm.Enquiry = enquiry;
                 cvSummaryBookingView.Enquiry = enquiry;
