@@ -338,8 +338,6 @@ namespace TorreLor.View.Property
 
             layout.Children.Add(value);
 
-            layout.Children.Add(slider);
-
             return layout;
         }
 
@@ -547,15 +545,15 @@ namespace TorreLor.View.Property
                     {
                         Command = new Command(() =>
                         {
-                            // Falls back to the agent website when there is no ApplyLink. new Uri
-                            // throws if that value is null or not an absolute URI.
+                            // Falls back to the agent website when there is no ApplyLink; a website
+                            // that is empty or cannot form a URI is not opened.
                             if(vm.Property.ApplyLink != null && vm.Property.ApplyLink != "")
                             {
                                 Device.OpenUri(new Uri(vm.Property.ApplyLink));
                             }
                             else
                             {
-                                Device.OpenUri(new Uri(vm.Property.Agent.Website));
+                                OpenApplyLink(vm.Property.Agent.Website);
                             }
                         })
                     });
@@ -768,7 +766,10 @@ namespace TorreLor.View.Property
                     {
                         layout.Children.Remove(lblApply);
                         img.Source = "twoapply_icon.png";
-                        layout.Children.Add(img);
+                        if (!layout.Children.Contains(img))
+                        {
+                            layout.Children.Add(img);
+                        }
                         frApply.BorderColor = Colors.GetDynamicResource(Colors.Maroon, "PrimaryColor");
                         layout.WidthRequest = 130;
                         img.HorizontalOptions = LayoutOptions.CenterAndExpand;
@@ -839,6 +840,11 @@ namespace TorreLor.View.Property
             {
                 Logger.LogError("PropertyReviewPage", "OnApplyClicked", ex);
                 vm.IsNavigating = false;
+                if (isProcessing)
+                {
+                    isProcessing = false;
+                    CloseProcessingDialog();
+                }
             }
         }
 
