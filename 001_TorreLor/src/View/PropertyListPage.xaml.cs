@@ -262,9 +262,9 @@ namespace TorreLor.View
                 {
                     var toastDesc = "Moved property to Activity 'Cancelled'";
 
-                    // Statuses at or above Request are treated as a cancellation and only get a
-                    // toast; lower statuses fall through to the requested or booked alerts.
-                    if (response?.InspectionStatus >= InspectionStatus.Request)
+                    // Statuses above Request are treated as a cancellation and only get a
+                    // toast; Request and lower statuses fall through to the requested or booked alerts.
+                    if (response?.InspectionStatus > InspectionStatus.Request)
                         DialogService.ShowToast(toastDesc);
                     else
                     {
