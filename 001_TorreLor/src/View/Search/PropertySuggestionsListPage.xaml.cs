@@ -69,10 +69,10 @@ namespace TorreLor.View.Search
                 await PopulatePropertyList();
                 PropertyListView.EndRefresh();
             });
-            // The first load runs on a worker thread so the constructor returns at once. IsLoading
+            // The first load is posted to the main thread so the constructor returns at once. IsLoading
             // stays true until PopulatePropertyList finishes, which keeps the list hidden behind
             // the loading row.
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await PopulatePropertyList();
             });
@@ -245,7 +245,7 @@ namespace TorreLor.View.Search
 
                             if (response?.PropertyID > 0)
                             {
-                                var matchingProperty = vm.PropertyList.Where(i => i.ID == response.PropertyID).FirstOrDefault();
+                                var matchingProperty = vm.PropertyList?.Where(i => i.ID == response.PropertyID).FirstOrDefault();
                                 if (matchingProperty != null && vm.PropertyList != null)
                                 {
                                     RemoveProperty(matchingProperty, false);
