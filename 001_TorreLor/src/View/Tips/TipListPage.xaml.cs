@@ -42,7 +42,7 @@ namespace TorreLor.View.Tips
             Task.Run(async () =>
             {
                 var fromDB = await App.TipService.GetTips(false);
-                fromDB.RemoveAll(t => t.Type != TipType.Tip);
+                fromDB?.RemoveAll(t => t.Type != TipType.Tip);
                 if (fromDB != null)
                 {
                     // "inspection" is replaced before "inspect"; in the other order "inspect"
