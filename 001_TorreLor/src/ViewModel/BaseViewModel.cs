@@ -29,8 +29,8 @@ namespace TorreLor.ViewModel
         public Command LiveChatCommand { get; set; }
 
         /// <summary>
-        /// Static, so shared by every view model. The first handler to see a change flips it, and
-        /// the others then show no toast.
+        /// Static, so shared by every view model. The single shared handler flips it on each change
+        /// of state.
         /// </summary>
         public static bool IsConnected;
         /// <summary>
@@ -71,6 +71,19 @@ namespace TorreLor.ViewModel
 
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
+        static BaseViewModel()
+        {
+            try
+            {
+                // One handler for the process; it holds no view model.
+                Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            }
+            catch (Exception ex)
+            {
+                Extensions.Logger.LogError(nameof(BaseViewModel), nameof(BaseViewModel), ex);
+            }
+        }
+
         public BaseViewModel()
         {
             try
@@ -80,8 +93,6 @@ namespace TorreLor.ViewModel
                 // Each construction resets the shared flag from the current network state.
                 IsConnected = Connectivity.NetworkAccess == NetworkAccess.Internet;
 
-                // Every instance subscribes; the handler is removed only in the finalizer.
-                Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
                 if (!IsConnected && !StartToast)
                 {
                     DialogService.ShowToast("No internet connection detected. Please check your internet connection and restart the app.", 5000, null, ToastPosition.Bottom);
@@ -94,19 +105,7 @@ namespace TorreLor.ViewModel
             }
         }
 
-        ~BaseViewModel()
-        {
-            try
-            {
-                Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
-            }
-            catch (Exception ex)
-            {
-                Extensions.Logger.LogError(nameof(BaseViewModel), "~" + nameof(BaseViewModel), ex);
-            }
-        }
-
-        private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        private static void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
             try
             {
