@@ -400,7 +400,7 @@ namespace TorreLor.ViewModel.ContentViews
                     case MMIIdentificationType.Licence:
                         // UtcNow plus 10 hours gives a fixed UTC+10 date with no daylight saving,
                         // so an expiry dated today is still accepted.
-                        if (String.IsNullOrWhiteSpace(issuedIn) || expiry == null || expiry.Value.Date < DateTime.UtcNow.AddHours(10).Date)
+                        if (String.IsNullOrWhiteSpace(issuedIn) || !StateList.Contains(issuedIn) || expiry == null || expiry.Value.Date < DateTime.UtcNow.AddHours(10).Date)
                             return false;
                         break;
                     case MMIIdentificationType.Passport:
@@ -436,16 +436,16 @@ namespace TorreLor.ViewModel.ContentViews
         }
 
         /// <summary>
-        /// Names and RefNumber are set through their fields, so no change events fire for them; the
-        /// other assignments raise events and call OnInformationChange.
+        /// Every field is set through its property, so the assignments raise change events and call
+        /// OnInformationChange.
         /// </summary>
         public void ResetForm()
         {
             IdType = "";
-            firstName = "";
-            middleName = "";
-            lastName = "";
-            refNumber = "";
+            FirstName = "";
+            MiddleName = "";
+            LastName = "";
+            RefNumber = "";
             IdNumber = "";
             IssuedIn = "";
             Expiry = null;
