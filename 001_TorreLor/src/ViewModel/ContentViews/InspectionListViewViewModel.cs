@@ -142,8 +142,14 @@ namespace TorreLor.ViewModel.ContentViews
         public async Task PopulateInspections(bool forceRefresh)
         {
             LoadingInspections = true;
-            InspectionList = await App.InspectionService.GetInspections(forceRefresh);
-            LoadingInspections = false;
+            try
+            {
+                InspectionList = await App.InspectionService.GetInspections(forceRefresh);
+            }
+            finally
+            {
+                LoadingInspections = false;
+            }
         }
 
         public async Task PopulatePropertyMatches()
