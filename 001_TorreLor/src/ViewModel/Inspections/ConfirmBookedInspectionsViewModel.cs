@@ -75,10 +75,16 @@ namespace TorreLor.ViewModel.Inspections
                     {
                         ProcessingConfirm = true;
 
-                        // The continuation runs even if the service call faults, so the item is
-                        // removed and the busy flag cleared either way.
+                        // The continuation runs on the page's thread. If the service call faults,
+                        // the busy flag is cleared and the fault is rethrown, so the item stays.
                         await App.InspectionService.ConfirmInspection(inspData).ContinueWith(e =>
                         {
+                            if (e.Status != TaskStatus.RanToCompletion)
+                            {
+                                ProcessingConfirm = false;
+                                e.GetAwaiter().GetResult();
+                            }
+
                             BookedInspections.Remove(inspData);
 
                             ProcessingConfirm = false;
@@ -88,7 +94,7 @@ namespace TorreLor.ViewModel.Inspections
                             {
                                 BuildHeaderCommand.Execute(null);
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
 
                     }
                     catch (Exception ex)
@@ -120,6 +126,12 @@ namespace TorreLor.ViewModel.Inspections
 
                         await App.InspectionService.CancelInspection(inspData).ContinueWith(e =>
                         {
+                            if (e.Status != TaskStatus.RanToCompletion)
+                            {
+                                ProcessingConfirm = false;
+                                e.GetAwaiter().GetResult();
+                            }
+
                             BookedInspections.Remove(inspData);
 
                             ProcessingConfirm = false;
@@ -128,7 +140,7 @@ namespace TorreLor.ViewModel.Inspections
                             {
                                 BuildHeaderCommand.Execute(null);
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     catch (Exception ex)
                     {
