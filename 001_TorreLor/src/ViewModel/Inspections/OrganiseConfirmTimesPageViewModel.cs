@@ -165,10 +165,15 @@ namespace TorreLor.ViewModel.Inspections
 
                     await App.InspectionService.AddCalendarEntries(newInspectionsList);
                 }
+                else
+                {
+                    throw new InvalidOperationException("Saving the selected inspections failed.");
+                }
             }
             catch (Exception ex)
             {
                 Logger.LogError(nameof(OrganiseConfirmTimesPageViewModel), nameof(SaveInspectionsToServerAsync), ex);
+                throw;
             }
         }
 
@@ -238,10 +243,10 @@ namespace TorreLor.ViewModel.Inspections
                     var listItem = orderedList[i];
                     displayList.Add(listItem);
 
-                    startOfDay = ((InspectionData)listItem.ListItem).InspDetail.StartDayTime;
+                    startOfDay = ((InspectionData)listItem.ListItem).InspDetail.EndDayTime;
 
                     // After the last entry the gap runs to the same time on the next day. For
-                    // example, a last entry at 3:00 PM gives a window up to 3:00 PM tomorrow,
+                    // example, a last entry ending at 3:00 PM gives a window up to 3:00 PM tomorrow,
                     // which covers the rest of the day.
                     nextDate = startOfDay.AddDays(1);
                     if (i < orderedList.Count - 1)
