@@ -293,10 +293,15 @@ namespace TorreLor.ViewModel.Inspections
 
                     await App.InspectionService.AddCalendarEntries(newInspections);
                 }
+                else
+                {
+                    await DialogService.DisplayAlert("Error!", "Your selected times could not be saved. Please try again.", "OK");
+                }
             }
             catch (Exception e)
             {
                 Logger.LogError("OrganiseConfirmTimesPageViewModel", "SaveInspectionsToServerAsync", e);
+                await DialogService.DisplayAlert("Error!", "Your selected times could not be saved. Please try again.", "OK");
             }
         }
 
