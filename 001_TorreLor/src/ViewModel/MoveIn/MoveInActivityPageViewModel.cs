@@ -179,7 +179,7 @@ namespace TorreLor.ViewModel.MoveIn
 
         /// <summary>
         /// Marks the user as no longer looking, then records the move-in; any failure, including a
-        /// failed save, is swallowed, so callers cannot tell whether the server call happened.
+        /// failed save, is passed on to the caller.
         /// </summary>
         public async Task MoveInTenant()
         {
@@ -199,7 +199,7 @@ namespace TorreLor.ViewModel.MoveIn
             }
             catch
             {
-
+                throw;
             }
         }
 
