@@ -141,6 +141,12 @@ namespace TorreLor.Tests
             Locked(app, (s, u) => u.Preferences.Keywords = null);
             app.Do("tap [pull to refresh]");
             Assert.Equal(new[] { "8/101 Riley Street, Surry Hills" }, Rows(app.Screen));
+
+            // A keyword also matches at the very start of a headline.
+            app.Do("tap [Furnished]");
+            Locked(app, (s, u) => u.Preferences.Keywords = "light");
+            app.Do("tap [pull to refresh]");
+            Assert.Equal(new[] { "3/45 Crown Street, Surry Hills" }, Rows(app.Screen));
         }
 
         [Fact]

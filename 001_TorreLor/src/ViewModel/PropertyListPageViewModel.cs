@@ -375,11 +375,11 @@ namespace TorreLor.ViewModel
                         if (!string.IsNullOrWhiteSpace(key))
                         {
                             var escapedKey = Regex.Escape(key.Trim());
-                            // Each keyword must sit between two non-word characters, so a keyword
-                            // at the very start or end of a field does not match. Escaping first
-                            // means characters such as '.' or '+' in a keyword are matched
-                            // literally.
-                            var regex = @"\Wword\W".Replace("word", escapedKey);
+                            // Each keyword must sit between two non-word characters or a field
+                            // boundary, so a keyword at the very start or end of a field also
+                            // matches. Escaping first means characters such as '.' or '+' in a
+                            // keyword are matched literally.
+                            var regex = @"(^|\W)word(\W|$)".Replace("word", escapedKey);
                             // The query is deferred, so the regex runs when the list is
                             // enumerated, which happens outside this try block.
                             query = query.Where(p =>
@@ -409,9 +409,8 @@ namespace TorreLor.ViewModel
                 LoadFENLATIARewardsAdTip(randomTipList, tipList);
                 LoadEarlyBirdAdTip(randomTipList, tipList);
                 LoadBackgroundCheckAdAndGenericAdTips(randomTipList, tipList);
-                // Only BackgroundCheckAd, GenericAd and EarlyBirdAd are excluded here, so
-                // FENLATIARewardsAd and MoveMeInAd tips can come in again through this list. The
-                // rewards ad can even appear when the user already holds a subscription.
+                // BackgroundCheckAd, GenericAd, EarlyBirdAd and FENLATIARewardsAd are excluded
+                // here, so MoveMeInAd tips can come in again through this list.
                 LoadOtherTips(randomTipList, tipList);
 
                 RandomTipList.ReplaceRange(randomTipList);
@@ -506,7 +505,7 @@ namespace TorreLor.ViewModel
 
                 var tipListTemp = tipList
                     .Where(x => !x.Deleted)
-                    .Where(x => x.Type != TipType.BackgroundCheckAd && x.Type != TipType.GenericAd && x.Type != TipType.EarlyBirdAd).ToList();
+                    .Where(x => x.Type != TipType.BackgroundCheckAd && x.Type != TipType.GenericAd && x.Type != TipType.EarlyBirdAd && x.Type != TipType.FENLATIARewardsAd).ToList();
 
                 if (tipListTemp.IsEmpty())
                     return;
