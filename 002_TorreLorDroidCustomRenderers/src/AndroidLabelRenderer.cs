@@ -90,9 +90,9 @@ namespace TorreLor.Droid.CustomRenderers
 
                     // Apply the desired formatting from the Span
                     spannableStringBuilder.SetSpan(new AbsoluteSizeSpan((int)span.FontSize, true), start, end, SpanTypes.ExclusiveExclusive);
-                    // A span with no set color still gets one, so check what ToAndroid gives for
-                    // the default color.
-                    spannableStringBuilder.SetSpan(new ForegroundColorSpan(span.ForegroundColor.ToAndroid()), start, end, SpanTypes.ExclusiveExclusive);
+                    // A span with no set color gets no color span and keeps the label's text color.
+                    if (!span.ForegroundColor.IsDefault)
+                        spannableStringBuilder.SetSpan(new ForegroundColorSpan(span.ForegroundColor.ToAndroid()), start, end, SpanTypes.ExclusiveExclusive);
                     // Equality test: Bold | Italic matches neither branch, so neither style is
                     // applied.
                     if (span.FontAttributes == FontAttributes.Bold)
