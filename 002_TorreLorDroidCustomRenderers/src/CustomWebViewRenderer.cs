@@ -54,7 +54,21 @@ namespace TorreLor.Droid.CustomRenderers
         [Android.Annotation.TargetApiAttribute(Value = 21)] 
         public override void OnPermissionRequest(PermissionRequest request)
         {
-            mContext.RunOnUiThread(()=> { request.Grant(request.GetResources()); });
+            string[] allowed = System.Array.FindAll(request.GetResources(), r => r == PermissionRequest.ResourceVideoCapture || r == PermissionRequest.ResourceAudioCapture);
+            if (allowed.Length == 0)
+            {
+                request.Deny();
+                return;
+            }
+            mContext.RunOnUiThread(()=> {
+                new Android.App.AlertDialog.Builder(mContext)
+                    .SetTitle("Permission request")
+                    .SetMessage(request.Origin + " wants to use: " + string.Join(", ", allowed))
+                    .SetPositiveButton("Allow", (s, args) => request.Grant(allowed))
+                    .SetNegativeButton("Deny", (s, args) => request.Deny())
+                    .SetCancelable(false)
+                    .Show();
+            });
         }
         
     }
