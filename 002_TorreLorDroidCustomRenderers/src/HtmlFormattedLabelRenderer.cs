@@ -33,7 +33,7 @@ namespace TorreLor.Droid.CustomRenderers
             }
             else
             {
-                Control.SetText(Html.FromHtml(formattedLabel.Text.ToString(), FromHtmlOptions.ModeLegacy), TextView.BufferType.Spannable);
+                Control.SetText(Html.FromHtml(formattedLabel.Text.ToString()), TextView.BufferType.Spannable);
             }
         }
     }
