@@ -80,6 +80,9 @@ namespace TorreLor.Droid.CustomRenderers
 
             public override void OnPageStarted(global::Android.Webkit.WebView view, string url, Bitmap favicon)
             {
+                if (renderer?.Element == null)
+                    return;
+
                 renderer.Element.StartNavigation(this, url);
                 base.OnPageStarted(view, url, favicon);
             }
@@ -104,6 +107,9 @@ namespace TorreLor.Droid.CustomRenderers
 
             public override void OnReceivedError(global::Android.Webkit.WebView view, IWebResourceRequest request, WebResourceError error)
             {
+                if (renderer?.Element == null)
+                    return;
+
                 renderer.UpdateCanGoBackForward();
                 renderer.Element.FinishNavigation(this, null);
                 base.OnReceivedError(view, request, error);
