@@ -491,10 +491,10 @@ namespace TorreLor.Droid.CustomRenderers.Maps
 
 				if (googleMap != null)
 				{
-					// Clear also removes the current suburb circle from the map, but
-					// currentSuburbCircle is still held, so DrawSuburbCircle will update that
-					// removed circle instead of adding a new one.
+					// Clear also removes the current suburb circle from the map, so
+					// currentSuburbCircle is released and DrawSuburbCircle adds a new one.
 					googleMap.Clear();
+					currentSuburbCircle = null;
 				}
 			}
 			catch (Exception ex)
