@@ -66,7 +66,10 @@ namespace TorreLor.Droid.CustomRenderers
 
                     // Apply the desired formatting from the Span
                     spannableStringBuilder.SetSpan(new AbsoluteSizeSpan((int)span.FontSize, true), start, end, SpanTypes.ExclusiveExclusive);
-                    spannableStringBuilder.SetSpan(new ForegroundColorSpan(span.ForegroundColor.ToAndroid()), start, end, SpanTypes.ExclusiveExclusive);
+                    if (!span.ForegroundColor.IsDefault)
+                    {
+                        spannableStringBuilder.SetSpan(new ForegroundColorSpan(span.ForegroundColor.ToAndroid()), start, end, SpanTypes.ExclusiveExclusive);
+                    }
                     // Bold | Italic is equal to neither value, so such spans get no style.
                     if (span.FontAttributes == FontAttributes.Bold)
                     {
