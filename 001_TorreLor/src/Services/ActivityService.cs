@@ -37,7 +37,8 @@ namespace TorreLor.Services
 
         ~ActivityService()
         {
-            instance = null;
+            if (ReferenceEquals(instance, this))
+                instance = null;
         }
 
         /// <summary>

@@ -49,7 +49,8 @@ namespace TorreLor.Services
 
         ~SuburbService()
         {
-            instance = null;
+            if (ReferenceEquals(instance, this))
+                instance = null;
         }
 
         public static void DisposeObject()
