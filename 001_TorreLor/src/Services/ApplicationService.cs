@@ -196,6 +196,10 @@ namespace TorreLor.Services
             {
                 var url = GetApiUrl();
                 var items = await RemoteDataService.Instance.HttpGet<List<ApplicationData>>(url);
+                if (items == null)
+                {
+                    return;
+                }
                 // The cache is replaced rather than merged, so applications absent from the
                 // response drop out.
                 await LocalDataService.Instance.RemoveAll<ApplicationData>();

@@ -312,10 +312,14 @@ namespace TorreLor.Services
                 var startDate = DateTime.UtcNow.AddMonths(-3).ToString("yyyy-MM-dd-HH-mm");
 
                 var inspections = await RemoteDataService.Instance.HttpGet<List<InspectionData>>($"api/Inspection?startDate={startDate}", false);
+                if (inspections == null)
+                {
+                    return;
+                }
 
                 await Save(inspections);
                 // Save logs its own errors, so this flag is set even when the local write failed.
-                // It stays false only if the fetch throws.
+                // It stays false only if the fetch fails.
                 reloaded = true;
             }
             catch (Exception ex)

@@ -38,7 +38,8 @@ namespace TorreLor.Services
 
         ~TipService()
         {
-            instance = null;
+            if (ReferenceEquals(instance, this))
+                instance = null;
         }
 
         public static void DisposeObject()
@@ -154,6 +155,10 @@ namespace TorreLor.Services
             try
             {
                 List<TipModel> items = await RemoteDataService.Instance.HttpGet<List<TipModel>>("api/Tip");
+                if (items == null)
+                {
+                    return;
+                }
                 // Clearing first drops tips deleted on the server. If a later step throws, the
                 // cache may be left empty and reloaded stays false.
                 await LocalDataService.Instance.RemoveAll<TipModel>();
