@@ -912,7 +912,7 @@ namespace TorreLor.Services
 
                 // The query uses the span's center and its radius in meters. For example, a span
                 // of 1.5 km radius sends radius=1500.
-                var apiURL = $"api/Property?latitude={mapSpan.Center.Latitude}&longitude={mapSpan.Center.Longitude}&radius={mapSpan.Radius.Meters}";
+                var apiURL = FormattableString.Invariant($"api/Property?latitude={mapSpan.Center.Latitude}&longitude={mapSpan.Center.Longitude}&radius={mapSpan.Radius.Meters}");
                 items = await ReloadData(apiURL);
             }
             catch (Exception ex)
