@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TorreLor.Tests
 {
-    /// <summary>Inspections, bookings, enquiries, organise and calendar (issue 7).</summary>
+    /// <summary>Inspections, bookings, enquiries, organise and calendar.</summary>
     [Collection(AppCollection.Name)]
     public class InspectionTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TorreLor.Tests
 {
-    /// <summary>Property search, property detail and tips (issue 6), run through the host as a person would.</summary>
+    /// <summary>Property search, property detail and tips, run through the host as a person would.</summary>
     [Collection(AppCollection.Name)]
     public class SearchTests
     {
