@@ -128,6 +128,20 @@ namespace TorreLor.Tests
         }
 
         [Fact]
+        public void After_moving_in_Yes_with_the_back_end_unreachable_says_so_and_stays()
+        {
+            using var app = SignedIn();
+            Started(app);
+            app.Do($"go [web] {Partner}Home/AdditionalServices?requestID=41");
+            app.Do("tap [Done]");
+            ApiServer.Stop(app.Api);
+            app.Do("tap [Yes Please]");
+            Assert.Contains("Something went wrong, please try again later", app.Screen);
+            app.Do("answer OK");
+            Assert.Contains("== MoveInUnsubPage", app.Screen);
+        }
+
+        [Fact]
         public void After_unsubscribing_from_everything_the_popup_offers_the_move_in_hub()
         {
             using var app = SignedIn(onPropertyList: true);

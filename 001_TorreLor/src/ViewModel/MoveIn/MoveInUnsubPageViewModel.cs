@@ -69,10 +69,14 @@ namespace TorreLor.ViewModel.MoveIn
                 };
 
                 string json = JsonConvert.SerializeObject(mmiData);
-                await RemoteDataService.Instance.HttpPut("api/MoveIn/Unsubscribe", json);
-                
-                // Local activity and suburb suggestions are cleared only after the request has
-                // been sent.
+                var response = await RemoteDataService.Instance.HttpPut("api/MoveIn/Unsubscribe", json);
+                if (response.Error)
+                {
+                    return false;
+                }
+
+                // Local activity and suburb suggestions are cleared only after the server has
+                // accepted the request.
                 await ActivityService.Instance.RemoveAll(true);
                 SuburbService.Instance.ClearSuggestions();
 
