@@ -208,9 +208,12 @@ namespace TorreLor.Services
             try
             {
                 string json = JsonConvert.SerializeObject(moveInData);
-                // The PUT reply is not inspected; this method returns true whenever no exception
-                // is thrown, even if the server rejected the data.
-                await RemoteDataService.Instance.HttpPut($"api/MoveIn/UpdateMoveInData", json);
+                // An error reply returns false before anything else is updated.
+                var response = await RemoteDataService.Instance.HttpPut($"api/MoveIn/UpdateMoveInData", json);
+                if (response.Error)
+                {
+                    return false;
+                }
 
                 if (moveInData.PropertyID > 0) //don't let sample property run into this
                 {
