@@ -28,14 +28,14 @@ namespace TorreLor.ItemViewModels
 
 		protected void TryCatchWrapper(Action action)
 		{
+			// Calls made while busy are dropped, not queued, and leave the other call's IsBusy alone.
+			if (IsBusy)
+			{
+				return;
+			}
+
 			try
 			{
-				// Calls made while busy are dropped, not queued.
-				if (IsBusy)
-				{
-					return;
-				}
-
 				IsBusy = true;
 
 				action.Invoke();
@@ -53,14 +53,14 @@ namespace TorreLor.ItemViewModels
 
 		protected void IsBusyWrapper(Action action)
 		{
+			if (action == null ||
+				IsBusy)
+			{
+				return;
+			}
+
 			try
 			{
-				if (action == null ||
-					IsBusy)
-				{
-					return;
-				}
-
 				IsBusy = true;
 				action.Invoke();
 			}
@@ -76,16 +76,16 @@ namespace TorreLor.ItemViewModels
 
         protected async Task IsBusyWrapperAsync(Task task)
         {
+            // The task is already running when passed in, so returning early while busy does
+            // not stop it; it just goes unobserved.
+            if (task == null ||
+                IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // The task is already running when passed in, so returning early while busy does
-                // not stop it; it just goes unobserved.
-                if (task == null ||
-                    IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
                 await task;
             }
