@@ -288,9 +288,7 @@ namespace TorreLor.Model
         {
             switch (lifeSupportType)
             {
-                // Here Empty maps to a device name rather than to an empty label, so the default
-                // value of this enum shows as "PAP Device".
-                case MMILifeSupportType.Empty:
+                case MMILifeSupportType.PAPDevice:
                     return "PAP Device";
                 case MMILifeSupportType.ExternalFeedingPump:
                     return "External Feeding Pump";

@@ -146,30 +146,26 @@ namespace TorreLor.Model
         LetterBox = 2
     }
 
-    /// <summary>
-    /// Empty and PAPDevice share 0. Converting 0 to a name yields only one of them, so the two
-    /// cannot be told apart once stored as a number.
-    /// </summary>
     public enum MMILifeSupportType
     {
         [Display(Name = "")]
         Empty = 0,
         [Display(Name = "PAP Device")]
-        PAPDevice = 0,
+        PAPDevice = 1,
         [Display(Name = "External Feeding Pump")]
-        ExternalFeedingPump = 1,
+        ExternalFeedingPump = 2,
         [Display(Name = "Phototherapy")]
-        Phototherapy = 2,
+        Phototherapy = 3,
         [Display(Name = "Home Dialysis")]
-        HomeDialysis = 3,
+        HomeDialysis = 4,
         [Display(Name = "Respirator")]
-        Respirator = 4,
+        Respirator = 5,
         [Display(Name = "Oxygen")]
-        Oxygen = 5,
+        Oxygen = 6,
         [Display(Name = "Concentrator")]
-        Concentrator = 6,
+        Concentrator = 7,
         [Display(Name = "Other")]
-        Other = 7
+        Other = 8
     }
 
     public enum MMIOccupancyType
