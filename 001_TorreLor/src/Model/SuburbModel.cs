@@ -165,15 +165,14 @@ namespace TorreLor.Model
             Postcode = details.result.address_components.Where(c => c.types.Contains("postal_code")).Select(c => c.short_name).FirstOrDefault();
             Country = details.result.address_components.Where(c => c.types.Contains("country")).Select(c => c.long_name).FirstOrDefault();
             // When the place itself is a subpremise its short name is the unit number; otherwise
-            // the second word of the subpremise name is taken, e.g. "Unit 4" gives "4".
+            // the last word of the subpremise name is taken, e.g. "Unit 4" or "4" gives "4".
             if (details.result.types[0] == "subpremise")
             {
                 UnitNo = details.result.address_components.Where(c => c.types.Contains("subpremise")).Select(c => c.short_name).FirstOrDefault();
             }
             else
             {
-                // A subpremise name with no space throws an IndexOutOfRangeException here.
-                UnitNo = details.result.address_components.Where(c => c.types.Contains("subpremise")).Select(c => c.short_name.Split(' ')[1]).FirstOrDefault();
+                UnitNo = details.result.address_components.Where(c => c.types.Contains("subpremise")).Select(c => c.short_name.Split(' ').Last()).FirstOrDefault();
             }
             IsPartial = true;
         }
@@ -181,8 +180,9 @@ namespace TorreLor.Model
         {
             // Inserts the postcode before ", Country", e.g. "1 Main St, Town, Australia" with
             // postcode "3000" gives "1 Main St, Town 3000, Australia". If ", Country" is missing,
-            // IndexOf returns -1 and Insert throws.
-            PredictionAddress = prediction.Description.Insert(prediction.Description.IndexOf(", " + Country), " " + Postcode);
+            // the description is kept as it is.
+            var countryPos = prediction.Description.IndexOf(", " + Country);
+            PredictionAddress = countryPos < 0 ? prediction.Description : prediction.Description.Insert(countryPos, " " + Postcode);
             // The text before the street name overrides StreetNo from place details, so "5/12 Main
             // St" gives "5/12" and "12 Main St" gives "12".
             var streetPos = PredictionAddress.IndexOf(" " + Street);
