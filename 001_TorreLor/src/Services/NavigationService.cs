@@ -307,7 +307,14 @@ namespace TorreLor.Services
 
         public static async Task NavigateToMenuPage()
         {
-            await NavigateTo("//MenuPage");
+            if (IsAppShellEnabled)
+            {
+                await NavigateTo("//MenuPage");
+            }
+            else
+            {
+                await NavigateTo(new View.MenuPage(), animated: true);
+            }
         }
 
         /// <summary>
