@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using TorreLor.Extensions;
 using TorreLor.Model;
 using TorreLor.View.ContentViews.Inspections;
@@ -113,6 +114,8 @@ namespace TorreLor.View.ContentViews
 
                 frConfirmation.Content = stackBookingMessage;
                 frConfirmation.IsVisible = true;
+                // The confirmation stays up a moment so it can be read before the parent moves on.
+                await Task.Delay(1000);
 
                 // Notify parent that booking processing is complete
                 OnBookingRequestProcessed();
