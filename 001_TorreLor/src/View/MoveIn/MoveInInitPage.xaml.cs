@@ -194,6 +194,18 @@ namespace TorreLor.View.MoveIn
                             break;
                         }
 
+                    // One Paid application: open its request, or the connect page when it has none yet.
+                    case MoveInAppApprovedForMmiType.One:
+                        {
+                            await App.MoveInPlanService.NavigateToMMIFlow(moveInData, string.Empty, requestReady);
+                            break;
+                        }
+                    case MoveInAppApprovedForMmiType.OneWithoutMmiObj:
+                        {
+                            await App.MoveInPlanService.NavigateToMMIConnectPage(appData, string.Empty);
+                            break;
+                        }
+
                     // Show Unsubscribed page.
                     case MoveInAppApprovedForMmiType.ExcludedAgent:
                         {
