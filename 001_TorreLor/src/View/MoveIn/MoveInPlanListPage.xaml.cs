@@ -99,9 +99,10 @@ namespace TorreLor.View.MoveIn
 					vm.PlanListGas = planList.Gas;
 				}
 				// Recounted after filtering, so a gas list that held only "Alinta" plans counts as
-				// empty and the flow moves on to bottled gas.
+				// empty and the flow moves on to bottled gas, when there are bottled gas plans;
+				// otherwise the empty gas stage is shown, with skip or cancel.
 				plansGas = vm.PlanListGas?.Count ?? 0;
-				if (plansGas == 0)
+				if (plansGas == 0 && plansBottledGas > 0)
 				{
 					plan = new MMIBottledGasPlan();
 				}
