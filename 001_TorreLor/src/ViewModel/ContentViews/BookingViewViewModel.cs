@@ -349,13 +349,12 @@ namespace TorreLor.ViewModel.ContentViews
                 var inspectionDateUTC = BookingResponse.InspectionDateTimeUTC;
 
                 // An existing future inspection below ConfirmationRequired overrides the default
-                // first-slot choice. Only the UTC start is set on this SelectedItem, so a later
-                // submit sends StartDayTime as its default value.
+                // first-slot choice.
                 if (InspectionID > 0 && inspectionDateUTC > DateTime.UtcNow && InspectionStatus < InspectionStatus.ConfirmationRequired)
                 {
                     SelectedDay = BookingResponse.InspectionDateTime.Date;
                     SelectedTime = BookingResponse.InspectionDateTime;
-                    SelectedItem = new InspectionTimeModel { StartDayTimeUTC = inspectionDateUTC };
+                    SelectedItem = new InspectionTimeModel { StartDayTimeUTC = inspectionDateUTC, StartDayTime = BookingResponse.InspectionDateTime };
                 }
             }
             catch (Exception e)
@@ -446,8 +445,7 @@ namespace TorreLor.ViewModel.ContentViews
         }
         /// <summary>
         /// Merges the questions from several agents into PrequalQuestions. After the first agent's
-        /// questions, the first duplicate found makes the method return without storing the merged
-        /// list.
+        /// questions, a question already in the list is skipped.
         /// </summary>
         public async Task GetMultiplePrequalQuestions(Dictionary<int, Guid> propsWithAgentIDs)
         {
@@ -469,7 +467,7 @@ namespace TorreLor.ViewModel.ContentViews
                         {
                             if (questionList.Contains(result[i].PreQualificationQuestions[j]))
                             {
-                                return;
+                                continue;
                             }
                             questionList.Add(result[i].PreQualificationQuestions[j]);
                         }
