@@ -875,9 +875,9 @@ namespace TorreLor.Model
         IE = 3,
 
         /// <summary>
-        /// EX is the only distributor whose inspection slots are modelled here
-        /// (MMIEnergexInspectionWindow). Changing EX's value or name affects any code that decides
-        /// whether to ask for an inspection window.
+        /// EX is the only distributor whose inspection windows are modelled here
+        /// (MMIEnergexInspectionWindow); EA has inspection times (MMIAusgridInspectionTime). Changing
+        /// EX's value or name affects any code that decides whether to ask for an inspection window.
         /// </summary>
         [Display(Name = "Energex")]
         EX = 4,

@@ -251,11 +251,15 @@ namespace TorreLor.ViewModel.MoveIn
 			// page before this page is reached.
 			submitData.EnergisationDetails.KeyLocation = (MMIKeyLocation)(KeysLeftList.IndexOf(KeysLeft) + 1);
 			submitData.EnergisationDetails.MainSwitchOff = MainSwitch;
-			// The inspection window is only sent for the EX distributor; for others any earlier
-			// value is left as it was.
+			// The inspection window is only sent for the EX distributor and the inspection time
+			// for EA; for others any earlier value is left as it was.
 			if(requestRetrieval.ConnectionDetails.ElectricityDetails.Distributor == MMIElectricityDistributor.EX)
 			{
 				submitData.EnergisationDetails.EnergexInspectionWindow = (MMIEnergexInspectionWindow)(InspectionWindowList.IndexOf(InspectionWindow) + 1);
+			}
+			else if(requestRetrieval.ConnectionDetails.ElectricityDetails.Distributor == MMIElectricityDistributor.EA)
+			{
+				submitData.EnergisationDetails.AusgridInspectionTime = (MMIAusgridInspectionTime)(AusgridInspectionTimeList.IndexOf(AusgridInspectionTime) + 1);
 			}
 			submitData.EnergisationDetails.InspectionAttendance = (MMIInspectionAttendance)(AttendInspectionList.IndexOf(AttendInspection) + 1);
 			submitData.EnergisationDetails.Renovations = Renovations;
