@@ -33,9 +33,8 @@ namespace TorreLor.View.NewUser
             // (UpdateCurrentSuburbs, the add page's callback) redraws it.
             vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.CurrentSuburbs)) BuildSuburbList(); };
 
-            // The list is only drawn here for Australia; for other countries slLocations stays
-            // empty until OnSuburbAdded or the add page callback rebuilds it.
-            if (PreferencesService.Country == Country.Australia)
+            // The list is drawn here for either country the app offers.
+            if (PreferencesService.Country == Country.Australia || PreferencesService.Country == Country.Scotland)
             {
                 BuildSuburbList();
             }
