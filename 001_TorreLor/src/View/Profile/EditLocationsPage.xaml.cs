@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorreLor.View.Profile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     /// <summary>
     /// EditPreferencesPage
     /// </summary>
